@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Hardware.LED
+{
+    internal class QyLed : Hardware.Base
+    {
+        private CheckComm.PingIp ping;
+
+        private string msgInfo;
+        private string oldMsgInfo;
+        private System.Threading.Timer ThreadTimer;
+
+        private bool isSend = true;
+        private int rowLenth = 16;
+
+        public void TopPutMsg(string SendMsg)
+        {
+            msgInfo = SendMsg;
+            LogHelper.Log.Write(this.Id, "led下发：" + SendMsg, "");
+        }
+
+        /// <summary>
+        /// async void: callers cannot await it, and all failures are swallowed.
+        /// </summary>
+        public async void QySendLed(string Content, int Uid, int color, int fontSize = 0)
+        {
+            try
+            {
+                // Only Uid 40 is handled. Each comma field goes out with Uid 41, 42 and so on, one
+                // per row.
+                if (Uid == 40)
+                {
+                    StringBuilder sta = new StringBuilder();
+                    sta.Clear();
+                    string[] SendContantString = Content.Split(',');
+                    foreach (string c in SendContantString)
+                    {
+                        int sum = 0;
+                        sta.Clear();
+
+                        Regex rexNum = new Regex("^\\d+$");
+                        Regex rexEnglish = new Regex("^[a-zA-Z]");
+                        // This set includes the space and the full-width comma, so here they count
+                        // as width 2.
+                        Regex regExp = new Regex("[ ：，￥）（。》《！【】]");
+
+
+                        if (!string.IsNullOrEmpty(c)|| c != "")
+                        {
+                            foreach (char x in c)
+                            {
+                                if ((x >= 0x4E00 && x <= 0x9fbb) || regExp.IsMatch(x.ToString()))
+                                {
+                                    sum += 2;
+                                }
+                                else { sum += 1; }
+                            }
+                        }
+
+                        // A field wider than 16 units is cut at the last character that still
+                        // fits, with no padding.
+                        if (sum > rowLenth)
+                        {
+                            int zSum = 0;
+                            for (int i = 0; i < c.Length; i++)
+                            {
+                                if ((c[i] >= 0x4E00 && c[i] <= 0x9fbb) || regExp.IsMatch(c[i].ToString()))
+                                {
+                                    zSum = zSum + 2;
+                                    if (zSum > rowLenth)
+                                    {
+                                        zSum = zSum - 2;
+                                        break;
+                                    }
+                                }
+                                else
+                                {
+                                    zSum = zSum + 1;
+                                    if (zSum > rowLenth)
+                                    {
+                                        zSum = zSum - 1;
+                                        break;
+                                    }
+                                }
+
+                                sta.Append(c[i]);
+                            }
+                        }
+                        else sta.Append(c);
+
+                        QingYuanSendMessage(this.Ip, sta.ToString(), ++Uid, color, fontSize);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+            finally
+            {
+                await Task.Delay(10);
+            }
+        }
+
+        public void QingYuanSendMessage(string ip, string Sendcontent, int UID, int color, int fontSize = 0)
+        {
+            try
+            {
+                // A nonzero return from the vendor library is ignored apart from an early return.
+                if (QYLED_DLL.SendCollectionData_Net(Sendcontent, ip, 1, UID, color, 1, (int)fontSize) != 0)
+                    return;
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+        public override void Start()
+        {
+            ServiceState = true;
+
+            ThreadTimer = new System.Threading.Timer(SendMsg, null, -1, 1000);
+            ThreadTimer.Change(0, 1000);
+        }
+
+        public override void Stop()
+        {
+            ThreadTimer.Change(-1, 500);
+            ServiceState = false;
+        }
+
+        private void SendMsg(object value)
+        {
+            string strMsg = "";
+            try
+            {
+                if (this.isSend)
+                {
+                    if (string.IsNullOrEmpty(msgInfo))
+                    {
+                        return;
+                    }
+
+                    strMsg = msgInfo;
+
+                    int sum = strMsg.Split(',').Length;
+                    int colour = 0;
+                    int fontSize = 0;
+
+                    // Pads to at least five fields by inserting commas before the last character
+                    // of the original text, then drops the last two characters. What is sent
+                    // depends on that exact layout.
+                    if (sum <= 5)
+                    {
+                        for (int i = 0; i < (5 - sum); i++)
+                        {
+                            strMsg = strMsg.Insert((msgInfo.Length - 1), ",");
+                        }
+
+                        // Field 4 must parse as an int, or the tick is abandoned.
+                        colour = int.Parse(msgInfo.Split(',')[4].ToString());
+
+                        strMsg = strMsg.Remove(strMsg.Length - 2, 2);
+
+                        QySendLed(strMsg, 40, colour, fontSize);
+                        Message = "led下发：" + msgInfo;
+                    }
+                    else if(sum > 5)
+                    {
+                        // With more than five fields, only the first four are sent as rows.
+                        string ss = "";
+                        for (int i = 0; i < 4; i++)
+                        {
+                            ss = ss + strMsg.Split(',')[i];
+                            if (i < 3)
+                            {
+                                ss = ss + ",";
+                            }
+                        }
+
+                        colour = int.Parse(msgInfo.Split(',')[4].ToString());
+
+                        QySendLed(ss, 40, colour, fontSize);
+                        Message = "led下发：" + msgInfo;
+                    }
+
+                    oldMsgInfo = msgInfo;
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+        public override void CheckState()
+        {
+            ping = new CheckComm.PingIp(this.Ip);
+            ping.pingEvent += new CheckComm.PingIp.PingHandle(ping_pingEvent);
+        }
+
+        private void ping_pingEvent(string ip, bool flag)
+        {
+            if (flag)
+            {
+                if (!IsOnLine && !ServiceState)
+                {
+                    IsOnLine = true;
+                    ServiceState = true;
+                    isSend = true;
+                }
+            }
+            else
+            {
+                IsOnLine = false;
+                ServiceState = false;
+                isSend = false;
+                msgInfo = "";
+                oldMsgInfo = "";
+            }
+        }
+    }
+}

@@ -1,0 +1,226 @@
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Text;
+using System.Timers;
+using System.Windows.Forms;
+
+using Newtonsoft.Json;
+
+namespace FileManage
+{
+    public class FormMain : Form
+    {
+        private DateTime FileCreatTime;
+        private int logSpan;
+        private int imageSpan;
+        private string strLogPath = "";
+        private string imageFilePath = "D:\\CameraI";
+
+        private StringBuilder logFileName = new StringBuilder();
+        private StringBuilder imageFileName = new StringBuilder();
+        private System.ComponentModel.IContainer components = null;
+        public FormMain()
+        {
+            InitializeComponent();
+        }
+
+        private void FormMain_Load(object sender, EventArgs e)
+        {
+            LoadSetingInfor();
+
+            strLogPath = GetLogFilePath();
+            RunLogDateInit();
+
+            // The timer runs on a thread pool thread, not the UI thread, and is kept alive only
+            // while it stays enabled; the local variable holds no other reference.
+            System.Timers.Timer _TimerImageClean = new System.Timers.Timer();
+            // One hour in milliseconds: 60 * 60 * 1000 = 3,600,000.
+            _TimerImageClean.Interval = 60 * 60 * 1000;
+            _TimerImageClean.Enabled = true;
+            _TimerImageClean.Elapsed += new System.Timers.ElapsedEventHandler(RunImageDateInit);
+        }
+
+        /// <summary>
+        /// 读取设置信息
+        /// </summary>
+        private void LoadSetingInfor()
+        {
+            //根据当前启动路径，获取基本路径并返回值
+            string _strBasicPath = Application.StartupPath;
+            // Takes the parent of the startup folder, so an exe in C:\App\bin reads
+            // C:\App\Config\SetInfor.json.
+            int nIndex = _strBasicPath.LastIndexOf('\\');
+            string _strReGuri = _strBasicPath.Substring(0, nIndex) + @"\Config\SetInfor.json";
+
+            // Without the file, every setting stays null and the later Int32.Parse calls throw.
+            if (!File.Exists(_strReGuri))
+            {
+                return;
+            }
+            string json = File.ReadAllText(_strReGuri);
+            if (!string.IsNullOrEmpty(json))
+            {
+                JObject jo = (JObject)JsonConvert.DeserializeObject(json);
+                // Each key must be present; a missing key makes the indexer return null and
+                // ToString throws.
+                SetingInfor.Instance.SleepTime = jo["SleepTime"].ToString();
+                SetingInfor.Instance.LogKeepDays = jo["LogKeepDays"].ToString();
+                SetingInfor.Instance.ImageKeepDays = jo["ImageKeepDays"].ToString();
+                SetingInfor.Instance.IsHadSetingSelfStart = jo["IsHadSetingSelfStart"].ToString();
+            }
+        }
+
+        /// <summary>
+        /// Log日志清理
+        /// </summary>
+        private void RunLogDateInit()
+        {
+            try
+            {
+                DirectoryInfo _directoryInfo = new DirectoryInfo(strLogPath.ToString());
+                if (!_directoryInfo.Exists)
+                {
+                    return;
+                }
+
+                Dictionary<string, long> FileList = new Dictionary<string, long>();
+                FileList = GetAllFile(strLogPath, FileList);
+                foreach (KeyValuePair<string, long> item in FileList)
+                {
+                    logFileName.Clear();
+                    // The first eight characters of the file name must be a yyyyMMdd date; a
+                    // shorter name or a non-date prefix throws, and the catch below ends the whole
+                    // log pass, leaving later files unchecked.
+                    logFileName.Append(item.Key.Substring(item.Key.LastIndexOf('\\') + 1, 8));
+                    FileCreatTime = DateTime.ParseExact(logFileName.ToString(), "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
+                    logSpan = (DateTime.Now.Date - FileCreatTime.Date).Days;
+
+                    // A file is deleted when its age in days reaches LogKeepDays, so with 7, a
+                    // file dated 1 June goes on 8 June. A missing setting or non-number throws
+                    // here as well.
+                    if (!(logSpan < Int32.Parse(SetingInfor.Instance.LogKeepDays)))
+                    {
+                        if (File.Exists(item.Key))
+                        {
+                            File.Delete(item.Key);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        /// <summary>
+        /// Image日志(图片)清理
+        /// </summary>
+        /// <param name="source"></param>
+        /// <param name="e"></param>
+        private void RunImageDateInit(object source, System.Timers.ElapsedEventArgs e)
+        {
+            DirectoryInfo _directoryInfo = new DirectoryInfo(imageFilePath.ToString());
+            if (!_directoryInfo.Exists)
+            {
+                return;
+            }
+
+
+            Dictionary<string, long> FileList = new Dictionary<string, long>();
+            FileList = GetAllFile(imageFilePath, FileList);
+            // Only the run that lands in the 03:00-03:59 hour deletes; the hourly timer counts
+            // from form load, so exactly one tick per day falls in this window.
+            if (System.Convert.ToInt32(DateTime.Now.Hour.ToString()) >= 3 && System.Convert.ToInt32(DateTime.Now.Hour.ToString()) < 4)
+            {
+                foreach (KeyValuePair<string, long> item in FileList)
+                {
+                    imageFileName.Clear();
+                    // Same yyyyMMdd name rule as log files, but with no try/catch here an
+                    // exception escapes the timer callback; System.Timers.Timer drops it and the
+                    // next tick retries.
+                    imageFileName.Append(item.Key.Substring(item.Key.LastIndexOf('\\') + 1, 8));
+                    FileCreatTime = DateTime.ParseExact(imageFileName.ToString(), "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
+                    imageSpan = (DateTime.Now.Date - FileCreatTime.Date).Days;
+
+                    if (!(imageSpan < Int32.Parse(SetingInfor.Instance.ImageKeepDays)))
+                    {
+                        if (File.Exists(item.Key))
+                        {
+                            File.Delete(item.Key);
+                        }
+                    }
+                }
+            }
+
+        }
+        /// <summary>
+        /// 获取Log基本路径
+        /// </summary>
+        /// <returns> string类型，Log基本路径  </returns>
+        private string GetLogFilePath()
+        {
+            string datalogDir = "";
+            //根据当前启动路径，获取基本路径并返回值
+            string _strLogBasicPath = Application.StartupPath;
+            int nIndex = _strLogBasicPath.LastIndexOf('\\');
+            // The log root is a sibling of the startup folder, e.g. C:\App\Log for C:\App\bin.
+            datalogDir = _strLogBasicPath.Substring(0, nIndex) + @"\Log";
+            return datalogDir;
+        }
+
+        /// <summary>
+        /// 输出文件列表
+        /// 字典 key 是文件绝对路径，value 是文件大小
+        /// </summary>
+        /// <param name="path">文件夹路径</param>
+        public static Dictionary<string, long> GetAllFile(string path, Dictionary<string, long> FileList)
+        {
+            DirectoryInfo dir = new DirectoryInfo(path);
+            FileInfo[] filelist = dir.GetFiles();//文件
+            DirectoryInfo[] dirlist = dir.GetDirectories();//文件夹
+
+            foreach (FileInfo file in filelist)
+            {
+                long sizeTemp = file.Length;
+                FileList.Add(file.FullName, sizeTemp);
+            }
+
+            foreach (DirectoryInfo itemDir in dirlist)
+            {
+                GetAllFile(itemDir.FullName, FileList);
+            };
+
+            return FileList;
+        }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            // 
+            // FormMain
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(321, 149);
+            this.Name = "FormMain";
+            this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
+            this.Text = "Form1";
+            this.Load += new System.EventHandler(this.FormMain_Load);
+            this.ResumeLayout(false);
+
+        }
+    }
+}

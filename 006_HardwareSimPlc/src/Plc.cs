@@ -1,0 +1,297 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using HslCommunication.Profinet.Siemens;
+using HslCommunication;
+using System.Text.RegularExpressions;
+using Hardware;
+using System.Net.Sockets;
+using System.IO.Ports;
+using CheckComm;
+using System;
+using HslCommunication;
+namespace Hardware.SimPlc
+{
+    /// <summary>
+    /// Shared base for both controller types; Start and Stop do nothing here and each subclass
+    /// supplies its own connection handling.
+    /// </summary>
+    abstract class Base : Device
+    {
+        public Base()
+        {
+        }
+
+        public override void Start()
+        {
+        }
+        public override void Stop()
+        {
+        }
+      
+    }
+    class Plc : Base
+    {
+        public SiemensS7Net siemensTcpNet = null;
+        public SiemensPLCS siemensPLCSelected = SiemensPLCS.S1500;
+        public delegate void DataReceive(string redata);
+        public bool isConnect;
+        public static bool isWrite;
+        public static bool isRead;
+        public string ReceivData;
+        private PingIp ping;
+        private int i = 0;
+        /// <summary>
+        /// Expects "address,value,mode". When the third field is "Write", the second field is the
+        /// value to write. Any other third field starts a polling read, and the second field then
+        /// picks the read type. Fewer than three fields throw an index error, which the catch only
+        /// logs.
+        /// </summary>
+        public void TopPutMsg(string SendMsg)
+        {
+            LogHelper.Log.Write("2022", "PLC数据put消息：" + SendMsg.ToString());
+            try
+            {
+                Message = "PLC下发：" + SendMsg;
+                string strMyType = SendMsg.Split(new char[] { ',' })[0];
+                string strMyData = SendMsg.Split(new char[] { ',' })[1];
+                // The pattern also matches an empty string and a bare "." or "+". Those go down
+                // the numeric path, where float.Parse or Int32.Parse throws inside the write
+                // wrapper and the error is swallowed.
+                bool boolNum = IsNumeric(strMyData);
+                string strMyDataspec = SendMsg.Split(new char[] { ',' })[2];
+
+                    // The value's type is chosen by shape: numeric text with a dot becomes a
+                    // float, other numeric text becomes an Int32, and anything else is parsed as a
+                    // bool. "1.5" writes a float, "15" an Int32 and "True" a bool.
+                    if (SendMsg.Split(new char[] { ',' })[2] == "Write")
+                    {
+                        if (boolNum)
+                        {
+                            if (strMyData.Contains('.'))
+                            {
+                                WriteDouble(strMyType, strMyData);
+                            }
+                            else
+                            {
+                                WriteInt(strMyType, strMyData);
+                            }
+                        }
+                        else
+                        {
+                            WriteBool(strMyType, strMyData);
+                        }
+                        Message = "PLC下发：" + SendMsg;
+                        LogHelper.Log.Write(Id, "PLC数据put消息：" + SendMsg, "");
+                    }
+                    else
+                    {
+                        Read(strMyType, strMyData);
+                    }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Log.Write("2022", "PLC数据put消息：" + ex.ToString() );
+            }
+        }
+
+        public bool IsNumeric(string value)
+        {
+            return Regex.IsMatch(value, @"^[+-]?\d*[.]?\d*$");
+        }
+
+        /// <summary>
+        /// Polls one address every 500 ms without end. Each pass awaits the delay and then calls
+        /// itself again, so one Read call keeps its loop running until the process exits. Starting
+        /// a second read on the same address adds a second loop.
+        /// </summary>
+        public async void Read(string address, string dataspec)
+        {
+            Action<string> Receive = EventTable["UpCmd" + Id] as Action<string>;// 定时上传信息
+            // "1" reads a bool, "2" a float and "3" an Int32. Any other code leaves ReceivData
+            // holding the previous reading, which is then sent again.
+            switch (dataspec)//设置每次获取数据的类型//判断
+            {
+                case "1":
+                    ReceivData = ReadResultRender(siemensTcpNet.ReadBool(address), address);
+                        
+                    break;
+                case "2":
+                        ReceivData = ReadResultRender(siemensTcpNet.ReadFloat(address), address);
+                    break;
+                case "3":
+                        ReceivData = ReadResultRender(siemensTcpNet.ReadInt32(address), address);
+                    break;
+            }
+            // Listeners registered under "UpCmd" plus Id get "address:value" on every poll. A
+            // failed read sends "address:" with an empty value.
+            Receive?.Invoke(address + ":" + ReceivData);
+            // The counter i is shared by every running read loop on this object, so with several
+            // loops the tenth-poll cadence is spread across all of them.
+            i++;
+            // Only every tenth poll is shown and logged, about every 5 seconds at the 500 ms
+            // delay, so the log is not flooded.
+            if (i % 10 == 0)
+            {
+                Message = string.Format("PLC数据：{0:S}", address + ":" + ReceivData);
+                LogHelper.Log.Write(Id, "PLC数据上传：" +address + ":" + ReceivData, "");
+                i = 0;
+            }
+            await Task.Delay(500);
+            
+            Read(address, dataspec);
+        }
+
+        /// <summary>
+        /// Builds a new S7 client on each call. The ping handler calls this again to reconnect
+        /// after the controller comes back online.
+        /// </summary>
+        public override void Start()//重新上电，strat开启服务//设备会初始化一次
+        {
+            try
+            {
+                siemensPLCSelected = SiemensPLCS.S1500;
+                siemensTcpNet = new SiemensS7Net(SiemensPLCS.S1500);
+                IPAddress address;
+                if (!IPAddress.TryParse(Ip, out address))
+                {
+                    return;
+                }
+                siemensTcpNet.IpAddress = Ip;//路由器连接的ip地址
+                try
+                {
+                    OperateResult connectTcp;
+                    // Rack and slot are set to 0 for every model except S200Smart. Here the
+                    // selection is always S1500, so they are always set.
+                    if (siemensPLCSelected != SiemensPLCS.S200Smart)//如果部位s200smart按f下面的执行
+                    {
+                        siemensTcpNet.Rack = 0;
+                        siemensTcpNet.Slot = 0;
+                    }
+                    connectTcp = siemensTcpNet.ConnectServer();
+                    if (connectTcp.IsSuccess)
+                    {
+                        isConnect = true;
+                        ServiceState = true;
+                            }
+                            else
+                            {
+                        ServiceState = false;
+                        isConnect = false;
+                        return;
+                    }                   
+                }
+                catch (System.Exception ex)
+                {
+                    ServiceState = false;
+                    isConnect = false;
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                Error = ex.Message;
+                ServiceState = false;
+                return;
+            }
+            Console.WriteLine("设备 " + Id + " 启动成功");
+        }
+
+        public override void Stop()
+        {
+            try
+            {
+                siemensTcpNet.ConnectClose();
+                this.isConnect = false;
+                ServiceState = false;
+            }
+            catch { }
+          
+            Console.WriteLine("设备 " + Id + " 停止成功");//log日志
+        }
+        public async void WriteBool(string address, string bol)
+        {
+            WriteResultRender(() => siemensTcpNet.Write(address, Boolean.Parse(bol)), address);
+            await Task.Delay(500);
+
+        }
+        public void WriteDouble(string address, string doubyte)
+        {
+            WriteResultRender(() => siemensTcpNet.Write(address, float.Parse(doubyte)), address);
+        }
+        public void WriteInt(string address, string inttype)
+        {
+            WriteResultRender(() => siemensTcpNet.Write(address,Int32.Parse(inttype)), address);
+        }
+
+        /// <summary>
+        /// Returns an empty string when the read fails, so callers cannot tell a failure apart from
+        /// an empty value.
+        /// </summary>
+        private static string ReadResultRender<T>(OperateResult<T> result, string address)
+        {
+            string str="";
+            
+            if (result.IsSuccess)
+            {
+                str = Convert.ToString(result.Content);
+            }
+            else
+            {
+            }
+            return str;
+        }
+        /// <summary>
+        /// Stores the outcome in the static isWrite, which all Plc instances share. If the write
+        /// throws, isWrite keeps its earlier value and that stale value is returned.
+        /// </summary>
+        private static bool WriteResultRender(Func<OperateResult> write, string address)
+        {
+            try
+            {
+                OperateResult result = write();
+                if (result.IsSuccess)
+                {
+                    isWrite = true;
+                }
+                else
+                {
+                    isWrite = false;
+                }
+            }
+            catch { }
+            return isWrite;
+        }
+        /// <summary>
+        /// Each call makes a new PingIp and subscribes to it again, so calling this more than once
+        /// means more than one handler reacts to pings.
+        /// </summary>
+        public override void CheckState()
+        {
+            ping = new PingIp(Ip);
+            ping.pingEvent += ping_pingEvent;
+
+        }
+
+        private void ping_pingEvent(string ip, bool flag)
+        {
+            if (flag)
+                {
+                    // Restarts only when the device is both marked offline and marked as not
+                    // running. Both flags are then set to true even if Start failed to connect.
+                    if (IsOnLine == false && ServiceState == false)
+                    {
+                        Start();
+                        IsOnLine = true;
+                        ServiceState = true;
+                    }
+                }
+                else
+                {
+                    IsOnLine = false;
+                    ServiceState = false;
+                }
+            }
+    }
+}

@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+
+namespace Hardware.Weighbridge
+{
+    class Net : Base
+    {
+        CheckComm.PingIp ping;
+        private string _weight = string.Empty;
+        int i = 0;
+
+        public Net():base()
+        {
+        }
+
+        protected override void manager_UDPMessageReceived(string csID, Communicatn.UDP.UDPMessageReceivedEventArgs args)
+        {
+            try
+            {
+                if (args.RemoteIP != Ip || args.RemotePort != Port)
+                    return;
+
+                // A valid frame is 12 bytes with STX/ETX; other frames are logged with their
+                // length and first byte, then dropped.
+                if (args.Data.Length != 12 || args.Data.First() != 0x02 || args.Data.Last() != 0x03)
+                {
+                    LogHelper.Log.Write(Id, "数据块不完整，错误数据,长度："+args.Data.Length.ToString()+",首项："+args.Data.First().ToString(), "");
+                    return;
+                }
+
+                // The 8-byte payload after STX holds a one-byte sign or lead character and six
+                // weight digits in kilograms.
+                byte[] com = args.Data.Skip(1).Take(8).ToArray();
+                string kg = System.Text.Encoding.ASCII.GetString(com, 0, 1);
+                string weights = System.Text.Encoding.ASCII.GetString(com, 1, 6);
+                LogHelper.Log.Write(Id, "weight：" + weights, "");
+                // Joining the sign and digits allows negative readings, e.g. "-" + "001500" gives
+                // -1.5 tonnes.
+                string weight = ((decimal.Parse(kg + weights)) / 1000).ToString();
+                // Listener key is "UpCmd" + Id; readings are discarded when none is registered.
+                Action<string> rev_weight = this.EventTable[string.Concat("UpCmd", Id)] as Action<string>;
+                _weight = weight == "" ? "0.00" : weight;
+                if (rev_weight == null)
+                    return;
+                rev_weight(_weight);
+                i++;
+                // Every 100th delivered reading updates the message and logs it, which limits how
+                // often the log is written.
+                if (i % 100 == 0) 
+                {
+                    Message = string.Format("{0:F}", _weight);
+                    i = 0;
+                    LogHelper.Log.Write(Id, "地磅读数：" + _weight, "");
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Log.Write(Id, ex.Message, "");
+            }
+        }
+
+        public override void CheckState()
+        {
+            ping = new CheckComm.PingIp(Ip);
+            ping.pingEvent += ping_pingEvent;
+        }
+
+        private void ping_pingEvent(string ip, bool flag)
+        {
+            if (flag)
+            {
+                // Restart only when fully offline, so a successful ping on a running device does
+                // nothing.
+                if (!IsOnLine && !ServiceState)
+                {
+                    Start();
+                    IsOnLine = true;
+                    ServiceState = true;
+                }
+            }
+            else
+            {
+                IsOnLine = false;
+                ServiceState = false;
+            }
+        }
+    }
+}
