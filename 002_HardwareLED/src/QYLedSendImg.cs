@@ -15,7 +15,7 @@ using Newtonsoft.Json.Linq;
 namespace Hardware.LED
 {
 
-    internal class QyLedSendImg : Hardware.Base
+    internal class QyLedSendImg : Base
     {
         private CheckComm.PingIp ping;
 

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace Hardware.LED
 {
-    internal class QyLed : Hardware.Base
+    internal class QyLed : Base
     {
         private CheckComm.PingIp ping;
 
