@@ -11,9 +11,10 @@ using Xunit;
 namespace Tests
 {
     [Collection("broker")]
-    public class CameraTests
+    public class CameraTests : IDisposable
     {
         private readonly Broker broker;
+        private Hardware.Device camera;
 
         public CameraTests(Broker broker)
         {
@@ -23,11 +24,21 @@ namespace Tests
 
         private static string[] Split(string line) => line.Substring(line.IndexOf(' ') + 1).Split(',');
 
+        /// <summary>
+        /// Nothing in the camera ends its two loops; they would go on writing D:\CamerI\... relative to the test
+        /// host's working directory after the run, which the host sets back to the project folder.
+        /// </summary>
+        public void Dispose()
+        {
+            foreach (var field in camera.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
+                if (field.FieldType == typeof(Thread)) ((Thread)field.GetValue(camera)).Abort();
+        }
+
         [Fact]
         public void SnapshotsGoOutAndMajorityPlatesComeBack()
         {
             var snaps = broker.Sub("CAM1Send", 2);
-            var camera = Host.Create("HaiKangCamNew", "CAM1", 8000, ip: "127.0.0.8");
+            camera = Host.Create("HaiKangCamNew", "CAM1", 8000, ip: "127.0.0.8");
             var clock = Stopwatch.StartNew();
             camera.Start();
             Assert.True(camera.ServiceState);
@@ -75,7 +86,7 @@ namespace Tests
         [Fact]
         public void PlateEventFromTheCameraIsSavedAndPublished()
         {
-            var camera = Host.Create("HaiKangCamNew", "CAM2", 8000, ip: "127.0.0.9");
+            camera = Host.Create("HaiKangCamNew", "CAM2", 8000, ip: "127.0.0.9");
             camera.Start();
             var got = broker.Sub("CAM2Get", 1);
             byte[] jpeg;

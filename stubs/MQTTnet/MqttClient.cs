@@ -59,7 +59,7 @@ namespace MQTTnet.Client
 
         public Task DisconnectAsync()
         {
-            return Task.Run(() =>
+            return Run(() =>
             {
                 lock (locker)
                 {
@@ -72,7 +72,7 @@ namespace MQTTnet.Client
 
         public Task PublishAsync(MqttApplicationMessage message)
         {
-            return Task.Run(() =>
+            return Run(() =>
             {
                 var body = new MemoryStream();
                 WriteString(body, message.Topic);
@@ -86,7 +86,7 @@ namespace MQTTnet.Client
 
         public Task SubscribeAsync(string topic)
         {
-            return Task.Run(() =>
+            return Run(() =>
             {
                 lock (locker)
                 {
@@ -98,7 +98,7 @@ namespace MQTTnet.Client
 
         public Task UnsubscribeAsync(string topic)
         {
-            return Task.Run(() =>
+            return Run(() =>
             {
                 lock (locker)
                 {
@@ -106,6 +106,20 @@ namespace MQTTnet.Client
                     if (IsConnected) SendTopic(0xA2, topic, false);
                 }
             });
+        }
+
+        /// <summary>Does the work on the caller's thread, so that calls go out in the order they are made.</summary>
+        private static Task Run(Action action)
+        {
+            try
+            {
+                action();
+                return Task.CompletedTask;
+            }
+            catch (Exception e)
+            {
+                return Task.FromException(e);
+            }
         }
 
         private void Open()
