@@ -53,7 +53,7 @@ namespace FileManage
             string _strBasicPath = Application.StartupPath;
             // Takes the parent of the startup folder, so an exe in C:\App\bin reads
             // C:\App\Config\SetInfor.json.
-            int nIndex = _strBasicPath.LastIndexOf('\\');
+            int nIndex = _strBasicPath.LastIndexOf(Path.DirectorySeparatorChar);
             string _strReGuri = _strBasicPath.Substring(0, nIndex) + @"\Config\SetInfor.json";
 
             // Without the file, every setting stays null and the later Int32.Parse calls throw.
@@ -95,7 +95,7 @@ namespace FileManage
                     // The first eight characters of the file name must be a yyyyMMdd date; a
                     // shorter name or a non-date prefix throws, and the catch below ends the whole
                     // log pass, leaving later files unchecked.
-                    logFileName.Append(item.Key.Substring(item.Key.LastIndexOf('\\') + 1, 8));
+                    logFileName.Append(item.Key.Substring(item.Key.LastIndexOf(Path.DirectorySeparatorChar) + 1, 8));
                     FileCreatTime = DateTime.ParseExact(logFileName.ToString(), "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
                     logSpan = (DateTime.Now.Date - FileCreatTime.Date).Days;
 
@@ -143,7 +143,7 @@ namespace FileManage
                     // Same yyyyMMdd name rule as log files, but with no try/catch here an
                     // exception escapes the timer callback; System.Timers.Timer drops it and the
                     // next tick retries.
-                    imageFileName.Append(item.Key.Substring(item.Key.LastIndexOf('\\') + 1, 8));
+                    imageFileName.Append(item.Key.Substring(item.Key.LastIndexOf(Path.DirectorySeparatorChar) + 1, 8));
                     FileCreatTime = DateTime.ParseExact(imageFileName.ToString(), "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
                     imageSpan = (DateTime.Now.Date - FileCreatTime.Date).Days;
 
@@ -167,7 +167,7 @@ namespace FileManage
             string datalogDir = "";
             //根据当前启动路径，获取基本路径并返回值
             string _strLogBasicPath = Application.StartupPath;
-            int nIndex = _strLogBasicPath.LastIndexOf('\\');
+            int nIndex = _strLogBasicPath.LastIndexOf(Path.DirectorySeparatorChar);
             // The log root is a sibling of the startup folder, e.g. C:\App\Log for C:\App\bin.
             datalogDir = _strLogBasicPath.Substring(0, nIndex) + @"\Log";
             return datalogDir;

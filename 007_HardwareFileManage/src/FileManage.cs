@@ -91,7 +91,7 @@ namespace Hardware.FileManage
 
                     logFileName.Clear();
                     //获取文件中保存的时间
-                    logFileName.Append(kvp.Key.Substring(kvp.Key.LastIndexOf('\\') + 1, 8));//从文件名中获取时间
+                    logFileName.Append(kvp.Key.Substring(kvp.Key.LastIndexOf(Path.DirectorySeparatorChar) + 1, 8));//从文件名中获取时间
                     // Throws FormatException when the first 8 characters of the file name are not
                     // a valid yyyyMMdd date, and also when the name is shorter than 8 characters
                     // (from Substring). The catch below then ends the whole pass, so files later
@@ -137,10 +137,10 @@ namespace Hardware.FileManage
                 foreach (KeyValuePair<string, long> kvp in fileList)
                 {
                     imageFileName.Clear();
-                    // Takes the 8 characters just before the last backslash, so the date comes
+                    // Takes the 8 characters just before the last path separator, so the date comes
                     // from the end of the parent folder name, not the file name; for
                     // "...\20240105\a.jpg" it reads "20240105".
-                    int index = kvp.Key.LastIndexOf('\\') - 8;
+                    int index = kvp.Key.LastIndexOf(Path.DirectorySeparatorChar) - 8;
 
                     imageFileName.Append(kvp.Key.Substring(index, 8));
                     FileCreatTime = DateTime.ParseExact(imageFileName.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);
