@@ -850,8 +850,9 @@ namespace ServiceManager
                 {
                     lv_message_service.Items.Clear();
                 }
-                // EnsureVisible is skipped when one line or none is in the list.
-                if (lv_message_service.Items.Count > 1)
+                // EnsureVisible is skipped when one line or none is in the list, and before the list has a
+                // window (as Windows does; under Mono it would throw on the messages the constructor writes).
+                if (lv_message_service.Items.Count > 1 && lv_message_service.IsHandleCreated)
                 {
                     lv_message_service.EnsureVisible(lv_message_service.Items.Count - 1);
                 }

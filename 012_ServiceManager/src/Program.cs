@@ -4,6 +4,20 @@ namespace ServiceManager
 {
     public delegate void DataReceived(string data);
 
+    static class Program
+    {
+        /// <summary>
+        /// 应用程序的主入口点。
+        /// </summary>
+        [System.STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new FormMain());
+        }
+    }
+
     enum MessageLevel
     {
         /// <summary>
