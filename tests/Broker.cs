@@ -4,6 +4,9 @@ using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
+// The tests share the process-wide device, store and broker settings that the program itself keeps in statics.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>Debian's mosquitto on a free loopback port, with mosquitto_sub / mosquitto_pub beside it.</summary>

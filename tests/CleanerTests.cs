@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("broker")]
     public class CleanerTests
     {
         private static string[] LogFiles(string log, params int[] daysAgo)

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("broker")]
     public class DeviceStoreTests
     {
         [Fact]
