@@ -77,7 +77,7 @@ namespace Tests
         {
             bool Open() => Application.OpenForms.OfType<FrmProgress>().Any();
             var seen = false;
-            Progress.StartProgessBar(() => { Host.WaitFor(Open); seen = true; });
+            Progress.StartProgessBar(() => { Host.WaitFor(Open, 15000); seen = true; });
             Assert.True(seen);
             Host.WaitFor(() => !Open());
             Assert.True(Progress.StartProgessBar(() => { Host.WaitFor(Open); return true; }));

@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Hardware;
 using Xunit;
@@ -51,6 +54,65 @@ namespace Tests
             Thread.Sleep(200);
             Assert.Equal(1, online);
             Assert.Equal(2, start);
+        }
+    
+
+        /// <summary>Runs a check in a fresh application domain: new statics, and the given config file.</summary>
+        private static void InFreshDomain(CrossAppDomainDelegate check, string config = null)
+        {
+            var setup = AppDomain.CurrentDomain.SetupInformation;
+            if (config != null) setup.ConfigurationFile = config;
+            var domain = AppDomain.CreateDomain("fresh", null, setup);
+            try
+            {
+                domain.DoCallBack(check);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        [Fact]
+        public void SaveBeforeLoadIsRefused()
+        {
+            InFreshDomain(() => Assert.Equal("未加载设备列表文件", Assert.Throws<Exception>(() => DeviceStore.Save()).Message));
+        }
+
+        [Fact]
+        public void LoadRefusesATypeThatIsNotADevice()
+        {
+            var config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
+            File.WriteAllText(config, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
+                .Replace("<clear />", "<clear /><add name=\"Meta\" assembly=\"Hardware.dll\" ns=\"Hardware.DeviceMeta\" />"));
+            InFreshDomain(() => Assert.Contains("不是派生于Hardware.Device", Assert.Throws<Exception>(() => DeviceAbility.Load()).Message), config);
+        }
+
+        [Fact]
+        public void CommunicationHandsUdpDataFromTheDeviceToItsCallbackWhileItsServiceRuns()
+        {
+            var bindPort = Host.FreePort();
+            using (var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                var device = Host.Create("NetRelay", "C-udp", ((IPEndPoint)peer.Client.LocalEndPoint).Port, bindPort);
+                var got = new System.Collections.Concurrent.BlockingCollection<byte[]>();
+                typeof(Device).GetProperty("DataCallback").SetValue(device, new Communication.ReceiveDataCallback(got.Add));
+                var communication = new Communication(device, ProtocolType.Udp);
+                communication.Connect();
+                var to = new IPEndPoint(IPAddress.Loopback, bindPort);
+                peer.Send(new byte[] { 1, 2 }, 2, to);
+                Thread.Sleep(300);
+                Assert.Empty(got);
+                device.Start();
+                peer.Send(new byte[] { 3, 4 }, 2, to);
+                Assert.True(got.TryTake(out var data, 5000));
+                Assert.Equal(new byte[] { 3, 4 }, data);
+                communication.SendData(new byte[] { 5 });
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                peer.Client.ReceiveTimeout = 5000;
+                Assert.Equal(new byte[] { 5 }, peer.Receive(ref from));
+                Assert.Equal(bindPort, from.Port);
+            }
         }
     }
 }

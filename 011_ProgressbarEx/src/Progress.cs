@@ -85,8 +85,9 @@ namespace ProgressbarEx
                 }
                 finally
                 {
-                    // Without a wait, a task that returns fast can find myProcessBar still null,
-                    // and then no close request is sent.
+                    // As in the other overload, the wait gives the window a chance to exist before
+                    // closing it, so that a task that returns fast still closes it.
+                    Thread.Sleep(1000);
                     if (pg.myProcessBar != null)
                     {
                         pg.myProcessBar.InvokeClose();
