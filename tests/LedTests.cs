@@ -80,6 +80,13 @@ namespace Tests
             Host.WaitFor(() => ConsoleLines.Matching("uid=44 color=4 mode=1 font=0: r4").Length > 0);
             Thread.Sleep(1200);
             Assert.Empty(ConsoleLines.Matching("uid=45"));
+
+            // Offline clears the message: nothing more is sent.
+            Offline(led);
+            Thread.Sleep(1200);
+            var sent = ConsoleLines.Matching("127.0.0.3").Length;
+            Thread.Sleep(1500);
+            Assert.Equal(sent, ConsoleLines.Matching("127.0.0.3").Length);
             led.Stop();
         }
 
