@@ -129,6 +129,12 @@ namespace Tests
                 relay.Stop();
                 Assert.Equal(0, s.Receive(new byte[1]));
             }
+            // The ping handler reconnects a stopped board that answers pings.
+            relay.CheckState();
+            Host.WaitFor(() => board.Pending());
+            board.AcceptSocket().Close();
+            Host.WaitFor(() => relay.ServiceState && relay.IsOnLine);
+            relay.Stop();
             board.Stop();
         }
 

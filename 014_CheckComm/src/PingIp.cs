@@ -36,7 +36,16 @@ namespace CheckComm
                 {
                     flag = false;
                 }
-                pingEvent?.Invoke(ip, flag);
+                try
+                {
+                    pingEvent?.Invoke(ip, flag);
+                }
+                catch (Exception e)
+                {
+                    // A handler that fails (a device that answers pings but refuses its port) must not end
+                    // the checking thread, nor the program with it.
+                    LogHelper.Log.Write("ping " + ip + "：" + e.Message);
+                }
             }
         }
     }
