@@ -68,7 +68,7 @@ namespace Tests
         public void QyLedSendsEachRowCutToSixteenUnits()
         {
             ConsoleLines.Clear();
-            var led = new Func<Device>(() => Host.Create("QyLed", "L-qy", ip: "127.0.0.3"))();
+            var led = Host.Create("QyLed", "L-qy", ip: "127.0.0.3");
             led.Start();
             Host.Put(led, "一二三四五六七八九,ABCDEFGHIJKLMNOPQR,a b,d,1");
             Host.WaitFor(() => ConsoleLines.Matching("127.0.0.3 card=1 uid=44").Length > 0);
