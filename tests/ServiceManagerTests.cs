@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using Hardware;
 using Mqtt;
@@ -45,6 +46,8 @@ namespace Tests
 
         private static void Call(object form, string method) => form.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[method == "btn_Search_Click" ? 2 : 0]);
 
+        private static void Pumped(Func<bool> condition) => Host.WaitFor(() => { Application.DoEvents(); return condition(); });
+
         private static void Ok(Form dialog, params (string name, string text)[] fields)
         {
             dialog.Show();
@@ -69,8 +72,11 @@ namespace Tests
                 scanner.Send(code, code.Length, new IPEndPoint(IPAddress.Loopback, scanBind));
             }
             var tiles = Get<TabPage>(form, "tabPage4");
-            Host.WaitFor(() => Get<ListBox>(form, "ls_message_device").Items.Cast<string>().Any(s => s.Contains("F-scan") && s.EndsWith("数据:二维码：QR-9")));
-            Host.WaitFor(() => tiles.Controls.Find("lb_ConConF-scan", true).Single().Text == "二维码：QR-9");
+            // The device's event is handed to the UI thread (this test's): nothing is written until it runs.
+            Thread.Sleep(1000);
+            Assert.DoesNotContain(Get<ListBox>(form, "ls_message_device").Items.Cast<string>(), s => s.EndsWith("QR-9"));
+            Pumped(() => Get<ListBox>(form, "ls_message_device").Items.Cast<string>().Any(s => s.Contains("F-scan") && s.EndsWith("数据:二维码：QR-9")));
+            Pumped(() => tiles.Controls.Find("lb_ConConF-scan", true).Single().Text == "二维码：QR-9");
 
             Get<TextBox>(form, "tb_Search").Text = "wb";
             Call(form, "btn_Search_Click");

@@ -786,6 +786,12 @@ namespace ServiceManager
         {
             try
             {
+                // Device events come on pool threads; the lists and tiles are written on the UI thread alone.
+                if (InvokeRequired)
+                {
+                    BeginInvoke(new Action(() => WriteDeviceMessage(device, message)));
+                    return;
+                }
                 var oj = "a locker";
 
                 lock (oj)
@@ -820,6 +826,11 @@ namespace ServiceManager
         /// <param name="messageLevel"></param>
         private void WriteServiceMessage(string message, MessageLevel messageLevel)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(() => WriteServiceMessage(message, messageLevel)));
+                return;
+            }
             var oj = "a locker";
             lock (oj)
             {
