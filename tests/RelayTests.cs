@@ -51,7 +51,7 @@ namespace Tests
             board.Start();
             var relay = Host.Create("NetRelayKXing", "R-kx", ((IPEndPoint)board.LocalEndpoint).Port);
             relay.Start();
-            foreach (var (cmd, frame) in new[] { ("y3", new byte[] { 3, 1, 0xff, 0xff }), ("u3", new byte[] { 3, 3, 0xff, 0xff }), ("d3", new byte[] { 2, 3, 0xff, 0xff }), ("ab", new byte[] { (byte)'a', (byte)'b' }) })
+            foreach (var (cmd, frame) in new[] { ("y3", new byte[] { 1, 3, 0xff, 0xff }), ("u3", new byte[] { 3, 3, 0xff, 0xff }), ("d3", new byte[] { 2, 3, 0xff, 0xff }), ("ab", new byte[] { (byte)'a', (byte)'b' }) })
             {
                 Host.Put(relay, cmd);
                 using (var s = board.AcceptSocket()) Assert.Equal(frame, Host.Read(s, frame.Length));
@@ -72,6 +72,8 @@ namespace Tests
                 Assert.Equal(new byte[] { 4, 0xff, 0xff, 0xff }, Host.Read(s, 4));
                 Host.Put(relay, "u1");
                 Assert.Equal(new byte[] { 3, 1, 0xff, 0xff }, Host.Read(s, 4));
+                Host.Put(relay, "y2");
+                Assert.Equal(new byte[] { 1, 2, 0xff, 0xff }, Host.Read(s, 4));
                 s.Send(new byte[] { 4, 1, 0 });
                 Assert.Equal("x1:True,x2:False", Host.Next(up));
                 relay.Stop();

@@ -78,21 +78,23 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void PingBringsAStoppedWeighbridgeBack()
+        [Theory]
+        [InlineData("EWM", "QR-back", "QR-back")]
+        [InlineData("Common", "\u0002   001000           \u0003", "1")]
+        public void PingBringsAStoppedDeviceBack(string type, string frame, string passed)
         {
             var bindPort = Host.FreePort();
-            using (var bridge = Device())
+            using (var from = Device())
             {
-                var device = Host.Create("Common", "W-ping", PortOf(bridge), bindPort);
+                var device = Host.Create(type, "P-" + type, PortOf(from), bindPort);
                 var up = Host.Up(device);
                 device.Start();
                 device.Stop();
                 Assert.False(device.IsOnLine);
                 device.CheckState();
                 Host.WaitFor(() => device.IsOnLine && device.ServiceState);
-                Send(bridge, bindPort, Encoding.ASCII.GetBytes("\u0002   001000           \u0003"));
-                Assert.Equal("1", Host.Next(up));
+                Send(from, bindPort, Encoding.ASCII.GetBytes(frame));
+                Assert.Equal(passed, Host.Next(up));
                 device.Stop();
             }
         }

@@ -44,7 +44,7 @@ namespace Hardware.NetRelay
                 if (IsNumeric(x))   //强类型使用正则表达式。如果使用弱类型语言，使用数值转换函数是否成功判断 
                 {
                     byte b = byte.Parse(x);
-                    buffe1 = new byte[] { b, 0x01, 0xff, 0xff };//继电器打开
+                    buffe1 = new byte[] { 0x01, b, 0xff, 0xff };//继电器打开
                     buffeC = new byte[] { 0x03, b, 0xff, 0xff };//继电器关闭 
                     buffeO = new byte[] { 0x02, b, 0xff, 0xff };//继电器点动
                     

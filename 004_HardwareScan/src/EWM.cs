@@ -62,10 +62,10 @@ namespace Hardware.Scan
         {
             if (flag)
             {
-                // Flags are restored only when both are false. The UDP listener is not restarted
-                // here.
+                // Flags are restored only when both are false, and the UDP listener starts again.
                 if (!base.IsOnLine && !base.ServiceState)
                 {
+                    Start();
                     base.IsOnLine = true;
                     base.ServiceState = true;
                 }
