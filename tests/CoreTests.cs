@@ -93,16 +93,22 @@ namespace Tests
         {
             var bindPort = Host.FreePort();
             using (var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (var runningPeer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
                 var device = Host.Create("NetRelay", "C-udp", ((IPEndPoint)peer.Client.LocalEndPoint).Port, bindPort);
+                // A running device on the same port: the socket hands datagrams on in order, so its datagram,
+                // sent second, comes first only if the stopped device's was dropped.
+                var running = Host.Create("NetRelay", "C-udp-running", ((IPEndPoint)runningPeer.Client.LocalEndPoint).Port, bindPort);
                 var got = new System.Collections.Concurrent.BlockingCollection<byte[]>();
-                typeof(Device).GetProperty("DataCallback").SetValue(device, new Communication.ReceiveDataCallback(got.Add));
+                foreach (var d in new[] { device, running }) typeof(Device).GetProperty("DataCallback").SetValue(d, new Communication.ReceiveDataCallback(got.Add));
+                running.Start();
                 var communication = new Communication(device, ProtocolType.Udp);
                 communication.Connect();
                 var to = new IPEndPoint(IPAddress.Loopback, bindPort);
                 peer.Send(new byte[] { 1, 2 }, 2, to);
-                Thread.Sleep(300);
-                Assert.Empty(got);
+                runningPeer.Send(new byte[] { 9 }, 1, to);
+                Assert.True(got.TryTake(out var first, 5000));
+                Assert.Equal(new byte[] { 9 }, first);
                 device.Start();
                 peer.Send(new byte[] { 3, 4 }, 2, to);
                 Assert.True(got.TryTake(out var data, 5000));
