@@ -15,6 +15,7 @@ namespace Tests
     {
         private readonly Broker broker;
         private Hardware.Device camera;
+        private Hardware.Device other;
 
         public CameraTests(Broker broker)
         {
@@ -30,8 +31,9 @@ namespace Tests
         /// </summary>
         public void Dispose()
         {
-            foreach (var field in camera.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
-                if (field.FieldType == typeof(Thread)) ((Thread)field.GetValue(camera)).Abort();
+            foreach (var cam in new[] { camera, other })
+                foreach (var field in typeof(Hardware.TruckNum.Base).Assembly.GetType("Hardware.TruckNum.HaiKangCamNew").GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
+                    if (cam != null && field.FieldType == typeof(Thread)) ((Thread)field.GetValue(cam)).Abort();
         }
 
         [Fact]
@@ -88,6 +90,9 @@ namespace Tests
         {
             camera = Host.Create("HaiKangCamNew", "CAM2", 8000, ip: "127.0.0.9");
             camera.Start();
+            // The camera started last holds the SDK's one message callback.
+            other = Host.Create("HaiKangCamNew", "CAM3", 8000, ip: "127.0.0.10");
+            other.Start();
             var got = broker.Sub("CAM2Get", 1);
             byte[] jpeg;
             using (var ms = new MemoryStream())
@@ -114,11 +119,27 @@ namespace Tests
             Assert.Equal("A12345", published[1]);
             Assert.StartsWith("D:\\CamerI\\127.0.0.9\\" + DateTime.Now.ToString("yyyyMMdd") + "\\", published[0]);
             using (var picture = new Bitmap(published[0])) Assert.Equal(32, picture.Width);
+            Assert.Equal("CAM3", other.Id);
 
             camera.Stop();
             Assert.False(camera.ServiceState);
+            // Stopping one camera leaves the other's session: its snapshots go on.
+            var snaps = broker.Sub("CAM3Send", 1);
+            Assert.Contains("127.0.0.10/plateNum/over.jpg", Broker.Lines(snaps));
             camera.CheckState();
             Host.WaitFor(() => camera.IsOnLine && camera.ServiceState);
+        }
+
+        [Fact]
+        public void AReplyForAnotherCameraIsReadOnce()
+        {
+            camera = Host.Create("HaiKangCamNew", "CAM4", 8000, ip: "127.0.0.11");
+            camera.Start();
+            Host.Put(camera, "{\"camera\":\"CAM9\",\"res\":\"A11111\",\"overwrite\":false}");
+            Thread.Sleep(500);
+            // The reply closed the gate once; the wait for a reply opens it again and snapshots go on.
+            var snaps = broker.Sub("CAM4Send", 1);
+            Assert.Contains("127.0.0.11/plateNum/over.jpg", Broker.Lines(snaps));
         }
     }
 }

@@ -69,9 +69,9 @@ namespace Hardware.TruckNum
         private Thread PlateNumImage;
         /// <summary>
         /// m_lAlarmHandle is indexed by SDK login handle, so a handle of 200 or more is out of
-        /// range.
+        /// range. Every entry starts at -1, not armed, since 0 is a valid alarm handle.
         /// </summary>
-        private int m_lUserID = -1; private int LoginID = 100; private uint iLastErr = 0; private int[] m_lAlarmHandle = new int[200];
+        private int m_lUserID = -1; private int LoginID = 100; private uint iLastErr = 0; private int[] m_lAlarmHandle = Enumerable.Repeat(-1, 200).ToArray();
         private Result camera; private Mqtt.MqttClit client;
         private Dictionary<string, string> dict = new Dictionary<string, string>();
         /// <summary>
@@ -108,7 +108,8 @@ namespace Hardware.TruckNum
                 _cameraType = CameraType.Gate;
                 camera = new Result();
                 camera.Car = "";
-                camera.DeviceID = 0; camera.Flag = false; camera.Message = ""; camera.MonitorCar = false; camera.CameraConnect = false;
+                // No login yet: -1, since 0 is a valid handle that another camera may hold.
+                camera.DeviceID = -1; camera.Flag = false; camera.Message = ""; camera.MonitorCar = false; camera.CameraConnect = false;
                 // The IP is added with handle 0 and the snapshot gate open. Login overwrites the
                 // handle later. An IP that is already present keeps its current values.
                 if (!IportD.ContainsKey(Ip))
@@ -150,7 +151,8 @@ namespace Hardware.TruckNum
         {
             try
             {
-                Exit(camera.DeviceID);
+                // Only this camera's session ends: cleaning up the SDK would end the other cameras' too.
+                Recev(camera.DeviceID);
                 ServiceState = false;
             }
             catch (Exception ex)
@@ -219,7 +221,7 @@ namespace Hardware.TruckNum
             try
             {
                 //相机登录--注册
-                string user = "admin"; string pass = "<camera-password>";
+                string user = ConfigurationSettings.AppSettings["CameraUser"]; string pass = ConfigurationSettings.AppSettings["CameraPass"];
                 Result res = new Result();
                 res = Login(Ip, Port, user, pass);
                 if (res.Flag)
@@ -342,9 +344,12 @@ namespace Hardware.TruckNum
                 {
                     try
                     {
-                        if (plateNumstr != null && plateNumstr != "")
+                        // Each stored message is taken and cleared at once, so it is handled one time
+                        // and a message that arrives meanwhile waits for the next pass.
+                        string msg = Interlocked.Exchange(ref plateNumstr, "");
+                        if (msg != null && msg != "")
                         {
-                            JObject joResult = (JObject)JsonConvert.DeserializeObject(plateNumstr);
+                            JObject joResult = (JObject)JsonConvert.DeserializeObject(msg);
                             string queueID = joResult["camera"].ToString();
                             string res = joResult["res"].ToString();
                             // The reply must contain camera, res and overwrite fields. If one is
@@ -423,10 +428,6 @@ namespace Hardware.TruckNum
                                         // result comes from three new readings.
                                         mList.Clear();
                                     }
-                                    // Only a message addressed to this Id is cleared. Any other
-                                    // message stays in place and is parsed again on every pass
-                                    // until TopPutMsg replaces it.
-                                    plateNumstr = "";
                                 }
                                 #endregion
                             }
@@ -622,13 +623,14 @@ namespace Hardware.TruckNum
                         // removed before publishing.
                         string LicenseB = struITSPlateResultInfo.struPlateInfo.sLicense.Substring(1).Replace("\0", "");
                         LogHelper.Log.Write("连接海康车牌TruckNum:" + LicenseB.ToString());
-                        // Id is replaced by the id that belongs to the event's device IP. An IP
-                        // that was never started throws here and the event is only logged.
-                        Id = GetD[DeviceIP].Trim().ToString();
-                        client.SendTopic(Id + "Get", pathC + "," + LicenseB);
-                        LogHelper.Log.Write("发送数据:" + Id + "Get" + pathC + "," + LicenseB);
+                        // The event goes out under the id that belongs to its device IP; this
+                        // instance keeps its own Id. An IP that was never started throws here and
+                        // the event is only logged.
+                        string id = GetD[DeviceIP].Trim().ToString();
+                        client.SendTopic(id + "Get", pathC + "," + LicenseB);
+                        LogHelper.Log.Write("发送数据:" + id + "Get" + pathC + "," + LicenseB);
                         Message = "海康车牌：" + pathC + "," + LicenseB;
-                        Log.Write(Id, "海康车牌:" + pathC + "," + LicenseB);
+                        Log.Write(id, "海康车牌:" + pathC + "," + LicenseB);
                         // The callback runs on an SDK thread. This pause holds that thread for 200
                         // ms after each event.
                         Thread.Sleep(200);
@@ -638,6 +640,7 @@ namespace Hardware.TruckNum
                         LogHelper.Log.Write("异常4:" + ex.Message);
                     }
                     #endregion
+                    imageList.ForEach(picture => picture.Dispose());
                 }
 
             }
@@ -715,6 +718,7 @@ namespace Hardware.TruckNum
                     LogHelper.Log.Write(res.Message);
                     res.Flag = true;
                 }
+                Marshal.FreeHGlobal(ptrCompressionInfo);
                 return res;
             }
             catch (Exception)

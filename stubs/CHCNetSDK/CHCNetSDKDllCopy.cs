@@ -1,6 +1,7 @@
 // Stand-in for the gate camera vendor's SDK binding (CHCNetSDKDllCopy) and the native SDK behind it, which
 // drive a device: only the functions and structures that Hardware.TruckNum.HaiKangCamNew uses. Every call
-// answers as the SDK does on success; login hands out handles from 0 up; a JPEG capture writes a blank
+// answers as the SDK does on success, between NET_DVR_Init and NET_DVR_Cleanup (a capture after the cleanup
+// fails, as every session has ended); login hands out handles from 0 up; a JPEG capture writes a blank
 // placeholder JPEG at the path it is given (System.Drawing takes the path string as it is). The message
 // callback that Init registers is kept in MessageCallBack, so that a caller can push a plate event through it
 // as the camera does.
@@ -91,7 +92,9 @@ public static class CHCNetSDKDllCopy
         public NET_ITS_PICTURE_INFO[] struPicInfo;
     }
 
-    public static bool NET_DVR_Init() => true;
+    private static bool initialised;
+
+    public static bool NET_DVR_Init() => initialised = true;
 
     public static bool NET_DVR_SetConnectTime(uint waitTime, uint tryTimes) => true;
 
@@ -114,6 +117,7 @@ public static class CHCNetSDKDllCopy
 
     public static bool NET_DVR_CaptureJPEGPicture(int userId, int channel, ref NET_DVR_JPEGPARA jpegPara, string fileName)
     {
+        if (!initialised) return false;
         using (var picture = new Bitmap(64, 48))
         {
             picture.Save(fileName, ImageFormat.Jpeg);
@@ -135,5 +139,9 @@ public static class CHCNetSDKDllCopy
 
     public static bool NET_DVR_Logout(int userId) => true;
 
-    public static bool NET_DVR_Cleanup() => true;
+    public static bool NET_DVR_Cleanup()
+    {
+        initialised = false;
+        return true;
+    }
 }
