@@ -81,6 +81,10 @@ namespace Tests
             Thread.Sleep(1200);
             Assert.Empty(ConsoleLines.Matching("uid=45"));
 
+            // Fewer fields: the colour is the last one, and the missing rows stay empty.
+            Host.Put(led, "s1,s2,4");
+            Host.WaitFor(() => ConsoleLines.Matching("uid=42 color=4 mode=1 font=0: s2").Length > 0);
+
             // Offline clears the message: nothing more is sent.
             Offline(led);
             Thread.Sleep(1200);
@@ -167,14 +171,20 @@ namespace Tests
             Host.Put(led, Message("2", "2"));
             Host.Put(led, Message("3", "1"));
             Host.Put(led, Message("1", "1"));
-            using (var s = board.AcceptSocket())
+            void Packet(params byte[] text)
             {
-                var text = new byte[] { 0, 0x41, 0, 0x42, 0, 0x31, 0, 0x32 };
-                var head = new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0, 0, 0, 0, 0x78, 0x34, 0x01, 0, 0x29, 0, 0, 0, 0, 0, 0, 0, 0, 16, 0, 5, 0, 1, 2, 6, 1, 8, 0 }.Concat(text).ToArray();
-                var expected = head.Concat(CRC.CRC16(head.Skip(10).ToArray())).Concat(new byte[] { 0xA5 }).ToArray();
-                Assert.Equal(expected, Host.Read(s, expected.Length));
-                Assert.Equal(0, s.Receive(new byte[1]));
+                using (var s = board.AcceptSocket())
+                {
+                    var head = new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0, 0, 0, 0, 0x78, 0x34, 0x01, 0, 0x29, 0, 0, 0, 0, 0, 0, 0, 0, (byte)(8 + text.Length), 0, 5, 0, 1, 2, 6, 1, (byte)text.Length, 0 }.Concat(text).ToArray();
+                    var expected = head.Concat(CRC.CRC16(head.Skip(10).ToArray())).Concat(new byte[] { 0xA5 }).ToArray();
+                    Assert.Equal(expected, Host.Read(s, expected.Length));
+                    Assert.Equal(0, s.Receive(new byte[1]));
+                }
             }
+            Packet(0, 0x41, 0, 0x42, 0, 0x31, 0, 0x32);
+            // Punctuation is one byte in GB2312; it goes as two, like letters and digits.
+            Host.Put(led, Message("1", "1").Replace("AB12", "A-1"));
+            Packet(0, 0x41, 0, 0x2D, 0, 0x31);
             Assert.False(board.Pending());
             board.Stop();
         }

@@ -57,7 +57,7 @@ namespace Hardware.LED
             try
             {               
                 // Content needs at least four comma-separated parts, or indexing throws and the
-                // error is logged and rethrown. Parts after the fourth are ignored.
+                // error is logged; the timer goes on. Parts after the fourth are ignored.
                 string line1 = Content.Split(',')[0];
                 string line2 = Content.Split(',')[1];
                 string line3 = Content.Split(',')[2];
@@ -81,8 +81,6 @@ namespace Hardware.LED
             catch (Exception ex)
             {
                 Log.Write(this.Id, "海康LED发送错误：" + ex, "");
-
-                throw;
             }
         }
 

@@ -71,7 +71,7 @@ namespace Hardware.LED
 
         /// <summary>
         /// Runs on the timer once a second and resends msgInfo every tick, even when it has not
-        /// changed. Every exception is swallowed.
+        /// changed. An exception is logged and the next tick tries again.
         /// </summary>
         private void SendMsg(object value)
         {
@@ -99,8 +99,9 @@ namespace Hardware.LED
                     oldMsgInfo = msgInfo;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogHelper.Log.Write(this.Id, ex.ToString(), "");
             }
         }
 
@@ -165,7 +166,7 @@ namespace Hardware.LED
 
                 g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
 
-                g.FillRectangle(new SolidBrush(backColor), rect);
+                using (SolidBrush brush = new SolidBrush(backColor)) g.FillRectangle(brush, rect);
 
                 if (fontcolor == Color.Red)
                 {
@@ -192,6 +193,8 @@ namespace Hardware.LED
                 // Overwrites the same file on every tick. QingYuanSendBitmap then reads it back
                 // from disk.
                 bmp.Save(filename, ImageFormat.Bmp);
+                g.Dispose();
+                bmp.Dispose();
 
                 return true;
             }

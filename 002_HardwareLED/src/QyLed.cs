@@ -155,17 +155,18 @@ namespace Hardware.LED
                     int fontSize = 0;
 
                     // Pads to at least five fields by inserting commas before the last character
-                    // of the original text, then drops the last two characters. What is sent
-                    // depends on that exact layout.
+                    // of the text, then drops the last two characters. What is sent depends on
+                    // that exact layout.
                     if (sum <= 5)
                     {
                         for (int i = 0; i < (5 - sum); i++)
                         {
-                            strMsg = strMsg.Insert((msgInfo.Length - 1), ",");
+                            strMsg = strMsg.Insert((strMsg.Length - 1), ",");
                         }
 
-                        // Field 4 must parse as an int, or the tick is abandoned.
-                        colour = int.Parse(msgInfo.Split(',')[4].ToString());
+                        // Field 4 of the padded text must parse as an int, or the tick is
+                        // abandoned.
+                        colour = int.Parse(strMsg.Split(',')[4].ToString());
 
                         strMsg = strMsg.Remove(strMsg.Length - 2, 2);
 
@@ -185,7 +186,7 @@ namespace Hardware.LED
                             }
                         }
 
-                        colour = int.Parse(msgInfo.Split(',')[4].ToString());
+                        colour = int.Parse(strMsg.Split(',')[4].ToString());
 
                         QySendLed(ss, 40, colour, fontSize);
                         Message = "led下发：" + msgInfo;
@@ -194,9 +195,9 @@ namespace Hardware.LED
                     oldMsgInfo = msgInfo;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                LogHelper.Log.Write(this.Id, ex.ToString(), "");
             }
         }
 

@@ -53,11 +53,17 @@ namespace Hardware.LED
         {
             Communicatn.TCP.TCPClientManager tcp = new Communicatn.TCP.TCPClientManager(ip);
             // A new connection is opened and closed for every message, so each send pays connect
-            // cost.
+            // cost. It is closed also when the packet cannot be built.
             tcp.Connect(ip, int.Parse(port));
-            tcp.Send(Msg.LED, Ledbytes(SendTxt, ID));
-            LogHelper.Log.Write(this.Id, "led下发：" + SendTxt, "");
-            tcp.DisConnect();
+            try
+            {
+                tcp.Send(Msg.LED, Ledbytes(SendTxt, ID));
+                LogHelper.Log.Write(this.Id, "led下发：" + SendTxt, "");
+            }
+            finally
+            {
+                tcp.DisConnect();
+            }
         }
 
         public static byte[] Ledbytes(string Sendstr, short Uid)
@@ -104,16 +110,20 @@ namespace Hardware.LED
                     else
                     {
                         // GB2312 bytes keep their natural order and are not reversed like the
-                        // Unicode branch above.
+                        // Unicode branch above. A character that GB2312 gives one byte, such as
+                        // ASCII punctuation, takes the two-byte form of that branch.
                         dataab = Encoding.GetEncoding("gb2312").GetBytes(singlechar[i].ToString());
+                        if (dataab.Length < 2)
+                        {
+                            dataab = Encoding.Unicode.GetBytes(singlechar[i].ToString());
+                            Array.Reverse(dataab);
+                        }
                         dictionary[i] = dataab;
                     }
 
                 }
 
-                // Each character contributes exactly two bytes, so a character whose GB2312
-                // encoding yields fewer than two bytes throws here, and the catch turns the whole
-                // packet into an empty array.
+                // Each character contributes exactly two bytes.
                 for (int i = 0; i < dictionary.Count; i++)
                 {
                     for (int j = 0; j < 2; j++)
@@ -171,9 +181,9 @@ namespace Hardware.LED
             }
             catch (Exception)
             {
-                // Any encoding or length failure yields an empty packet, and SendLED still sends
-                // it.
-                return new byte[0];
+                // An encoding or length failure reaches the caller, which logs it and sends
+                // nothing.
+                throw;
             }
         }
 
