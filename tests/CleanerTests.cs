@@ -19,6 +19,13 @@ namespace Tests
             return names;
         }
 
+        /// <summary>A file with no date in its name, listed before the old log in the subfolder: the pass goes past it.</summary>
+        private static string Undated(string log)
+        {
+            File.WriteAllText(Path.Combine(log, "readme.txt"), "x");
+            return LogFiles(Path.Combine(log, "old"), 40)[0];
+        }
+
         private static void Settings(string folder, int logKeepDays)
         {
             Directory.CreateDirectory(Path.Combine(folder, "Config"));
@@ -33,11 +40,12 @@ namespace Tests
             Directory.CreateDirectory(exeDir);
             foreach (var f in new[] { "FileManage.exe", "Newtonsoft.Json.dll" }) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f), Path.Combine(exeDir, f));
             Settings(app, 3);
-            var logs = LogFiles(Path.Combine(app, "Log"), 0, 2, 3, 40);
+            var logs = LogFiles(Path.Combine(app, "Log"), 0, 2, 3);
+            var old = Undated(Path.Combine(app, "Log"));
             var program = Process.Start(new ProcessStartInfo("mono", "FileManage.exe") { WorkingDirectory = exeDir, UseShellExecute = false });
             try
             {
-                Host.WaitFor(() => !File.Exists(logs[3]) && !File.Exists(logs[2]), 20000);
+                Host.WaitFor(() => !File.Exists(old) && !File.Exists(logs[2]), 20000);
                 Assert.True(File.Exists(logs[0]) && File.Exists(logs[1]));
             }
             finally
@@ -55,15 +63,19 @@ namespace Tests
             var made = !Directory.Exists(config) && !Directory.Exists(log);
             Settings(folder, 3);
             var logs = LogFiles(log, 3, 4);
+            var old = Undated(log);
             try
             {
                 new Hardware.FileManage.FileManage().FileManageStart();
                 Assert.True(File.Exists(logs[0]));
                 Assert.False(File.Exists(logs[1]));
+                Assert.False(File.Exists(old));
             }
             finally
             {
                 File.Delete(logs[0]);
+                File.Delete(Path.Combine(log, "readme.txt"));
+                Directory.Delete(Path.Combine(log, "old"), true);
                 if (made)
                 {
                     Directory.Delete(config, true);

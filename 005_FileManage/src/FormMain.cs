@@ -91,23 +91,28 @@ namespace FileManage
                 FileList = GetAllFile(strLogPath, FileList);
                 foreach (KeyValuePair<string, long> item in FileList)
                 {
-                    logFileName.Clear();
-                    // The first eight characters of the file name must be a yyyyMMdd date; a
-                    // shorter name or a non-date prefix throws, and the catch below ends the whole
-                    // log pass, leaving later files unchecked.
-                    logFileName.Append(item.Key.Substring(item.Key.LastIndexOf(Path.DirectorySeparatorChar) + 1, 8));
-                    FileCreatTime = DateTime.ParseExact(logFileName.ToString(), "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
-                    logSpan = (DateTime.Now.Date - FileCreatTime.Date).Days;
-
-                    // A file is deleted when its age in days reaches LogKeepDays, so with 7, a
-                    // file dated 1 June goes on 8 June. A missing setting or non-number throws
-                    // here as well.
-                    if (!(logSpan < Int32.Parse(SetingInfor.Instance.LogKeepDays)))
+                    try
                     {
-                        if (File.Exists(item.Key))
+                        logFileName.Clear();
+                        // The first eight characters of the file name must be a yyyyMMdd date; a
+                        // shorter name or a non-date prefix throws, and that file is skipped.
+                        logFileName.Append(item.Key.Substring(item.Key.LastIndexOf(Path.DirectorySeparatorChar) + 1, 8));
+                        FileCreatTime = DateTime.ParseExact(logFileName.ToString(), "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
+                        logSpan = (DateTime.Now.Date - FileCreatTime.Date).Days;
+
+                        // A file is deleted when its age in days reaches LogKeepDays, so with 7, a
+                        // file dated 1 June goes on 8 June. A missing setting or non-number throws
+                        // here as well.
+                        if (!(logSpan < Int32.Parse(SetingInfor.Instance.LogKeepDays)))
                         {
-                            File.Delete(item.Key);
+                            if (File.Exists(item.Key))
+                            {
+                                File.Delete(item.Key);
+                            }
                         }
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
             }
@@ -139,20 +144,25 @@ namespace FileManage
             {
                 foreach (KeyValuePair<string, long> item in FileList)
                 {
-                    imageFileName.Clear();
-                    // Same yyyyMMdd name rule as log files, but with no try/catch here an
-                    // exception escapes the timer callback; System.Timers.Timer drops it and the
-                    // next tick retries.
-                    imageFileName.Append(item.Key.Substring(item.Key.LastIndexOf(Path.DirectorySeparatorChar) + 1, 8));
-                    FileCreatTime = DateTime.ParseExact(imageFileName.ToString(), "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
-                    imageSpan = (DateTime.Now.Date - FileCreatTime.Date).Days;
-
-                    if (!(imageSpan < Int32.Parse(SetingInfor.Instance.ImageKeepDays)))
+                    try
                     {
-                        if (File.Exists(item.Key))
+                        imageFileName.Clear();
+                        // Same yyyyMMdd name rule as log files: a file whose name has no date is
+                        // skipped, and the pass goes on to the next one.
+                        imageFileName.Append(item.Key.Substring(item.Key.LastIndexOf(Path.DirectorySeparatorChar) + 1, 8));
+                        FileCreatTime = DateTime.ParseExact(imageFileName.ToString(), "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
+                        imageSpan = (DateTime.Now.Date - FileCreatTime.Date).Days;
+
+                        if (!(imageSpan < Int32.Parse(SetingInfor.Instance.ImageKeepDays)))
                         {
-                            File.Delete(item.Key);
+                            if (File.Exists(item.Key))
+                            {
+                                File.Delete(item.Key);
+                            }
                         }
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
             }

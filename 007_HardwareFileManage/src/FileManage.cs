@@ -88,28 +88,33 @@ namespace Hardware.FileManage
                 
                 foreach (KeyValuePair<string, long> kvp in fileList)
                 {
-
-                    logFileName.Clear();
-                    //获取文件中保存的时间
-                    logFileName.Append(kvp.Key.Substring(kvp.Key.LastIndexOf(Path.DirectorySeparatorChar) + 1, 8));//从文件名中获取时间
-                    // Throws FormatException when the first 8 characters of the file name are not
-                    // a valid yyyyMMdd date, and also when the name is shorter than 8 characters
-                    // (from Substring). The catch below then ends the whole pass, so files later
-                    // in the list are not examined.
-                    FileCreatTime = DateTime.ParseExact(logFileName.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);//确切转换
-                    //获取间隔天数
-                    logSpan = (DateTime.Now - FileCreatTime).Days;
-                    // Deletes only when the age is strictly greater than LogKeepDays; with 7, a
-                    // file dated 8 whole days ago goes and one dated 7 days ago stays. If
-                    // LogKeepDays was never loaded it is null, int.Parse throws and nothing is
-                    // deleted.
-                    if (logSpan > int.Parse(SetingInfor.Instance.LogKeepDays))
+                    try
                     {
-                        if (File.Exists(kvp.Key))
-                        {
-                            File.Delete(kvp.Key);
-                        }
 
+                        logFileName.Clear();
+                        //获取文件中保存的时间
+                        logFileName.Append(kvp.Key.Substring(kvp.Key.LastIndexOf(Path.DirectorySeparatorChar) + 1, 8));//从文件名中获取时间
+                        // Throws FormatException when the first 8 characters of the file name are not
+                        // a valid yyyyMMdd date, and also when the name is shorter than 8 characters
+                        // (from Substring). That file is then skipped and the pass goes on.
+                        FileCreatTime = DateTime.ParseExact(logFileName.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);//确切转换
+                        //获取间隔天数
+                        logSpan = (DateTime.Now - FileCreatTime).Days;
+                        // Deletes only when the age is strictly greater than LogKeepDays; with 7, a
+                        // file dated 8 whole days ago goes and one dated 7 days ago stays. If
+                        // LogKeepDays was never loaded it is null, int.Parse throws and nothing is
+                        // deleted.
+                        if (logSpan > int.Parse(SetingInfor.Instance.LogKeepDays))
+                        {
+                            if (File.Exists(kvp.Key))
+                            {
+                                File.Delete(kvp.Key);
+                            }
+
+                        }
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
 
@@ -136,23 +141,30 @@ namespace Hardware.FileManage
 
                 foreach (KeyValuePair<string, long> kvp in fileList)
                 {
-                    imageFileName.Clear();
-                    // Takes the 8 characters just before the last path separator, so the date comes
-                    // from the end of the parent folder name, not the file name; for
-                    // "...\20240105\a.jpg" it reads "20240105".
-                    int index = kvp.Key.LastIndexOf(Path.DirectorySeparatorChar) - 8;
-
-                    imageFileName.Append(kvp.Key.Substring(index, 8));
-                    FileCreatTime = DateTime.ParseExact(imageFileName.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);
-
-                    imageSpan = (DateTime.Now - FileCreatTime).Days;
-                    if (imageSpan > int.Parse(SetingInfor.Instance.ImageKeepDays))
+                    try
                     {
-                        if (File.Exists(kvp.Key))
-                        {
-                            File.Delete(kvp.Key);
-                        }
+                        imageFileName.Clear();
+                        // Takes the 8 characters just before the last path separator, so the date comes
+                        // from the end of the parent folder name, not the file name; for
+                        // "...\20240105\a.jpg" it reads "20240105". A file in a folder not so named is
+                        // skipped, and the pass goes on.
+                        int index = kvp.Key.LastIndexOf(Path.DirectorySeparatorChar) - 8;
 
+                        imageFileName.Append(kvp.Key.Substring(index, 8));
+                        FileCreatTime = DateTime.ParseExact(imageFileName.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);
+
+                        imageSpan = (DateTime.Now - FileCreatTime).Days;
+                        if (imageSpan > int.Parse(SetingInfor.Instance.ImageKeepDays))
+                        {
+                            if (File.Exists(kvp.Key))
+                            {
+                                File.Delete(kvp.Key);
+                            }
+
+                        }
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
 
