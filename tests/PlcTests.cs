@@ -1,4 +1,8 @@
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
+using HslCommunication.Profinet.Siemens;
 using Xunit;
 
 namespace Tests
@@ -24,8 +28,21 @@ namespace Tests
             Host.WaitFor(() => Host.Next(up) == "M0.0:True");
             Host.Put(plc, "DB1.4,2,Read");
             Host.WaitFor(() => Host.Next(up) == "DB1.4:0");
+
+            // One loop an address: the repeated read of DB1.4 only changed its type.
+            while (up.TryTake(out _)) { }
+            Thread.Sleep(2000);
+            Assert.InRange(up.Count(s => s.StartsWith("DB1.4:")), 3, 5);
+            // Stopped, the loops upload nothing; started again, they go on.
             plc.Stop();
             Assert.False(plc.ServiceState);
+            Thread.Sleep(600);
+            while (up.TryTake(out _)) { }
+            Thread.Sleep(1200);
+            Assert.Empty(up);
+            plc.Start();
+            Host.WaitFor(() => Host.Next(up) == "DB1.4:0");
+            plc.Stop();
         }
 
         [Fact]
@@ -48,6 +65,10 @@ namespace Tests
             Host.Put(plc, "V0.0,TRUE,Write");
             Host.Put(plc, "V0.0,1,Read");
             Assert.Equal("V0.0:True", Host.Next(up));
+            // Text goes to the PLC as it came.
+            Host.Put(plc, "V8,AbC,Write");
+            var memory = (ConcurrentDictionary<string, object>)typeof(SiemensS7Net).GetField("Memory", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Equal("AbC", memory["127.0.0.6/V8"]);
             Thread.Sleep(700);
             Assert.Empty(up);
             plc.Stop();

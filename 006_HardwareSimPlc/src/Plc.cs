@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -42,6 +43,10 @@ namespace Hardware.SimPlc
         public string ReceivData;
         private PingIp ping;
         private int i = 0;
+        /// <summary>
+        /// The addresses being polled, each with the read type its loop uses.
+        /// </summary>
+        private readonly ConcurrentDictionary<string, string> polls = new ConcurrentDictionary<string, string>();
         /// <summary>
         /// Expects "address,value,mode". When the third field is "Write", the second field is the
         /// value to write. Any other third field starts a polling read, and the second field then
@@ -87,7 +92,16 @@ namespace Hardware.SimPlc
                     }
                     else
                     {
-                        Read(strMyType, strMyData);
+                        // One loop an address: a repeated read command only changes the type
+                        // that the loop reads.
+                        if (polls.TryAdd(strMyType, strMyData))
+                        {
+                            Read(strMyType, strMyData);
+                        }
+                        else
+                        {
+                            polls[strMyType] = strMyData;
+                        }
                     }
             }
             catch (Exception ex)
@@ -103,44 +117,48 @@ namespace Hardware.SimPlc
 
         /// <summary>
         /// Polls one address every 500 ms without end. Each pass awaits the delay and then calls
-        /// itself again, so one Read call keeps its loop running until the process exits. Starting
-        /// a second read on the same address adds a second loop.
+        /// itself again with the type that polls holds for the address. While the service is
+        /// stopped the loop reads and uploads nothing, and it goes on when the service starts
+        /// again.
         /// </summary>
         public async void Read(string address, string dataspec)
         {
             Action<string> Receive = EventTable["UpCmd" + Id] as Action<string>;// 定时上传信息
-            // "1" reads a bool, "2" a float and "3" an Int32. Any other code leaves ReceivData
-            // holding the previous reading, which is then sent again.
-            switch (dataspec)//设置每次获取数据的类型//判断
+            if (ServiceState)
             {
-                case "1":
-                    ReceivData = ReadResultRender(siemensTcpNet.ReadBool(address), address);
-                        
-                    break;
-                case "2":
+                // "1" reads a bool, "2" a float and "3" an Int32. Any other code leaves ReceivData
+                // holding the previous reading, which is then sent again.
+                switch (dataspec)//设置每次获取数据的类型//判断
+                {
+                    case "1":
+                        ReceivData = ReadResultRender(siemensTcpNet.ReadBool(address), address);
+
+                        break;
+                    case "2":
                         ReceivData = ReadResultRender(siemensTcpNet.ReadFloat(address), address);
-                    break;
-                case "3":
+                        break;
+                    case "3":
                         ReceivData = ReadResultRender(siemensTcpNet.ReadInt32(address), address);
-                    break;
-            }
-            // Listeners registered under "UpCmd" plus Id get "address:value" on every poll. A
-            // failed read sends "address:" with an empty value.
-            Receive?.Invoke(address + ":" + ReceivData);
-            // The counter i is shared by every running read loop on this object, so with several
-            // loops the tenth-poll cadence is spread across all of them.
-            i++;
-            // Only every tenth poll is shown and logged, about every 5 seconds at the 500 ms
-            // delay, so the log is not flooded.
-            if (i % 10 == 0)
-            {
-                Message = string.Format("PLC数据：{0:S}", address + ":" + ReceivData);
-                LogHelper.Log.Write(Id, "PLC数据上传：" +address + ":" + ReceivData, "");
-                i = 0;
+                        break;
+                }
+                // Listeners registered under "UpCmd" plus Id get "address:value" on every poll. A
+                // failed read sends "address:" with an empty value.
+                Receive?.Invoke(address + ":" + ReceivData);
+                // The counter i is shared by every running read loop on this object, so with
+                // several loops the tenth-poll cadence is spread across all of them.
+                i++;
+                // Only every tenth poll is shown and logged, about every 5 seconds at the 500 ms
+                // delay, so the log is not flooded.
+                if (i % 10 == 0)
+                {
+                    Message = string.Format("PLC数据：{0:S}", address + ":" + ReceivData);
+                    LogHelper.Log.Write(Id, "PLC数据上传：" +address + ":" + ReceivData, "");
+                    i = 0;
+                }
             }
             await Task.Delay(500);
             
-            Read(address, dataspec);
+            Read(address, polls.TryGetValue(address, out var spec) ? spec : dataspec);
         }
 
         /// <summary>
@@ -152,6 +170,8 @@ namespace Hardware.SimPlc
             try
             {
                 siemensPLCSelected = SiemensPLCS.S1500;
+                // A restart replaces the client, so the old one's connection is closed first.
+                siemensTcpNet?.ConnectClose();
                 siemensTcpNet = new SiemensS7Net(SiemensPLCS.S1500);
                 IPAddress address;
                 if (!IPAddress.TryParse(Ip, out address))
@@ -184,6 +204,7 @@ namespace Hardware.SimPlc
                 }
                 catch (System.Exception ex)
                 {
+                    Error = ex.Message;
                     ServiceState = false;
                     isConnect = false;
                     return;
@@ -243,8 +264,8 @@ namespace Hardware.SimPlc
             return str;
         }
         /// <summary>
-        /// Stores the outcome in the static isWrite, which all Plc instances share. If the write
-        /// throws, isWrite keeps its earlier value and that stale value is returned.
+        /// Stores the outcome in the static isWrite, which all Plc instances share. A write that
+        /// throws counts as failed.
         /// </summary>
         private static bool WriteResultRender(Func<OperateResult> write, string address)
         {
@@ -260,7 +281,7 @@ namespace Hardware.SimPlc
                     isWrite = false;
                 }
             }
-            catch { }
+            catch { isWrite = false; }
             return isWrite;
         }
         /// <summary>
@@ -279,12 +300,12 @@ namespace Hardware.SimPlc
             if (flag)
                 {
                     // Restarts only when the device is both marked offline and marked as not
-                    // running. Both flags are then set to true even if Start failed to connect.
+                    // running. Start sets ServiceState; the device counts as online once it
+                    // connected, so a failed start is tried again at the next ping.
                     if (IsOnLine == false && ServiceState == false)
                     {
                         Start();
-                        IsOnLine = true;
-                        ServiceState = true;
+                        IsOnLine = isConnect;
                     }
                 }
                 else

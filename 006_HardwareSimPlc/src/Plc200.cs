@@ -26,8 +26,8 @@ namespace Hardware.SimPlc
         private int i = 0;
         /// <summary>
         /// Commands are dropped silently until a ping has succeeded, because isSend is only set by
-        /// the ping handler. The value field is lowercased, which lets "True" and "TRUE" match the
-        /// bool check.
+        /// the ping handler. The bool check ignores case, so "True" and "TRUE" match it; a string
+        /// is written as it came.
         /// </summary>
         public void TopPutMsg(object obj)
         {
@@ -40,7 +40,7 @@ namespace Hardware.SimPlc
                     string SendMsg = obj.ToString();
 
                     string strMyType = SendMsg.Split(new char[] { ',' })[0];
-                    string strMyData = SendMsg.Split(new char[] { ',' })[1].ToLower();
+                    string strMyData = SendMsg.Split(new char[] { ',' })[1];
                     bool boolNum = IsNumeric(strMyData);
                     string strMyDataspec = SendMsg.Split(new char[] { ',' })[2];
 
@@ -52,7 +52,7 @@ namespace Hardware.SimPlc
                         // other numeric text writes a float even without a dot, and anything else
                         // is written as a string. Int32 writes are never used from here. "15"
                         // writes a float and "abc" a string.
-                        if (strMyData == "true" || strMyData == "false")
+                        if (strMyData.ToLower() == "true" || strMyData.ToLower() == "false")
                         {
                             Write(strMyType, strMyData);
                             LogHelper.Log.Write(Id, "写入地址:" + Ip.ToString() + "," + "写入bool:" + strMyData.ToString(), "");
@@ -134,6 +134,8 @@ namespace Hardware.SimPlc
             try
             {
                 siemensPLCSelected = SiemensPLCS.S200Smart;
+                // A restart replaces the client, so the old one's connection is closed first.
+                siemensTcpNet?.ConnectClose();
                 siemensTcpNet = new SiemensS7Net(SiemensPLCS.S200Smart);
                 IPAddress address;
                 if (!IPAddress.TryParse(Ip, out address))
@@ -164,6 +166,7 @@ namespace Hardware.SimPlc
                 }
                 catch (System.Exception ex)
                 {
+                    Error = ex.Message;
                     ServiceState = false;
                     isConnect = false;
                     return;
@@ -231,8 +234,8 @@ namespace Hardware.SimPlc
             return str;
         }
         /// <summary>
-        /// The static isWrite is shared across all Plc200 instances. When the write throws, the
-        /// earlier value is returned.
+        /// The static isWrite is shared across all Plc200 instances. A write that throws counts as
+        /// failed.
         /// </summary>
         private static bool WriteResultRender(Func<OperateResult> write, string address)
         {
@@ -248,7 +251,7 @@ namespace Hardware.SimPlc
                     isWrite = false;
                 }
             }
-            catch { }
+            catch { isWrite = false; }
             return isWrite;
         }
         /// <summary>
@@ -269,12 +272,13 @@ namespace Hardware.SimPlc
         {
             if (flag)
             {
+                // Start sets ServiceState; the device counts as online once it connected, so a
+                // failed start is tried again at the next ping.
                 if (IsOnLine == false && ServiceState == false)
                 {
 
                     Start();
-                    IsOnLine = true;
-                    ServiceState = true;
+                    IsOnLine = isConnect;
                 }
                 isSend = true;
             }
