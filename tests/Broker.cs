@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 using Xunit;
@@ -13,10 +14,29 @@ namespace Tests
     public sealed class Broker : IDisposable
     {
         private Process process;
+        private readonly string arguments;
+        private readonly string login = "";
 
         public Broker()
         {
             Port = Host.FreePort();
+            arguments = "-p " + Port;
+            Start();
+        }
+
+        /// <summary>A broker that lets in only <paramref name="user"/> with <paramref name="password"/>.</summary>
+        public static Broker WithLogin(string user, string password) => new Broker(user, password);
+
+        private Broker(string user, string password)
+        {
+            Port = Host.FreePort();
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var passwords = Path.Combine(folder, "passwd");
+            Process.Start(new ProcessStartInfo("mosquitto_passwd", $"-b -c {passwords} {user} {password}") { UseShellExecute = false }).WaitForExit();
+            File.WriteAllText(Path.Combine(folder, "mosquitto.conf"), $"user root\nlistener {Port} 127.0.0.1\nallow_anonymous false\npassword_file {passwords}\n");
+            arguments = "-c " + Path.Combine(folder, "mosquitto.conf");
+            login = $" -u {user} -P {password}";
             Start();
         }
 
@@ -24,7 +44,7 @@ namespace Tests
 
         public void Start()
         {
-            process = Process.Start(new ProcessStartInfo("mosquitto", "-p " + Port) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
+            process = Process.Start(new ProcessStartInfo("mosquitto", arguments) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
             Host.WaitFor(() =>
             {
                 try
@@ -47,7 +67,7 @@ namespace Tests
         /// <summary>Subscribes to a topic and returns the first <paramref name="count"/> messages as "topic payload" lines.</summary>
         public Process Sub(string topic, int count)
         {
-            var sub = Process.Start(new ProcessStartInfo("mosquitto_sub", $"-p {Port} -t {topic} -C {count} -v -W 20") { UseShellExecute = false, RedirectStandardOutput = true });
+            var sub = Process.Start(new ProcessStartInfo("mosquitto_sub", $"-p {Port}{login} -t {topic} -C {count} -v -W 20") { UseShellExecute = false, RedirectStandardOutput = true });
             Thread.Sleep(700);
             return sub;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Mqtt;
@@ -34,15 +35,30 @@ namespace Tests
         public void ClientPublishesToTheConfiguredBroker()
         {
             UseBroker(broker.Port);
-            var client = new MqttClit();
-            client.ClientStart();
-            Thread.Sleep(1000);
             var sub = broker.Sub("pub/#", 2);
+            var client = new MqttClit();
+            // ClientStart returns connected.
+            client.ClientStart();
             client.SendTopic("", "nothing");
             client.SendTopic("pub/a", "one");
             client.ClientPublishMqttTopic("pub/b", "two");
             Assert.Equal("pub/a one\npub/b two", Broker.Lines(sub));
             client.ClientStop().Wait();
+        }
+
+        [Fact]
+        public void ClientLogsInWhereTheBrokerAsksForIt()
+        {
+            using (var secured = Broker.WithLogin("u", "p"))
+            {
+                UseBroker(secured.Port);
+                var sub = secured.Sub("login", 1);
+                var client = new MqttClit();
+                client.ClientStart();
+                client.SendTopic("login", "in");
+                Assert.Equal("login in", Broker.Lines(sub));
+                client.ClientStop().Wait();
+            }
         }
 
         [Fact]
@@ -52,8 +68,11 @@ namespace Tests
             var client = new MqttClit();
             client.ClientStart();
             Thread.Sleep(1000);
+            var threads = Process.GetCurrentProcess().Threads.Count;
             broker.Stop();
             Thread.Sleep(1000);
+            // Each client waits between its attempts while the broker is away.
+            Assert.InRange(Process.GetCurrentProcess().Threads.Count, 0, threads + 50);
             broker.Start();
             var sub = broker.Sub("again", 1);
             Host.WaitFor(() =>
@@ -62,7 +81,12 @@ namespace Tests
                 return sub.WaitForExit(500);
             }, 15000);
             Assert.Equal("again back", Broker.Lines(sub));
+            var inner = (MQTTnet.Client.MqttClient)typeof(MqttClit).GetField("mqttClient", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(client);
             client.ClientStop().Wait();
+            // A stopped client stays disconnected, and what is asked of it is only logged.
+            Thread.Sleep(500);
+            Assert.False(inner.IsConnected);
+            client.ClientSubscribeTopic("again");
             sub = broker.Sub("again", 1);
             client.SendTopic("again", "after stop");
             Assert.False(sub.WaitForExit(1500));

@@ -63,6 +63,11 @@ namespace Mqtt
                         QualityOfServiceLevel = MqttQualityOfServiceLevel.AtMostOnce
                     }
                 };
+                // A broker that asks for a login gets the configured user and password.
+                if (!string.IsNullOrEmpty(ServerUser))
+                {
+                    options.Credentials = new MqttClientCredentials { Username = ServerUser, Password = Encoding.UTF8.GetBytes(ServerPasswd ?? "") };
+                }
                 if (options.ChannelOptions == null)
                 {
                     throw new InvalidOperationException();
@@ -75,12 +80,14 @@ namespace Mqtt
                 mqttClient.DisconnectedHandler = new MqttClientDisconnectedHandlerDelegate(OnMqttClientDisConnected);
                 mqttClient.ApplicationMessageReceivedHandler = new MqttApplicationMessageReceivedHandlerDelegate(_client_ApplicationMessageReceived);
 
-                mqttClient.ConnectAsync(options);
+                // The connect is awaited, so success is logged only when it succeeded. A failed
+                // connect is logged here, and the disconnected handler goes on trying.
+                mqttClient.ConnectAsync(options).GetAwaiter().GetResult();
                 LogHelper.Log.Write("客户端[" + options.ClientId + "]连接成功");
             }
             catch (Exception ex)
             {
-                LogHelper.Log.Write("客户端连接出错...");
+                LogHelper.Log.Write("客户端连接出错..." + ex.Message);
             }
         }
 
@@ -90,6 +97,8 @@ namespace Mqtt
             {
                 if (mqttClient != null)
                 {
+                    // A client that is asked to stop is not connected again.
+                    mqttClient.DisconnectedHandler = null;
                     await mqttClient.DisconnectAsync();
                     mqttClient = null;
                 }
@@ -115,10 +124,17 @@ namespace Mqtt
         /// <param name="e"></param>
         public void OnMqttClientDisConnected(MqttClientDisconnectedEventArgs e)
         {
-            
-                mqttClient.ReconnectAsync();
-                LogHelper.Log.Write("客户端重新连接");
+                // One attempt every five seconds: a failed attempt raises this handler again.
                 Thread.Sleep(5000);
+                try
+                {
+                    mqttClient.ReconnectAsync().GetAwaiter().GetResult();
+                    LogHelper.Log.Write("客户端重新连接");
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.Log.Write("客户端重新连接出错：" + ex.Message);
+                }
         }
 
         /// <summary>
@@ -135,8 +151,9 @@ namespace Mqtt
                 };
                 await mqttClient.PublishAsync(message);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogHelper.Log.Write("发布主题" + topic + "出错：" + ex.Message);
             }
         }
         /// <summary>
@@ -149,9 +166,10 @@ namespace Mqtt
             {
                 await mqttClient.SubscribeAsync(topic);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                throw;
+                // Nothing can catch what an async void method throws: it would end the program.
+                LogHelper.Log.Write("订阅主题" + topic + "出错：" + ex.Message);
             }
         }
 
@@ -206,7 +224,7 @@ namespace Mqtt
                         QualityOfServiceLevel = MqttQualityOfServiceLevel.AtMostOnce,//设置发送给代理的质量服务级别。
                         Retain = false //是否作为服务器上的保留消息存储
                     };
-                    mqttClient.PublishAsync(msg);
+                    mqttClient.PublishAsync(msg).GetAwaiter().GetResult();
                 }
 
             }

@@ -37,7 +37,8 @@ namespace Mqtt
             try
             {
                 // 确认文件存在
-                if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(DbFile)))
+                // A bare file name has no folder to create: it is read from the working folder.
+                if (System.IO.Path.GetDirectoryName(DbFile) != "" && !System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(DbFile)))
                 {
                     if (System.IO.Path.GetDirectoryName(DbFile) == null)
                         throw new Exception("设备列表配置文件路径不正确");
@@ -59,6 +60,10 @@ namespace Mqtt
                     MqttClit.ServerIp = Mqlist[0].Ip;
 
                     MqttClit.ServerPort = Mqlist[0].Port;
+
+                    MqttClit.ServerUser = Mqlist[0].User;
+
+                    MqttClit.ServerPasswd = Mqlist[0].Passwd;
                 }
             }
 
@@ -89,7 +94,9 @@ namespace Mqtt
 
             // 用格式化的方式将数据从内存中写回数据库文件中
             string json = JsonConvert.SerializeObject(Mqlist, Formatting.Indented);
-            byte[] gb = Encoding.Convert(Encoding.Default, Encoding.UTF8, Encoding.Default.GetBytes(json));
+            // Written as UTF-8 straight away: a round trip through the system code page would lose
+            // what that page cannot hold.
+            byte[] gb = Encoding.UTF8.GetBytes(json);
 
             System.IO.File.WriteAllText(DbFile, Encoding.UTF8.GetString(gb));
         }

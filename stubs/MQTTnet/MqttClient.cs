@@ -1,7 +1,8 @@
 // Stand-in for the MQTTnet 3.x client (not served for net48 here), written from Mqtt.MqttClit's calls: a small
-// MQTT 3.1/3.1.1 client over TCP (connect with will message, keep-alive pings, QoS 0 publish, subscribe,
-// unsubscribe, received publishes handed to the received-handler, the disconnected-handler raised when the
-// connection drops or a connect fails, reconnect with the same options, disconnect). Topics subscribed
+// MQTT 3.1/3.1.1 client over TCP (connect with will message and login, keep-alive pings, QoS 0 publish,
+// subscribe, unsubscribe, received publishes handed to the received-handler, the disconnected-handler raised
+// when the connection drops or a connect fails, and before a disconnect completes, reconnect with the same
+// options, disconnect). Topics subscribed
 // while the client is not connected are sent when it connects, and again after every reconnect.
 using System;
 using System.Collections.Generic;
@@ -61,11 +62,20 @@ namespace MQTTnet.Client
         {
             return Run(() =>
             {
+                bool wasConnected;
                 lock (locker)
                 {
                     disconnecting = true;
+                    wasConnected = IsConnected;
                     if (IsConnected) TryWrite(new byte[] { 0xE0, 0 });
                     Close();
+                }
+                try
+                {
+                    DisconnectedHandler?.Handle(new MqttClientDisconnectedEventArgs { ClientWasConnected = wasConnected });
+                }
+                catch (Exception)
+                {
                 }
             });
         }
@@ -134,7 +144,9 @@ namespace MQTTnet.Client
                 WriteString(body, v310 ? "MQIsdp" : "MQTT");
                 body.WriteByte((byte)options.ProtocolVersion);
                 var will = options.WillMessage;
-                int flags = (options.CleanSession ? 0x02 : 0) | (will == null ? 0 : 0x04 | ((int)will.QualityOfServiceLevel << 3) | (will.Retain ? 0x20 : 0));
+                var login = options.Credentials;
+                int flags = (options.CleanSession ? 0x02 : 0) | (will == null ? 0 : 0x04 | ((int)will.QualityOfServiceLevel << 3) | (will.Retain ? 0x20 : 0))
+                    | (login?.Username == null ? 0 : 0x80) | (login?.Password == null ? 0 : 0x40);
                 body.WriteByte((byte)flags);
                 var keepAliveSeconds = (int)options.KeepAlivePeriod.TotalSeconds;
                 body.WriteByte((byte)(keepAliveSeconds >> 8));
@@ -145,6 +157,8 @@ namespace MQTTnet.Client
                     WriteString(body, will.Topic);
                     WriteBytes(body, will.Payload ?? new byte[0]);
                 }
+                if (login?.Username != null) WriteString(body, login.Username);
+                if (login?.Password != null) WriteBytes(body, login.Password);
                 var packet = Packet(0x10, body);
                 stream.Write(packet, 0, packet.Length);
                 var ack = ReadPacket(stream, out var type);

@@ -65,6 +65,15 @@ namespace MQTTnet.Client.Options
 
         /// <summary>MQTT 5 only; kept but not sent over 3.1/3.1.1.</summary>
         public uint? WillDelayInterval { get; set; }
+
+        public MqttClientCredentials Credentials { get; set; }
+    }
+
+    public class MqttClientCredentials
+    {
+        public string Username { get; set; }
+
+        public byte[] Password { get; set; }
     }
 }
 
