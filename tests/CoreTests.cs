@@ -34,6 +34,9 @@ namespace Tests
             Assert.Null(DeviceInstance.GetInstance("C-a"));
             Assert.Same(b, DeviceInstance.GetInstance("C-b"));
             Assert.False(DeviceInstance.UpdateInstance("C-a", b));
+            // A new Id that another instance holds is refused, and the old entry stays.
+            Assert.False(DeviceInstance.UpdateInstance("C-b", DeviceInstance.CreateInstance(new DeviceMeta { Id = "C-x", Type = "EWM" })));
+            Assert.Same(b, DeviceInstance.GetInstance("C-b"));
             DeviceInstance.RemoveInstance("C-b");
         }
 
@@ -86,6 +89,57 @@ namespace Tests
             File.WriteAllText(config, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
                 .Replace("<clear />", "<clear /><add name=\"Meta\" assembly=\"Hardware.dll\" ns=\"Hardware.DeviceMeta\" />"));
             InFreshDomain(() => Assert.Contains("不是派生于Hardware.Device", Assert.Throws<Exception>(() => DeviceAbility.Load()).Message), config);
+        }
+
+        [Fact]
+        public void LoadingAgainStartsFromEmptyLists()
+        {
+            Host.Create("NetRelay", "C-reload");
+            var count = DeviceAbility.Abilities.Count;
+            // As after a load that failed partway: the lists hold plug-ins, and Load runs again.
+            typeof(DeviceAbility).GetField("_isLoad", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            DeviceAbility.Load();
+            Assert.Equal(count, DeviceAbility.Abilities.Count);
+            Assert.Equal(count, DeviceAbility.Devices.Count);
+        }
+
+        [Fact]
+        public void CommunicationGivesEachTcpDeviceItsOwnConnection()
+        {
+            var board = new TcpListener(IPAddress.Any, Host.FreePort());
+            board.Start();
+            var port = ((IPEndPoint)board.LocalEndpoint).Port;
+            var a = new Communication(Host.Create("NetRelay", "C-tcp-a", port), ProtocolType.Tcp);
+            var b = new Communication(Host.Create("NetRelay", "C-tcp-b", port, ip: "127.0.0.2"), ProtocolType.Tcp);
+            a.Connect();
+            b.Connect();
+            Host.WaitFor(() => board.Pending(), 3000);
+            var first = board.AcceptSocket();
+            Host.WaitFor(() => board.Pending(), 3000);
+            var second = board.AcceptSocket();
+            var toB = ((IPEndPoint)first.LocalEndPoint).Address.ToString() == "127.0.0.2" ? first : second;
+            var toA = toB == first ? second : first;
+            try
+            {
+                b.SendData(new byte[] { 7 });
+                Assert.Equal(new byte[] { 7 }, Host.Read(toB, 1));
+                // The device closing its end ends the receive; it does not spin.
+                toB.Shutdown(SocketShutdown.Both);
+                var cpu = System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime;
+                Thread.Sleep(1000);
+                Assert.True(System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime - cpu < TimeSpan.FromMilliseconds(500));
+                // Disconnecting ends the pending receive without ending the program.
+                a.Disconnect();
+                Thread.Sleep(500);
+                toA.ReceiveTimeout = 5000;
+                Assert.Equal(0, toA.Receive(new byte[1]));
+            }
+            finally
+            {
+                first.Close();
+                second.Close();
+                board.Stop();
+            }
         }
 
         [Fact]

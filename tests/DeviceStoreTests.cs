@@ -31,6 +31,19 @@ namespace Tests
             Assert.Equal("R2", only.Id);
             Assert.Equal("127.0.0.2", only.Ip);
             Assert.Equal(503, only.Port);
+
+            // A bare file name is read from the working folder.
+            var folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.GetDirectoryName(file);
+            try
+            {
+                DeviceStore.Load("device.json");
+                Assert.Equal("R2", Assert.Single(DeviceStore.Devices).Id);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = folder;
+            }
         }
     }
 }

@@ -59,9 +59,10 @@ namespace Hardware
             if (protocolType != ProtocolType.Udp && protocolType != ProtocolType.Tcp) throw new Exception("不支持该通讯协议，目前仅支持TCP和UDP");
             this._device = device;
             ProtocolType = protocolType;
-            // The key is the protocol plus a port, e.g. Tcp502 or Udp6000, so every instance with
-            // the same key reuses one socket from SocketStore.
-            _storeKey = string.Format("{0}{1}", ProtocolType, ProtocolType == ProtocolType.Tcp ? _device.Port : _device.BindPort);
+            // The key is the protocol plus the device's address for TCP or the bound port for UDP,
+            // e.g. Tcp10.0.0.5:502 or Udp6000, so every instance with the same key reuses one
+            // socket from SocketStore.
+            _storeKey = string.Format("{0}{1}", ProtocolType, ProtocolType == ProtocolType.Tcp ? _device.Ip + ":" + _device.Port : _device.BindPort.ToString());
             // Only Tcp and Udp get past the check above, so anything that is not Udp maps to
             // Stream.
             SocketType = ProtocolType == ProtocolType.Udp ? SocketType.Dgram : SocketType.Stream;
@@ -126,10 +127,11 @@ namespace Hardware
             {
                 if (ProtocolType == ProtocolType.Tcp)
                 {
-                    // Only TCP sockets are disconnected and dropped from the store; a UDP socket
-                    // stays bound and stored for other devices on the same BindPort.
+                    // Only TCP sockets are disconnected, closed and dropped from the store; a UDP
+                    // socket stays bound and stored for other devices on the same BindPort.
                     _socket.Disconnect(false);
-                    SocketStore.Remove(_storeKey);
+                    _socket.Close();
+                    lock ("socketstore_lock") SocketStore.Remove(_storeKey);
                 }
             }
             catch (Exception e)
@@ -170,9 +172,19 @@ namespace Hardware
         {
             var remotePoint = new IPEndPoint(IPAddress.Any, 0);
             EndPoint remoteEndPoint = remotePoint;
+            int length;
             // The sender's address and port are used to find the owning device, so the device's Ip
-            // and Port must match what the peer actually sends from.
-            var length = _socket.EndReceiveFrom(asyncResult, ref remoteEndPoint);
+            // and Port must match what the peer actually sends from. A receive that ends because
+            // the socket was closed or failed ends the loop; nothing may escape this callback.
+            try
+            {
+                length = _socket.EndReceiveFrom(asyncResult, ref remoteEndPoint);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+                return;
+            }
             var targetEndPoint = (IPEndPoint)remoteEndPoint;
             var target = DeviceInstance.Instance.Values.FirstOrDefault(item => item.Ip == targetEndPoint.Address.ToString() && item.Port == targetEndPoint.Port);
             // Data is handed on only if it is non-empty, comes from a known device, and that
@@ -185,16 +197,17 @@ namespace Hardware
                 Array.Copy(_receiveBuffer, 0, result, 0, length);
                 target.DataCallback?.Invoke(result);
             }
+            // A TCP receive of zero bytes means the peer closed the connection: nothing more comes.
+            if (length == 0 && ProtocolType == ProtocolType.Tcp) return;
             try
             {
-                // Receiving is re-armed for every result, including empty or unmatched ones, so
-                // the loop continues until an exception occurs.
+                // Receiving is re-armed for every other result, including empty datagrams or
+                // unmatched ones, so the loop continues until an exception occurs.
                 _socket.BeginReceiveFrom(_receiveBuffer, 0, _receiveBuffer.Length, SocketFlags.None, ref remoteEndPoint, new AsyncCallback(ReceiveData), null);
             }
             catch (Exception e)
             {
                 Console.WriteLine(e);
-                throw e;
             }
         }
 

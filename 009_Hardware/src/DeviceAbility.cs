@@ -36,10 +36,11 @@ namespace Hardware
         /// </summary>
         public static void Load()
         {
-            // Load runs only once after it succeeds. If it fails partway, the plugins added so far
-            // stay in the lists, and a retry will throw when it adds the same Name to Abilities
-            // again.
+            // Load runs only once after it succeeds. If it fails partway, a retry starts again from
+            // empty lists.
             if (_isLoad) return;
+            Devices.Clear();
+            Abilities.Clear();
             Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             DeviceSection devSection = config.GetSection("SupportDevice") as DeviceSection;
             if (devSection != null)

@@ -109,6 +109,8 @@ namespace Hardware
         public static bool UpdateInstance(string deviceId, Device instance)
         {
             if (!Instance.ContainsKey(deviceId)) return false;
+            // A new Id that another instance already uses is refused before anything is removed.
+            if (instance.Id != deviceId && Instance.ContainsKey(instance.Id)) return false;
             // If the Id is unchanged, the instance is replaced in place; otherwise the old key is
             // removed and the instance is added under its new Id.
             if (instance.Id == deviceId)
@@ -117,8 +119,6 @@ namespace Hardware
                 return true;
             }
             if (!Instance.Remove(deviceId)) return false;
-            // If the new Id is already used by another device, this returns false after the old
-            // entry has already been removed.
             return AddInstance(instance);
         }
     }

@@ -24,7 +24,8 @@ namespace Hardware
             DbFile = dbFile;
             try
             {
-                if (!Directory.Exists(Path.GetDirectoryName(DbFile)))
+                // A bare file name has no folder to create: it is read from the working folder.
+                if (Path.GetDirectoryName(DbFile) != "" && !Directory.Exists(Path.GetDirectoryName(DbFile)))
                 {
                     // A null directory name means a root path or an invalid path.
                     // Path.GetDirectoryName throws on an empty string before this check runs.
@@ -109,9 +110,9 @@ namespace Hardware
             // Save requires Load to have run first, so that DbFile is set.
             if (!_isLoad) throw new Exception("未加载设备列表文件");
             var jsonText = JsonConvert.SerializeObject(Devices, Formatting.Indented);
-            // The text is round-tripped through the system code page, so any character that code
-            // page cannot represent is replaced before the UTF-8 file is written.
-            var encodeBytes = Encoding.Convert(Encoding.Default, Encoding.UTF8, Encoding.Default.GetBytes(jsonText));
+            // Written as UTF-8 straight away: a round trip through the system code page would lose
+            // what that page cannot hold.
+            var encodeBytes = Encoding.UTF8.GetBytes(jsonText);
             File.WriteAllText(DbFile, Encoding.UTF8.GetString(encodeBytes));
         }
     }
