@@ -14,6 +14,10 @@ namespace ProgressbarEx
 
         FrmProgress myProcessBar;
 
+        /// <summary>
+        /// Set once the window thread has created myProcessBar, so that closing never misses it.
+        /// </summary>
+        ManualResetEvent created = new ManualResetEvent(false);
 
 
         /// <summary>
@@ -22,6 +26,7 @@ namespace ProgressbarEx
         private void ShowProcessBar()
         {
             myProcessBar = new FrmProgress();
+            created.Set();
             myProcessBar.TopLevel = true;
             myProcessBar.TopMost = true;
             myProcessBar.BringToFront();
@@ -54,9 +59,9 @@ namespace ProgressbarEx
             }
             finally
             {
-                // The task may finish before the other thread has assigned myProcessBar, so
-                // waiting gives the window a chance to exist before closing it.
-                Thread.Sleep(1000);
+                // The task may finish before the other thread has assigned myProcessBar, so this
+                // waits until the window exists before closing it.
+                pg.created.WaitOne();
                 if (pg.myProcessBar != null)
                 {
                     pg.myProcessBar.InvokeClose();
@@ -85,9 +90,9 @@ namespace ProgressbarEx
                 }
                 finally
                 {
-                    // As in the other overload, the wait gives the window a chance to exist before
-                    // closing it, so that a task that returns fast still closes it.
-                    Thread.Sleep(1000);
+                    // As in the other overload, this waits until the window exists before closing
+                    // it, so that a task that returns fast still closes it.
+                    pg.created.WaitOne();
                     if (pg.myProcessBar != null)
                     {
                         pg.myProcessBar.InvokeClose();
