@@ -61,16 +61,21 @@ namespace Tests
             var form = new FormMain();
             form.Show();
             var list = Get<ListView>(form, "lv_devices");
+            Assert.Same(form.MainMenuStrip, form.Controls.OfType<MenuStrip>().Single());
             Assert.Equal(new[] { "F-scan", "F-wb" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
             Assert.Equal("2", Get<ToolStripStatusLabel>(form, "tssl_DeviceNum").Text);
             Assert.Contains(Get<ListView>(form, "lv_message_service").Items.Cast<ListViewItem>(), i => i.SubItems[1].Text == "加载设备列表文件完毕");
-            Host.WaitFor(() => list.Items.Cast<ListViewItem>().All(i => i.SubItems[8].Text == "已连接" && i.BackColor == System.Drawing.Color.White));
+            Pumped(() => list.Items.Cast<ListViewItem>().All(i => i.SubItems[8].Text == "已连接" && i.BackColor == System.Drawing.Color.White));
 
-            using (var scanner = new UdpClient(new IPEndPoint(IPAddress.Loopback, scanPort)))
+            void Scan(string text)
             {
-                var code = Encoding.ASCII.GetBytes("QR-9");
-                scanner.Send(code, code.Length, new IPEndPoint(IPAddress.Loopback, scanBind));
+                using (var scanner = new UdpClient(new IPEndPoint(IPAddress.Loopback, scanPort)))
+                {
+                    var code = Encoding.ASCII.GetBytes(text);
+                    scanner.Send(code, code.Length, new IPEndPoint(IPAddress.Loopback, scanBind));
+                }
             }
+            Scan("QR-9");
             var tiles = Get<TabPage>(form, "tabPage4");
             // The device's event is handed to the UI thread (this test's): nothing is written until it runs.
             Thread.Sleep(1000);
@@ -78,12 +83,21 @@ namespace Tests
             Pumped(() => Get<ListBox>(form, "ls_message_device").Items.Cast<string>().Any(s => s.Contains("F-scan") && s.EndsWith("数据:二维码：QR-9")));
             Pumped(() => tiles.Controls.Find("lb_ConConF-scan", true).Single().Text == "二维码：QR-9");
 
+            // A new list takes the old rows' handlers off: one line a message, and the tile shows all of it.
+            Call(form, "LoadDevices");
+            Scan("QR:8");
+            Pumped(() => tiles.Controls.Find("lb_ConConF-scan", true).Single().Text == "二维码：QR:8");
+            Assert.Single(Get<ListBox>(form, "ls_message_device").Items.Cast<string>(), s => s.EndsWith("QR:8"));
+
             Get<TextBox>(form, "tb_Search").Text = "wb";
             Call(form, "btn_Search_Click");
             Assert.Equal(new[] { "gb_F-wb" }, tiles.Controls.OfType<Panel>().Last().Controls.Cast<Control>().Select(c => c.Name));
 
             Call(form, "StopServer");
-            Host.WaitFor(() => list.Items.Cast<ListViewItem>().All(i => i.SubItems[8].Text == "已断开" && i.BackColor == System.Drawing.Color.Red));
+            // The devices stop on pool threads; their rows change on the UI thread (this test's) alone.
+            Thread.Sleep(1000);
+            Assert.All(list.Items.Cast<ListViewItem>(), i => Assert.Equal("已连接", i.SubItems[8].Text));
+            Pumped(() => list.Items.Cast<ListViewItem>().All(i => i.SubItems[8].Text == "已断开" && i.BackColor == System.Drawing.Color.Red));
             form.Hide();
         }
 

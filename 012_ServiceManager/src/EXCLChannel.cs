@@ -64,7 +64,7 @@ namespace ServiceManager
         /// </summary>
         private DataTable GetData()
         {
-            var ofd = new OpenFileDialog { Filter = "Excel(*.xlsx)|*.xlsx" };
+            var ofd = new OpenFileDialog { Filter = "Excel(*.xls)|*.xls" };
             if (ofd.ShowDialog() != DialogResult.OK) return null;
             var lines = File.ReadAllLines(ofd.FileName, Encoding.GetEncoding("gb2312"));
             var dt = new DataTable();

@@ -34,6 +34,10 @@ namespace ServiceManager
         #region 数据
         private System.Windows.Forms.Timer timer_deleteLogFile;
         string batFilePath = "";
+        /// <summary>
+        /// Takes the listed rows' handlers off their devices, so that a new list does not add more.
+        /// </summary>
+        private readonly List<Action> detachDevices = new List<Action>();
         #endregion
 
         public FormMain()
@@ -218,7 +222,7 @@ namespace ServiceManager
             Process[] processes = Process.GetProcessesByName(currentRunning.ProcessName);
             foreach (Process process in processes)
             {
-                if (process.Id == currentRunning.Id)
+                if (process.Id != currentRunning.Id)
                 {
                     process.Kill();
                 }
@@ -306,6 +310,8 @@ namespace ServiceManager
         /// </summary>
         private void LoadDevices()
         {
+            detachDevices.ForEach(detach => detach());
+            detachDevices.Clear();
             lv_devices.Items.Clear();
             foreach (var device in DeviceInstance.GetInstances())
             {
@@ -347,7 +353,7 @@ namespace ServiceManager
                 lv_devices.Items.Add(lvItem);
 
                 //添加设备事件
-                device.OnStart += delegate
+                Action started = delegate
                 {
                     // Index 8 is the status column set by the ninth entry of the items array
                     // above. The handler holds this lvItem, so it updates the row it was created
@@ -357,22 +363,40 @@ namespace ServiceManager
                     lvItem.ForeColor = Control.DefaultForeColor;
                     WriteServiceMessage($"设备 {device.Id} 通讯中", MessageLevel.Success);
                 };
-                device.OnStop += delegate
+                Action stopped = delegate
                 {
                     lvItem.SubItems[8].Text = "已断开";
                     lvItem.ForeColor = Color.White;
                     lvItem.BackColor = Color.Red;
                     WriteServiceMessage($"设备 {device.Id} 断开", MessageLevel.Error);
                 };
-                device.OnLine += delegate { WriteServiceMessage($"设备 {device.Id} 上线", MessageLevel.Success); };
-                device.OffLine += delegate { WriteServiceMessage($"设备 {device.Id} 掉线", MessageLevel.Error); };
-                device.OnError += delegate(string error)
+                // Device events come on pool threads; the row is changed on the UI thread alone.
+                Device.StateChange onStart = delegate { if (InvokeRequired) BeginInvoke(started); else started(); };
+                Device.StateChange onStop = delegate { if (InvokeRequired) BeginInvoke(stopped); else stopped(); };
+                Device.StateChange onLine = delegate { WriteServiceMessage($"设备 {device.Id} 上线", MessageLevel.Success); };
+                Device.StateChange offLine = delegate { WriteServiceMessage($"设备 {device.Id} 掉线", MessageLevel.Error); };
+                Device.ReceiveMessage onError = delegate(string error)
                 {
                     WriteServiceMessage($"设备 {device.Id} 报错：{error}", MessageLevel.Error);
 
                    
                 };
-                device.OnMessage += delegate(string message) { WriteDeviceMessage(device, message); };
+                Device.ReceiveMessage onMessage = delegate(string message) { WriteDeviceMessage(device, message); };
+                device.OnStart += onStart;
+                device.OnStop += onStop;
+                device.OnLine += onLine;
+                device.OffLine += offLine;
+                device.OnError += onError;
+                device.OnMessage += onMessage;
+                detachDevices.Add(() =>
+                {
+                    device.OnStart -= onStart;
+                    device.OnStop -= onStop;
+                    device.OnLine -= onLine;
+                    device.OffLine -= offLine;
+                    device.OnError -= onError;
+                    device.OnMessage -= onMessage;
+                });
             }
             catch (Exception EX)
             {
@@ -504,13 +528,14 @@ namespace ServiceManager
                     }
                 }
                 SaveFileDialog sfd = new SaveFileDialog();
-                sfd.Filter = "Excel(*.xlsx)|*.xlsx";
+                // Excel opens tab-separated text under .xls; it refuses it as .xlsx.
+                sfd.Filter = "Excel(*.xls)|*.xls";
                 if (sfd.ShowDialog() == DialogResult.OK)
                 {
                     var path = sfd.FileName;
                     FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
-                    // The file is tab-separated text in GB2312, whatever the .xlsx filter
-                    // suggests. Each row, including the header, ends with a trailing tab.
+                    // The file is tab-separated text in GB2312. Each row, including the header,
+                    // ends with a trailing tab.
                     StreamWriter sw = new StreamWriter(fs, Encoding.GetEncoding("gb2312"));
                     var strLine = new StringBuilder();
                     for (int i = 0; i < dtExcel.Columns.Count; i++)
@@ -672,18 +697,19 @@ namespace ServiceManager
         {
             try
             {
+                if (!CheckSelectDevice(false))
+                    return;
                 var item = DeviceStore.Devices.Find(d => d.Id == lv_devices.SelectedItems[0].Text);
                 string ip = item.Ip;
                 // Quotes are stripped and the address is wrapped in quotes, so it reaches ping.exe
-                // as a single argument. A null address becomes "". With no row selected,
-                // SelectedItems[0] throws and the exception is ignored.
+                // as a single argument. A null address becomes "".
                 string ping = "\"" + (ip ?? "").Replace("\"", "") + "\"";
                 Process.Start("ping.exe", ping);
             }
             catch (Exception ex)
             {
-
-
+                Log.Write(ex.Message);
+                MessageBox.Show(ex.Message);
             }
            
         }
@@ -940,11 +966,11 @@ namespace ServiceManager
         #region 接收消息事件
         public void ProcessReceivedData(string data)
         {
-            // The payload is built in WriteDeviceMessage as "Id:message" and is split on every
-            // ':'. Only the text between the first and second colon reaches the tile, so "C1:a:b"
-            // shows "a". A payload with no colon throws IndexOutOfRangeException here.
+            // The payload is built in WriteDeviceMessage as "Id:message" and is split at the first
+            // ':', so "C1:a:b" shows "a:b". A payload with no colon throws
+            // IndexOutOfRangeException here.
             string deviceID = data.Split(':')[0];
-            string message = data.Split(':')[1];
+            string message = data.Split(new[] { ':' }, 2)[1];
             foreach (var item in tabPage4.Controls)
             {
                 if (item is Panel)
