@@ -80,6 +80,15 @@ namespace Tests
                 Assert.False(relay.ServiceState);
                 Assert.Equal(0, s.Receive(new byte[1]));
             }
+            relay.Start();
+            using (var s = board.AcceptSocket())
+            {
+                // The stopped relay's polling ended: one poll now, the next 3 s later.
+                Assert.Equal(new byte[] { 4, 0xff, 0xff, 0xff }, Host.Read(s, 4));
+                System.Threading.Thread.Sleep(5500);
+                Assert.Equal(4, s.Available);
+                relay.Stop();
+            }
             board.Stop();
         }
 
@@ -101,6 +110,8 @@ namespace Tests
                 board.Send(State1010, State1010.Length, new IPEndPoint(IPAddress.Loopback, bindPort));
                 Assert.Equal("x1:True,x2:False,x3:True,x4:False", Host.Next(up));
                 relay.Stop();
+                // Stopped, the relay lets its port go.
+                Assert.False(Communicatn.UDP.UDPClientManager.ClientExist("R-udp"));
             }
         }
 

@@ -120,8 +120,9 @@ namespace Hardware.NetRelay
 
         public void SendData()
         {
-            // Sends the read-state frame every 3000 ms while this thread runs.
-            while (thread.IsAlive)
+            // Sends the read-state frame every 3000 ms until Stop, or a new Start, takes this
+            // thread out of the field.
+            while (thread == System.Threading.Thread.CurrentThread)
             {
                 managerTCP.Send(Msg.djg, data);
                 System.Threading.Thread.Sleep(3000);
@@ -178,6 +179,7 @@ namespace Hardware.NetRelay
                 
                 // If DisConnect throws, the exception is swallowed and both flags keep their
                 // values.
+                thread = null;
                 managerTCP.DisConnect(); 
                 ServiceState = false;
                 IsOnLine=false;

@@ -137,6 +137,8 @@ namespace Hardware.NetRelay
         {
             try
             {
+                // The UDP manager is released here; Start binds a new one.
+                managerUDP?.Stop();
                 ServiceState = false;
             }
             catch (System.Exception)

@@ -104,7 +104,7 @@ namespace Hardware.NetRelay
             }
             catch (Exception e)
             {
-               
+                LogHelper.Log.Write(Id, e.Message, "");
             }
         }
         /// <summary>

@@ -116,7 +116,7 @@ namespace Hardware.NetRelay
             }
             catch (Exception e)
             {
-
+                LogHelper.Log.Write(Id, e.Message, "");
             }
         }
      
@@ -187,9 +187,8 @@ namespace Hardware.NetRelay
                             break;
                     }   
 	            }
-                // Unlike the other classes there is no null check. With no subscriber this throws,
-                // the catch logs it, and Message is not updated.
-                cmdEvent(message);
+                // With no subscriber nothing is handed on; Message and the log are still updated.
+                cmdEvent?.Invoke(message);
                 Message = message ?? "";
                 LogHelper.Log.Write(Id, "继电器下发：" + message, "");        
             }
