@@ -63,9 +63,11 @@ namespace Hardware.Weighbridge
                 // successful pings don't rebind.
                 if (!IsOnLine && !ServiceState)
                 {
+                    // The outage left the old listener bound, so it is released before Start binds
+                    // again. Start sets both flags only once it has bound, so a failed start is
+                    // tried again at the next ping.
+                    Stop();
                     Start();
-                    IsOnLine = true;
-                    ServiceState = true;
                 }
             }
             else

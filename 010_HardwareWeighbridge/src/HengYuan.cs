@@ -61,9 +61,11 @@ namespace Hardware.Weighbridge
                 // the device is already up.
                 if (!IsOnLine && !ServiceState)
                 {
+                    // The outage left the old listener bound, so it is released before Start binds
+                    // again. Start sets both flags only once it has bound, so a failed start is
+                    // tried again at the next ping.
+                    Stop();
                     Start();
-                    IsOnLine = true;
-                    ServiceState = true;
                 }
             }
             else
