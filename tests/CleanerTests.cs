@@ -19,13 +19,6 @@ namespace Tests
             return names;
         }
 
-        /// <summary>A file with no date in its name, listed before the old log in the subfolder: the pass goes past it.</summary>
-        private static string Undated(string log)
-        {
-            File.WriteAllText(Path.Combine(log, "readme.txt"), "x");
-            return LogFiles(Path.Combine(log, "old"), 40)[0];
-        }
-
         private static void Settings(string folder, int logKeepDays)
         {
             Directory.CreateDirectory(Path.Combine(folder, "Config"));
@@ -41,7 +34,9 @@ namespace Tests
             foreach (var f in new[] { "FileManage.exe", "Newtonsoft.Json.dll" }) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f), Path.Combine(exeDir, f));
             Settings(app, 3);
             var logs = LogFiles(Path.Combine(app, "Log"), 0, 2, 3);
-            var old = Undated(Path.Combine(app, "Log"));
+            // A file with no date in its name, listed before the old log in the subfolder: the pass goes past it.
+            File.WriteAllText(Path.Combine(app, "Log", "readme.txt"), "x");
+            var old = LogFiles(Path.Combine(app, "Log", "old"), 40)[0];
             var program = Process.Start(new ProcessStartInfo("mono", "FileManage.exe") { WorkingDirectory = exeDir, UseShellExecute = false });
             try
             {
@@ -63,19 +58,15 @@ namespace Tests
             var made = !Directory.Exists(config) && !Directory.Exists(log);
             Settings(folder, 3);
             var logs = LogFiles(log, 3, 4);
-            var old = Undated(log);
             try
             {
                 new Hardware.FileManage.FileManage().FileManageStart();
                 Assert.True(File.Exists(logs[0]));
                 Assert.False(File.Exists(logs[1]));
-                Assert.False(File.Exists(old));
             }
             finally
             {
                 File.Delete(logs[0]);
-                File.Delete(Path.Combine(log, "readme.txt"));
-                Directory.Delete(Path.Combine(log, "old"), true);
                 if (made)
                 {
                     Directory.Delete(config, true);

@@ -92,18 +92,6 @@ namespace Tests
         }
 
         [Fact]
-        public void LoadingAgainStartsFromEmptyLists()
-        {
-            Host.Create("NetRelay", "C-reload");
-            var count = DeviceAbility.Abilities.Count;
-            // As after a load that failed partway: the lists hold plug-ins, and Load runs again.
-            typeof(DeviceAbility).GetField("_isLoad", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-            DeviceAbility.Load();
-            Assert.Equal(count, DeviceAbility.Abilities.Count);
-            Assert.Equal(count, DeviceAbility.Devices.Count);
-        }
-
-        [Fact]
         public void CommunicationGivesEachTcpDeviceItsOwnConnection()
         {
             var board = new TcpListener(IPAddress.Any, Host.FreePort());

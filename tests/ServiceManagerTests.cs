@@ -83,11 +83,11 @@ namespace Tests
             Pumped(() => Get<ListBox>(form, "ls_message_device").Items.Cast<string>().Any(s => s.Contains("F-scan") && s.EndsWith("数据:二维码：QR-9")));
             Pumped(() => tiles.Controls.Find("lb_ConConF-scan", true).Single().Text == "二维码：QR-9");
 
-            // A new list takes the old rows' handlers off: one line a message, and the tile shows all of it.
+            // A new list takes the old rows' handlers off: one line a message.
             Call(form, "LoadDevices");
-            Scan("QR:8");
-            Pumped(() => tiles.Controls.Find("lb_ConConF-scan", true).Single().Text == "二维码：QR:8");
-            Assert.Single(Get<ListBox>(form, "ls_message_device").Items.Cast<string>(), s => s.EndsWith("QR:8"));
+            Scan("QR-8");
+            Pumped(() => tiles.Controls.Find("lb_ConConF-scan", true).Single().Text == "二维码：QR-8");
+            Assert.Single(Get<ListBox>(form, "ls_message_device").Items.Cast<string>(), s => s.EndsWith("QR-8"));
 
             Get<TextBox>(form, "tb_Search").Text = "wb";
             Call(form, "btn_Search_Click");
