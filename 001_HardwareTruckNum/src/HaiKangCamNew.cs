@@ -111,15 +111,19 @@ namespace Hardware.TruckNum
                 // No login yet: -1, since 0 is a valid handle that another camera may hold.
                 camera.DeviceID = -1; camera.Flag = false; camera.Message = ""; camera.MonitorCar = false; camera.CameraConnect = false;
                 // The IP is added with handle 0 and the snapshot gate open. Login overwrites the
-                // handle later. An IP that is already present keeps its current values.
-                if (!IportD.ContainsKey(Ip))
+                // handle later. An IP that is already present keeps its current values. The
+                // cameras start on pool threads at once, so the shared maps change under a lock.
+                lock (IportD)
                 {
-                    IportD.Add(Ip, 0);
-                    isOverWrite.TryAdd(Ip, true);
-                }
-                if (!GetD.ContainsKey(Ip))
-                {
-                    GetD.Add(Ip, Id);
+                    if (!IportD.ContainsKey(Ip))
+                    {
+                        IportD.Add(Ip, 0);
+                        isOverWrite.TryAdd(Ip, true);
+                    }
+                    if (!GetD.ContainsKey(Ip))
+                    {
+                        GetD.Add(Ip, Id);
+                    }
                 }
                 #endregion
                 #region
@@ -471,13 +475,16 @@ namespace Hardware.TruckNum
                 }
                 // This refreshes the IP's handle after each login, so every later SDK call for
                 // this IP uses the current session.
-                if (IportD.ContainsKey(ip))
+                lock (IportD)
                 {
-                    IportD[ip] = res.DeviceID;
-                }
-                else
-                {
-                    IportD.Add(ip, res.DeviceID);
+                    if (IportD.ContainsKey(ip))
+                    {
+                        IportD[ip] = res.DeviceID;
+                    }
+                    else
+                    {
+                        IportD.Add(ip, res.DeviceID);
+                    }
                 }
                 LogHelper.Log.Write(ip + "登录成功");
                 res.Flag = true;
