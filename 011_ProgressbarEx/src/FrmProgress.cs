@@ -44,6 +44,12 @@ namespace ProgressbarEx
             {
                 Close();
             }
+            // A close asked for while the window was still being shown can be lost under Mono, so
+            // the window also looks for it itself.
+            var check = new Timer { Interval = 100 };
+            check.Tick += delegate { if (closeRequested) Close(); };
+            FormClosed += delegate { check.Dispose(); };
+            check.Start();
         }
     }
 }
