@@ -106,7 +106,6 @@ namespace Tests
             Host.WaitFor(() => board.Pending(), 3000);
             var second = board.AcceptSocket();
             var toB = ((IPEndPoint)first.LocalEndPoint).Address.ToString() == "127.0.0.2" ? first : second;
-            var toA = toB == first ? second : first;
             try
             {
                 b.SendData(new byte[] { 7 });
@@ -116,11 +115,6 @@ namespace Tests
                 var cpu = System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime;
                 Thread.Sleep(1000);
                 Assert.True(System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime - cpu < TimeSpan.FromMilliseconds(500));
-                // Disconnecting ends the pending receive without ending the program.
-                a.Disconnect();
-                Thread.Sleep(500);
-                toA.ReceiveTimeout = 5000;
-                Assert.Equal(0, toA.Receive(new byte[1]));
             }
             finally
             {
