@@ -94,11 +94,9 @@ namespace Mqtt
 
             // 用格式化的方式将数据从内存中写回数据库文件中
             string json = JsonConvert.SerializeObject(Mqlist, Formatting.Indented);
-            // Written as UTF-8 straight away: a round trip through the system code page would lose
-            // what that page cannot hold.
-            byte[] gb = Encoding.UTF8.GetBytes(json);
-
-            System.IO.File.WriteAllText(DbFile, Encoding.UTF8.GetString(gb));
+            // Written as UTF-8 straight away (WriteAllText's encoding): a round trip through the
+            // system code page would lose what that page cannot hold.
+            System.IO.File.WriteAllText(DbFile, json);
         }
     }
 }

@@ -110,10 +110,9 @@ namespace Hardware
             // Save requires Load to have run first, so that DbFile is set.
             if (!_isLoad) throw new Exception("未加载设备列表文件");
             var jsonText = JsonConvert.SerializeObject(Devices, Formatting.Indented);
-            // Written as UTF-8 straight away: a round trip through the system code page would lose
-            // what that page cannot hold.
-            var encodeBytes = Encoding.UTF8.GetBytes(jsonText);
-            File.WriteAllText(DbFile, Encoding.UTF8.GetString(encodeBytes));
+            // Written as UTF-8 straight away (WriteAllText's encoding): a round trip through the
+            // system code page would lose what that page cannot hold.
+            File.WriteAllText(DbFile, jsonText);
         }
     }
 }

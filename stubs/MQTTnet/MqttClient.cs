@@ -2,8 +2,8 @@
 // MQTT 3.1/3.1.1 client over TCP (connect with will message and login, keep-alive pings, QoS 0 publish,
 // subscribe, unsubscribe, received publishes handed to the received-handler, the disconnected-handler raised
 // when the connection drops or a connect fails, and before a disconnect completes, reconnect with the same
-// options, disconnect). Topics subscribed
-// while the client is not connected are sent when it connects, and again after every reconnect.
+// options, disconnect). Topics subscribed while the client is not connected are sent when it connects, and
+// again after every reconnect.
 using System;
 using System.Collections.Generic;
 using System.IO;
