@@ -1,5 +1,3 @@
-using Hardware;
-using System.Collections.Concurrent;
 
 namespace Hardware.TruckNum
 {

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Hardware;
 using LogHelper;
 using Mqtt;
 using Newtonsoft.Json;
@@ -29,12 +28,12 @@ namespace Hardware.TruckNum
         /// Shared by every instance and keyed by camera IP. It holds the SDK login handle, and 0 is
         /// the placeholder until Login succeeds.
         /// </summary>
-        private static Dictionary<string, int> IportD = new Dictionary<string, int>();
+        private static Dictionary<string, int> loginHandles = new Dictionary<string, int>();
         /// <summary>
         /// Maps the device IP to this service's Id. CallBack is registered once for the whole SDK,
         /// so it uses this map to find which camera an event belongs to.
         /// </summary>
-        private static Dictionary<string, string> GetD = new Dictionary<string, string>();
+        private static Dictionary<string, string> deviceIds = new Dictionary<string, string>();
         private static readonly string HostUrl = ConfigurationSettings.AppSettings["HostUrl"];
         /// <summary>
         /// Per-IP gate for ImageGet. True means a new snapshot may be taken. It turns false after a
@@ -53,7 +52,7 @@ namespace Hardware.TruckNum
                 if (obj != null)
                 {
                     plateNumstr = obj.ToString();
-                    Log.Write(Id, "海康抓拍和识别区分:" + plateNumstr.ToString());
+                    Log.Write(Id, "海康抓拍和识别区分:" + plateNumstr);
 
                 }
             }
@@ -65,8 +64,8 @@ namespace Hardware.TruckNum
         private CameraType _cameraType;
         #region 属性
 
-        private Thread CamImage;
-        private Thread PlateNumImage;
+        private Thread captureThread;
+        private Thread recognitionThread;
         /// <summary>
         /// m_lAlarmHandle is indexed by SDK login handle, so a handle of 200 or more is out of
         /// range. Every entry starts at -1, not armed, since 0 is a valid alarm handle.
@@ -83,7 +82,7 @@ namespace Hardware.TruckNum
         /// The delegate is static so the instance registered with native code stays referenced and
         /// is not collected while the SDK may still call it.
         /// </summary>
-        private NET_DVR_SNAPCFG _NET_DVR_SNAPCFG; private static MSGCallBack callBackDelegate;
+        private NET_DVR_SNAPCFG snapCfg; private static MSGCallBack callBackDelegate;
         #endregion
         #region 车牌识别时间类型
         public const int COMM_ITS_PLATE_RESULT = 0x3050;
@@ -97,8 +96,8 @@ namespace Hardware.TruckNum
         {
             client = new Mqtt.MqttClit();
             client.ClientStart();
-            CamImage = new Thread(ImageGet);
-            PlateNumImage = new Thread(ImagePut);
+            captureThread = new Thread(ImageGet);
+            recognitionThread = new Thread(ImagePut);
         }
         public override void Start()
         {
@@ -113,37 +112,36 @@ namespace Hardware.TruckNum
                 // The IP is added with handle 0 and the snapshot gate open. Login overwrites the
                 // handle later. An IP that is already present keeps its current values. The
                 // cameras start on pool threads at once, so the shared maps change under a lock.
-                lock (IportD)
+                lock (loginHandles)
                 {
-                    if (!IportD.ContainsKey(Ip))
+                    if (!loginHandles.ContainsKey(Ip))
                     {
-                        IportD.Add(Ip, 0);
+                        loginHandles.Add(Ip, 0);
                         isOverWrite.TryAdd(Ip, true);
                     }
-                    if (!GetD.ContainsKey(Ip))
+                    if (!deviceIds.ContainsKey(Ip))
                     {
-                        GetD.Add(Ip, Id);
+                        deviceIds.Add(Ip, Id);
                     }
                 }
                 #endregion
                 #region
                 // Login and arming run only when SDK initialisation reports success. The worker
                 // threads start either way.
-                var cc = Init();
-                if (cc.Flag)
+                if (Init().Flag)
                 {
                     StartCam();
                 }
                 #endregion
                 // Start can run more than once. Starting a Thread twice throws, so each thread is
                 // started only while it is still Unstarted.
-                if (CamImage.ThreadState == ThreadState.Unstarted)   //查看此线程实际状态
+                if (captureThread.ThreadState == ThreadState.Unstarted)   //查看此线程实际状态
                 {
-                    CamImage.Start(); //启动线程
+                    captureThread.Start(); //启动线程
                 }
-                if (PlateNumImage.ThreadState == ThreadState.Unstarted)   //查看此线程实际状态
+                if (recognitionThread.ThreadState == ThreadState.Unstarted)   //查看此线程实际状态
                 {
-                    PlateNumImage.Start(); //启动线程
+                    recognitionThread.Start(); //启动线程
                 }
             }
             catch (Exception ex)
@@ -156,7 +154,7 @@ namespace Hardware.TruckNum
             try
             {
                 // Only this camera's session ends: cleaning up the SDK would end the other cameras' too.
-                Recev(camera.DeviceID);
+                CloseSession(camera.DeviceID);
                 ServiceState = false;
             }
             catch (Exception ex)
@@ -226,23 +224,22 @@ namespace Hardware.TruckNum
             {
                 //相机登录--注册
                 string user = ConfigurationSettings.AppSettings["CameraUser"]; string pass = ConfigurationSettings.AppSettings["CameraPass"];
-                Result res = new Result();
-                res = Login(Ip, Port, user, pass);
+                Result res = Login(Ip, Port, user, pass);
                 if (res.Flag)
                 {
                     ServiceState = true;
                     camera.CameraConnect = true;
-                    // The login handle is read from IportD, which Login has just filled. Alarm
+                    // The login handle is read from loginHandles, which Login has just filled. Alarm
                     // setup and snapshots use this handle.
-                    camera.DeviceID = IportD[Ip];
+                    camera.DeviceID = loginHandles[Ip];
                     LoginID = res.DeviceID;
                     //相机布防 
-                    res = SetAlarm(IportD[Ip]);
-                    // The snapshot configuration is read only after arming succeeds. SetTrriger
+                    res = SetAlarm(loginHandles[Ip]);
+                    // The snapshot configuration is read only after arming succeeds. SetTrigger
                     // later sends that configuration back to the camera.
                     if (res.Flag)
                     {
-                        res = GetNet_DVR_SNAPCFG();
+                        res = GetSnapCfg();
                     }
                 }
                 else
@@ -267,7 +264,7 @@ namespace Hardware.TruckNum
             {
                 // This loop runs once every 500 ms. An error in one pass is logged and the loop
                 // keeps going.
-                while (CamImage.IsAlive)
+                while (captureThread.IsAlive)
                 {
                     try
                     {
@@ -287,9 +284,9 @@ namespace Hardware.TruckNum
                         // one image waiting for recognition at a time.
                         if (isOverWrite[Ip])
                         {
-                            if (IportD.ContainsKey(Ip))
+                            if (loginHandles.ContainsKey(Ip))
                             {
-                                bool flag = NET_DVR_CaptureJPEGPicture((int)IportD[Ip], lChannel, ref lpJpegPara, path);
+                                bool flag = NET_DVR_CaptureJPEGPicture(loginHandles[Ip], lChannel, ref lpJpegPara, path);
                                 if (flag)
                                 {
                                     dict.Clear();//海康抓拍，只有一个数据就进行发送
@@ -310,10 +307,10 @@ namespace Hardware.TruckNum
 
                             // The counter counts 500 ms passes spent waiting. After 5 passes,
                             // about 2.5 s, the gate reopens even if no reply has come.
-                            isRunning += 1;
-                            if (isRunning >= 5)
+                            waitCount += 1;
+                            if (waitCount >= 5)
                             {
-                                isRunning = 0;
+                                waitCount = 0;
                                 isOverWrite[Ip] = true;   //识别结果未返回时，等待5次后重新抓拍
                             }
                         }
@@ -334,8 +331,8 @@ namespace Hardware.TruckNum
         private string oldPlateNumber = string.Empty;
         private string plateNumber = String.Empty;
         private string oldPath = string.Empty;
-        private int isRunning = 0;
-        private List<string> mList = new List<string>();
+        private int waitCount = 0;
+        private List<string> readings = new List<string>();
         /// <summary>
         /// Every 100 ms it parses the last message stored by TopPutMsg, collects three plate
         /// readings and publishes the majority result.
@@ -344,7 +341,7 @@ namespace Hardware.TruckNum
         {
             try
             {
-                while (PlateNumImage.IsAlive)
+                while (recognitionThread.IsAlive)
                 {
                     try
                     {
@@ -359,25 +356,24 @@ namespace Hardware.TruckNum
                             // The reply must contain camera, res and overwrite fields. If one is
                             // missing or not a bool, the whole pass throws and only a log entry is
                             // written.
-                            bool bl = bool.Parse(joResult["overwrite"].ToString());
+                            bool overwrite = bool.Parse(joResult["overwrite"].ToString());
                             // The gate is set from every reply, even one meant for another camera
                             // id.
-                            isOverWrite[Ip] = bl;
+                            isOverWrite[Ip] = overwrite;
                             if (!string.IsNullOrEmpty(res))
                             {
                                 #region 根据q获取车牌
                                 if (queueID == Id)
                                 {
-                                    mList.Add(res);
+                                    readings.Add(res);
                                     // The vote uses exactly three readings. GroupBy keeps the
                                     // order in which values first appear and OrderByDescending is
                                     // stable, so on a tie the earliest reading wins. For example,
                                     // A,B,C gives A and A,B,B gives B.
-                                    if (mList.Count == 3)
+                                    if (readings.Count == 3)
                                     {
-                                        string[] vs = mList.ToArray();
-                                        var temp = vs.GroupBy(n => n).OrderByDescending(g => g.Count()).First();
-                                        plateNumber = temp.Key;
+                                        var majority = readings.GroupBy(n => n).OrderByDescending(g => g.Count()).First();
+                                        plateNumber = majority.Key;
                                         // If the majority reading is empty, the gate reopens and
                                         // no result is published.
                                         if (plateNumber != "")
@@ -404,22 +400,22 @@ namespace Hardware.TruckNum
                                                 int lChannel = 1;
                                                 NET_DVR_JPEGPARA lpJpegPara = new NET_DVR_JPEGPARA(); lpJpegPara.wPicQuality = 0;
                                                 lpJpegPara.wPicSize = 0xff;
-                                                if (IportD.ContainsKey(Ip))
+                                                if (loginHandles.ContainsKey(Ip))
                                                 {
-                                                    bool flag = NET_DVR_CaptureJPEGPicture((int)IportD[Ip], lChannel, ref lpJpegPara, path);
+                                                    bool flag = NET_DVR_CaptureJPEGPicture(loginHandles[Ip], lChannel, ref lpJpegPara, path);
                                                     if (flag)
                                                     {
 
-                                                        client.ClientPublishMqttTopic(plateNumTop, path + "," + temp.Key);
+                                                        client.ClientPublishMqttTopic(plateNumTop, path + "," + majority.Key);
                                                         oldPlateNumber = plateNumber;
-                                                        mList.Clear();
+                                                        readings.Clear();
                                                         res = "";
                                                     }
                                                 }
                                             }
                                             else
                                             {
-                                                client.ClientPublishMqttTopic(plateNumTop, oldPath + "," + temp.Key);
+                                                client.ClientPublishMqttTopic(plateNumTop, oldPath + "," + majority.Key);
                                                 oldPlateNumber = plateNumber;
                                                 res = "";
                                             }
@@ -430,7 +426,7 @@ namespace Hardware.TruckNum
                                         }
                                         // The readings are cleared after every vote, so each
                                         // result comes from three new readings.
-                                        mList.Clear();
+                                        readings.Clear();
                                     }
                                 }
                                 #endregion
@@ -475,15 +471,15 @@ namespace Hardware.TruckNum
                 }
                 // This refreshes the IP's handle after each login, so every later SDK call for
                 // this IP uses the current session.
-                lock (IportD)
+                lock (loginHandles)
                 {
-                    if (IportD.ContainsKey(ip))
+                    if (loginHandles.ContainsKey(ip))
                     {
-                        IportD[ip] = res.DeviceID;
+                        loginHandles[ip] = res.DeviceID;
                     }
                     else
                     {
-                        IportD.Add(ip, res.DeviceID);
+                        loginHandles.Add(ip, res.DeviceID);
                     }
                 }
                 LogHelper.Log.Write(ip + "登录成功");
@@ -534,14 +530,14 @@ namespace Hardware.TruckNum
         /// </summary>
         /// <param name="deviceID"></param>
         /// <returns></returns>
-        public Result SetTrriger(int deviceID)
+        public Result SetTrigger(int deviceID)
         {
             try
             {
                 Result res = new Result();
-                // This sends the snapshot configuration read in GetNet_DVR_SNAPCFG. Before that
+                // This sends the snapshot configuration read in GetSnapCfg. Before that
                 // read the structure is still its default value.
-                res.Flag = NET_DVR_ContinuousShoot(deviceID, ref _NET_DVR_SNAPCFG);
+                res.Flag = NET_DVR_ContinuousShoot(deviceID, ref snapCfg);
                 if (!res.Flag)
                 {
                     iLastErr = NET_DVR_GetLastError();
@@ -572,11 +568,9 @@ namespace Hardware.TruckNum
                 //判断是否为车牌识别信息
                 if (lCommand == COMM_ITS_PLATE_RESULT || lCommand == COMM_UPLOAD_PLATE_RESULT)
                 {
-                    NET_ITS_PLATE_RESULT struITSPlateResultInfo = new NET_ITS_PLATE_RESULT();
-                    uint dwSize = (uint)Marshal.SizeOf(struITSPlateResultInfo);
                     // pAlarmInfo is read as NET_ITS_PLATE_RESULT for both command codes. The
                     // native layout must match that structure.
-                    struITSPlateResultInfo = (NET_ITS_PLATE_RESULT)Marshal.PtrToStructure(pAlarmInfo, typeof(NET_ITS_PLATE_RESULT));
+                    NET_ITS_PLATE_RESULT struITSPlateResultInfo = (NET_ITS_PLATE_RESULT)Marshal.PtrToStructure(pAlarmInfo, typeof(NET_ITS_PLATE_RESULT));
                     List<Image> imageList = new List<Image>();//备用，从车牌列表当中获取图片
                     // Pictures with zero length are skipped. Each remaining buffer is copied into
                     // managed memory before decoding, because the native pointer is only valid
@@ -589,55 +583,54 @@ namespace Hardware.TruckNum
                         }
                         else
                         {
-                            int nLenD = (int)struITSPlateResultInfo.struPicInfo[i].dwDataLen;
-                            byte[] bmpData = new byte[nLenD];
-                            Marshal.Copy(struITSPlateResultInfo.struPicInfo[i].pBuffer, bmpData, (int)0, (int)nLenD);
+                            int length = (int)struITSPlateResultInfo.struPicInfo[i].dwDataLen;
+                            byte[] bmpData = new byte[length];
+                            Marshal.Copy(struITSPlateResultInfo.struPicInfo[i].pBuffer, bmpData, 0, length);
                             MemoryStream ms = new MemoryStream(bmpData);
-                            Image imagePath = Image.FromStream(ms);
+                            Image picture = Image.FromStream(ms);
                             //图片加入列表
-                            imageList.Add(imagePath);
+                            imageList.Add(picture);
                         }
                     }
-                    string DeviceIP = pAlarmer.sDeviceIP;           //设备IP
+                    string deviceIp = pAlarmer.sDeviceIP;           //设备IP
                     // Year is padded to four digits and the other fields to two, giving the
                     // "yyyy-MM-dd HH:mm:ss" shape that DateTime.Parse reads.
-                    string CaptureTimeB = string.Format("{0:D4}", struITSPlateResultInfo.struSnapFirstPicTime.wYear) + "-"
+                    string captureTime = string.Format("{0:D4}", struITSPlateResultInfo.struSnapFirstPicTime.wYear) + "-"
                              + string.Format("{0:D2}", struITSPlateResultInfo.struSnapFirstPicTime.byMonth) + "-"
                              + string.Format("{0:D2}", struITSPlateResultInfo.struSnapFirstPicTime.byDay) + " "
                              + string.Format("{0:D2}", struITSPlateResultInfo.struSnapFirstPicTime.byHour) + ":"
                              + string.Format("{0:D2}", struITSPlateResultInfo.struSnapFirstPicTime.byMinute) + ":"
                              + string.Format("{0:D2}", struITSPlateResultInfo.struSnapFirstPicTime.bySecond);
-                    DateTime dt = DateTime.Parse(CaptureTimeB);
-                    string str = "车牌：" + struITSPlateResultInfo.struPlateInfo.sLicense + "   "+ "IP:" + DeviceIP +  "   " + "日期：" + CaptureTimeB + "   " + dt.ToString();
+                    DateTime dt = DateTime.Parse(captureTime);
+                    string str = "车牌：" + struITSPlateResultInfo.struPlateInfo.sLicense + "   "+ "IP:" + deviceIp +  "   " + "日期：" + captureTime + "   " + dt.ToString();
                     LogHelper.Log.Write("抓拍信息:" + str);
                     #region 保存图片
                     try
                     {
                         string foldname = System.DateTime.Now.Year.ToString("D4") + System.DateTime.Now.Month.ToString("D2") + System.DateTime.Now.Day.ToString("D2");
                         LogHelper.Log.Write("连接海康回调函数:CallBack");
-                        if (!System.IO.Directory.Exists("D:\\CamerI\\" + DeviceIP + "\\" + foldname))
+                        if (!System.IO.Directory.Exists("D:\\CamerI\\" + deviceIp + "\\" + foldname))
                         {
-                            System.IO.Directory.CreateDirectory("D:\\CamerI\\" + DeviceIP + "\\" + foldname);
+                            System.IO.Directory.CreateDirectory("D:\\CamerI\\" + deviceIp + "\\" + foldname);
                         }
-                        string path = "D:\\CamerI\\" + DeviceIP + "\\" + foldname + "\\" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".jpg";
+                        string path = "D:\\CamerI\\" + deviceIp + "\\" + foldname + "\\" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".jpg";
 
-                        string pathC = path;
                         // The first picture is the one saved. If there is no picture, this throws
                         // inside the inner try and nothing is published.
                         Image image = imageList[0];
-                        image.Save(pathC);
+                        image.Save(path);
                         // The first character of the licence string is dropped and NUL padding is
                         // removed before publishing.
-                        string LicenseB = struITSPlateResultInfo.struPlateInfo.sLicense.Substring(1).Replace("\0", "");
-                        LogHelper.Log.Write("连接海康车牌TruckNum:" + LicenseB.ToString());
+                        string license = struITSPlateResultInfo.struPlateInfo.sLicense.Substring(1).Replace("\0", "");
+                        LogHelper.Log.Write("连接海康车牌TruckNum:" + license);
                         // The event goes out under the id that belongs to its device IP; this
                         // instance keeps its own Id. An IP that was never started throws here and
                         // the event is only logged.
-                        string id = GetD[DeviceIP].Trim().ToString();
-                        client.SendTopic(id + "Get", pathC + "," + LicenseB);
-                        LogHelper.Log.Write("发送数据:" + id + "Get" + pathC + "," + LicenseB);
-                        Message = "海康车牌：" + pathC + "," + LicenseB;
-                        Log.Write(id, "海康车牌:" + pathC + "," + LicenseB);
+                        string id = deviceIds[deviceIp].Trim();
+                        client.SendTopic(id + "Get", path + "," + license);
+                        LogHelper.Log.Write("发送数据:" + id + "Get" + path + "," + license);
+                        Message = "海康车牌：" + path + "," + license;
+                        Log.Write(id, "海康车牌:" + path + "," + license);
                         // The callback runs on an SDK thread. This pause holds that thread for 200
                         // ms after each event.
                         Thread.Sleep(200);
@@ -675,8 +668,8 @@ namespace Hardware.TruckNum
                 struAlarmParam.byAlarmInfoType = 1;//智能交通设备有效，新报警信息类型 0- 老报警
                 // The alarm handle is stored under the login handle so CloseAlarm can find it from
                 // the same id.
-                m_lAlarmHandle[IportD[Ip]] = NET_DVR_SetupAlarmChan_V41(deviceID, ref struAlarmParam);
-                if (m_lAlarmHandle[IportD[Ip]] < 0)
+                m_lAlarmHandle[loginHandles[Ip]] = NET_DVR_SetupAlarmChan_V41(deviceID, ref struAlarmParam);
+                if (m_lAlarmHandle[loginHandles[Ip]] < 0)
                 {
                     iLastErr = NET_DVR_GetLastError();
                     res.Message = Ip + "布防失败，错误号：" + iLastErr;
@@ -699,19 +692,19 @@ namespace Hardware.TruckNum
         /// 获取相机设置参数信息
         /// </summary>
         /// <returns></returns>
-        public Result GetNet_DVR_SNAPCFG()
+        public Result GetSnapCfg()
         {
             try
             {
                 Result res = new Result();
-                uint dwSize = (uint)Marshal.SizeOf(_NET_DVR_SNAPCFG);
+                uint dwSize = (uint)Marshal.SizeOf(snapCfg);
                 // Unmanaged memory sized to the structure. The current value is copied in before
                 // the call and read back only when the call succeeds.
-                IntPtr ptrCompressionInfo = Marshal.AllocHGlobal((Int32)dwSize);
-                Marshal.StructureToPtr(_NET_DVR_SNAPCFG, ptrCompressionInfo, false);
+                IntPtr ptrSnapCfg = Marshal.AllocHGlobal((Int32)dwSize);
+                Marshal.StructureToPtr(snapCfg, ptrSnapCfg, false);
                 uint dwReturned = 0;
                 int lChannel = 1;
-                if (!NET_DVR_GetDVRConfig(IportD[Ip], 1082, lChannel, ptrCompressionInfo, dwSize, ref dwReturned))
+                if (!NET_DVR_GetDVRConfig(loginHandles[Ip], 1082, lChannel, ptrSnapCfg, dwSize, ref dwReturned))
                 {
                     iLastErr = NET_DVR_GetLastError();
                     res.Message = Ip + "摄像头获取配置信息失败" + iLastErr;
@@ -720,12 +713,12 @@ namespace Hardware.TruckNum
                 }
                 else
                 {
-                    _NET_DVR_SNAPCFG = (NET_DVR_SNAPCFG)Marshal.PtrToStructure(ptrCompressionInfo, typeof(NET_DVR_SNAPCFG));
+                    snapCfg = (NET_DVR_SNAPCFG)Marshal.PtrToStructure(ptrSnapCfg, typeof(NET_DVR_SNAPCFG));
                     res.Message = Ip + "获取参数GetNet_DVR_SNAPCFG成功";
                     LogHelper.Log.Write(res.Message);
                     res.Flag = true;
                 }
-                Marshal.FreeHGlobal(ptrCompressionInfo);
+                Marshal.FreeHGlobal(ptrSnapCfg);
                 return res;
             }
             catch (Exception)
@@ -784,7 +777,7 @@ namespace Hardware.TruckNum
         public Result Logout(int sxtID)
         {
             Result res = new Result();
-            res.Flag = (bool)NET_DVR_Logout(sxtID);
+            res.Flag = NET_DVR_Logout(sxtID);
             return res;
         }
 
@@ -795,14 +788,14 @@ namespace Hardware.TruckNum
         public Result CleanUp()
         {
             Result res = new Result();
-            res.Flag = (bool)NET_DVR_Cleanup();
+            res.Flag = NET_DVR_Cleanup();
             return res;
         }
 
         /// <summary>
         /// Disarms and logs out one session but keeps the SDK initialised, unlike Exit.
         /// </summary>
-        public void Recev(int ids)
+        public void CloseSession(int ids)
         {
             try
             {

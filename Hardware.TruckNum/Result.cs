@@ -17,7 +17,7 @@ namespace Hardware.TruckNum
         private string message = "";
         string _car;
         bool _monitorCar;
-        bool _CarImage;
+        bool _carImage;
         bool _cameraConnect;
 
         public string Car
@@ -34,8 +34,8 @@ namespace Hardware.TruckNum
 
         public bool CarImage
         {
-            get { return _CarImage; }
-            set { _CarImage = value; }
+            get { return _carImage; }
+            set { _carImage = value; }
         }
 
         public bool CameraConnect
