@@ -8,7 +8,7 @@ namespace Hardware.LED
     /// <summary>海康LED上下行</summary>
     class HKangLed : Base
     {
-        private System.Threading.Timer ThreadTimer;
+        private System.Threading.Timer sendTimer;
         private bool isSend = true;
         private string mSendMsg = string.Empty;
         private PingIp ping;
@@ -20,7 +20,7 @@ namespace Hardware.LED
             // Only the latest message is kept, and the timer resends it on every tick. While
             // offline (isSend false), new messages are dropped, but the last stored one is still
             // resent.
-            if (isSend == true)
+            if (isSend)
                 this.mSendMsg = obj.ToString();
         }
 
@@ -32,14 +32,14 @@ namespace Hardware.LED
         {
             this.ServiceState = true;
             //消息下发线程
-            ThreadTimer = new Timer(new TimerCallback(SendMsg), null, Timeout.Infinite, 5000);
-            ThreadTimer.Change(0, 5000);
+            sendTimer = new Timer(new TimerCallback(SendMsg), null, Timeout.Infinite, 5000);
+            sendTimer.Change(0, 5000);
         }
 
         public override void Stop()
         {
             // An infinite due time halts the callbacks, so the 500 period has no effect.
-            ThreadTimer.Change(Timeout.Infinite, 500);
+            sendTimer.Change(Timeout.Infinite, 500);
             this.ServiceState = false;
         }
 

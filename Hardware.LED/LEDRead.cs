@@ -13,8 +13,7 @@ namespace Hardware.LED
 
         public void TopPutMsg(object obj)
         {
-            string str = obj.ToString();
-            SendReadStr(str);
+            SendReadStr(obj.ToString());
         }
 
         /// <summary>
@@ -23,19 +22,19 @@ namespace Hardware.LED
         /// </summary>
         public async void SendReadStr(string Content)
         {           
-            int i = QYLED_DLL.PlayVoice_Net(Content, Ip, "00", 1, 2);
+            int result = QYLED_DLL.PlayVoice_Net(Content, Ip, "00", 1, 2);
             // A return value of 0 is treated as success; any other value is logged as failure.
-            if (i == 0)
+            if (result == 0)
             {
                 this.Message = "语音下发成功：" + Content;
-                Log.Write(Id, "语音下发成功：" + Content + "," + i, "");
+                Log.Write(Id, "语音下发成功：" + Content + "," + result, "");
             }
             else
             {
                 this.Message = "语音下发失败：" + Content;
-                Log.Write(Id, "语音下发失败：" + Content + "," + i, "");
+                Log.Write(Id, "语音下发失败：" + Content + "," + result, "");
             }
-            await System.Threading.Tasks.Task.Delay(500);
+            await Task.Delay(500);
         }
 
         public override void CheckState()

@@ -30,24 +30,22 @@ namespace Hardware.LED
         private StringBuilder strType = new StringBuilder();
         private StringBuilder strColor = new StringBuilder();
 
-        private System.Threading.Timer ThreadTimer;
+        private System.Threading.Timer sendTimer;
 
         private Color ledColor = Color.Red;
 
-        private readonly int rowLenth = 16;
-        private readonly int rowMaxLenth = 16;
+        private readonly int rowLength = 16;
+        private readonly int rowMaxLength = 16;
 
         private Font font = new Font("宋体", 12, GraphicsUnit.Pixel);
 
         private Rectangle rectangle = new Rectangle(0, 0, 192, 32);
 
-        private Regex rexNum = new Regex("^\\d+$");
-        private Regex rexEnglish = new Regex("^[a-zA-Z]");
-        private Regex regExp = new Regex("[：￥）（。》《！【】]");
+        private Regex wideSymbols = new Regex("[：￥）（。》《！【】]");
 
         private bool isSend = true;
 
-        public System.Net.Sockets.Socket areasocket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
+        public Socket areasocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
         public void TopPutMsg(string SendMsg)
         {
@@ -59,13 +57,13 @@ namespace Hardware.LED
         {
             ServiceState = true;
 
-            ThreadTimer = new System.Threading.Timer(SendMsg, null, -1, 1000);
-            ThreadTimer.Change(0, 1000);
+            sendTimer = new System.Threading.Timer(SendMsg, null, Timeout.Infinite, 1000);
+            sendTimer.Change(0, 1000);
         }
 
         public override void Stop()
         {
-            ThreadTimer.Change(-1, 500);
+            sendTimer.Change(Timeout.Infinite, 500);
             ServiceState = false;
         }
 
@@ -86,10 +84,9 @@ namespace Hardware.LED
                         return;
                     }
 
-                    strMsg = StrMsgTostr(msgInfo);
+                    strMsg = StrMsgToStr(msgInfo);
 
-                    bool bl = TextToBitmap(strMsg.ToString(), font, rectangle, ledColor, Color.Black);
-                    if (bl)
+                    if (TextToBitmap(strMsg.ToString(), font, rectangle, ledColor, Color.Black))
                     {
                         QingYuanSendBitmap(filename);
                     }
@@ -129,12 +126,12 @@ namespace Hardware.LED
                 // inserted after that character.
                 for (int i = 0; i < text.Length; i++)
                 {
-                    if ((text[i] >= 0x4E00 && text[i] <= 0x9fbb) || regExp.IsMatch(text[i].ToString()))
+                    if ((text[i] >= 0x4E00 && text[i] <= 0x9fbb) || wideSymbols.IsMatch(text[i].ToString()))
                     {
                         sum += 2;
                     }
                     else { sum++; }
-                    if (sum >= this.rowMaxLenth * 2)
+                    if (sum >= this.rowMaxLength * 2)
                     {
                         text = text.Insert(i + 1, "\n");
                         break;
@@ -180,7 +177,7 @@ namespace Hardware.LED
                 }
 
                 //根目录下按编号创建LEDImage文件夹
-                filePath = string.Format(RootPath + "\\LEDImage\\" + this.Id);
+                filePath = RootPath + "\\LEDImage\\" + this.Id;
                 if (Directory.Exists(filePath))
                 {
                 }
@@ -206,25 +203,23 @@ namespace Hardware.LED
 
         }
 
-        private void QingYuanSendBitmap(string TimageFilePath)
+        private void QingYuanSendBitmap(string imageFilePath)
         {
-            Bitmap bitMap = new Bitmap(TimageFilePath);
+            Bitmap bitMap = new Bitmap(imageFilePath);
 
-            byte[] byt = ImageToBytes(bitMap);
+            byte[] bmpBytes = ImageToBytes(bitMap);
             // Passes 3 as the colour count so all three planes are packed, whatever ledColor is.
-            byte[] b2 = bmptoledbuf(byt, 192, 32, 3);
+            byte[] ledBytes = BmpToLedBuf(bmpBytes, 192, 32, 3);
 
+            List<byte[]> packets = LedPackets(ledBytes);
             int i = 0;
-
-            // ledbuf rebuilds the whole packet list on every call here. The index i walks it one
-            // packet at a time.
-            while (i < ledbuf(b2).Count)
+            while (i < packets.Count)
             {
                 try
                 {
                     // Packets go as UDP datagrams to port 8800 on the board's Ip. The send is
                     // asynchronous and the completion callback is null.
-                    areasocket.BeginSendTo(ledbuf(b2)[i], 0, ledbuf(b2)[i].Length, SocketFlags.None, new IPEndPoint(IPAddress.Parse(this.Ip), 8800), null, areasocket);
+                    areasocket.BeginSendTo(packets[i], 0, packets[i].Length, SocketFlags.None, new IPEndPoint(IPAddress.Parse(this.Ip), 8800), null, areasocket);
                 }
                 catch (Exception ex)
                 {
@@ -233,7 +228,7 @@ namespace Hardware.LED
 
                     // After a send failure the socket is replaced, so the packets that follow can
                     // still go out.
-                    areasocket = new Socket(new IPEndPoint(IPAddress.Parse("127.0.0.1"), 0).Address.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+                    areasocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 }
                 // Short pause between datagrams so packets are spaced out rather than sent in a
                 // burst.
@@ -278,7 +273,7 @@ namespace Hardware.LED
             }
         }
 
-        private byte[] bmptoledbuf(byte[] buf, int width, int height, int ledcolour)
+        private byte[] BmpToLedBuf(byte[] buf, int width, int height, int ledcolour)
         {
             // Scratch buffer sized well above one 192x32 frame; only the first j bytes are used
             // and then copied out in flipped row order.
@@ -344,7 +339,7 @@ namespace Hardware.LED
             return flippedByt;
         }
 
-        private List<byte[]> ledbuf(byte[] buf)
+        private List<byte[]> LedPackets(byte[] buf)
         {
             List<byte[]> ls = new List<byte[]>();
             // Splits the frame into 960-byte payloads, and any leftover goes into one shorter
@@ -464,10 +459,9 @@ namespace Hardware.LED
         /// <summary>
         /// 解析json字符串
         /// </summary>
-        private StringBuilder jsonMsgTostr(string json)
+        private StringBuilder JsonMsgToStr(string json)
         {
             StringBuilder sb = new StringBuilder();
-            sb.Clear();
 
             JObject jo = (JObject)JsonConvert.DeserializeObject(json);
             strType.Clear();
@@ -496,7 +490,7 @@ namespace Hardware.LED
                     Regex rexEnglish = new Regex("^[a-zA-Z]");
                     foreach (char c in s)
                     {
-                        // Here only digits and ASCII letters count as width 1, unlike StrMsgTostr.
+                        // Here only digits and ASCII letters count as width 1, unlike StrMsgToStr.
                         if (rexNum.IsMatch(c.ToString()) || rexEnglish.IsMatch(c.ToString()))
                         {
                             sum = sum + 1;
@@ -507,35 +501,35 @@ namespace Hardware.LED
                         }
                     }
 
-                    if (sum < rowMaxLenth)
+                    if (sum < rowMaxLength)
                     {
                         sb.Append(s);
 
-                        for (int i = 0; i < rowMaxLenth - sum; i++)
+                        for (int i = 0; i < rowMaxLength - sum; i++)
                         {
                             sb.Append(" ");
                         }
                     }
                     else
                     {
-                        int zSum = 0;
+                        int fitWidth = 0;
                         for (int i = 0; i < s.Length; i++)
                         {
                             if (rexNum.IsMatch(s[i].ToString()) || rexEnglish.IsMatch(s[i].ToString()))
                             {
-                                zSum = zSum + 1;
-                                if (zSum > rowLenth)
+                                fitWidth = fitWidth + 1;
+                                if (fitWidth > rowLength)
                                 {
-                                    zSum = zSum - 1;
+                                    fitWidth = fitWidth - 1;
                                     break;
                                 }
                             }
                             else
                             {
-                                zSum = zSum + 2;
-                                if (zSum > rowLenth)
+                                fitWidth = fitWidth + 2;
+                                if (fitWidth > rowLength)
                                 {
-                                    zSum = zSum - 2;
+                                    fitWidth = fitWidth - 2;
                                     break;
                                 }
                             }
@@ -543,9 +537,9 @@ namespace Hardware.LED
                             sb.Append(s[i]);
                         }
 
-                        if (zSum < rowLenth)
+                        if (fitWidth < rowLength)
                         {
-                            for (int i = 0; i < rowLenth - zSum; i++)
+                            for (int i = 0; i < rowLength - fitWidth; i++)
                             {
                                 sb.Append(" ");
                             }
@@ -565,26 +559,25 @@ namespace Hardware.LED
         /// <summary>
         /// 解析message字符串
         /// </summary>
-        private StringBuilder StrMsgTostr(string message)
+        private StringBuilder StrMsgToStr(string message)
         {
             int sum = 0;
             StringBuilder sb = new StringBuilder();
-            sb.Clear();
 
             // Needs at least five comma-separated fields, otherwise indexing throws (the caller
             // swallows it). Fields 1 and 2 are swapped, and field 4 is the colour code (1 red, 4
             // blue).
-            string[] string1 = message.Split(',');
-            string[] string2 = new string[5];
+            string[] fields = message.Split(',');
+            string[] ordered = new string[5];
 
-            string2[0] = string1[0];
-            string2[1] = string1[2];
-            string2[2] = string1[1];
-            string2[3] = string1[3];
-            string2[4] = string1[4];
+            ordered[0] = fields[0];
+            ordered[1] = fields[2];
+            ordered[2] = fields[1];
+            ordered[3] = fields[3];
+            ordered[4] = fields[4];
 
             strColor.Clear();
-            strColor.Append(string2[4].ToString());
+            strColor.Append(ordered[4]);
             if ("1".Equals(strColor.ToString()))
             {
                 ledColor = Color.Red;
@@ -597,17 +590,17 @@ namespace Hardware.LED
             string[] str = new string[4];
             for (int i = 0; i < str.Length; i++)
             {
-                str[i] = string2[i];
+                str[i] = ordered[i];
             }
 
             foreach (string s in str)
             {
                 sum = 0;
-                if (!string.IsNullOrEmpty(s) || s != "")
+                if (!string.IsNullOrEmpty(s))
                 {
                     foreach (char c in s)
                     {
-                        if ((c >= 0x4E00 && c <= 0x9fbb) || regExp.IsMatch(c.ToString()))
+                        if ((c >= 0x4E00 && c <= 0x9fbb) || wideSymbols.IsMatch(c.ToString()))
                         {
                             sum += 2;
                         }
@@ -622,35 +615,35 @@ namespace Hardware.LED
                 // Each of the four rows is padded with spaces to 16 width units, or cut so it
                 // stays within 16. A 2-wide character that would cross the limit is dropped, and a
                 // space fills the gap.
-                if (sum < rowLenth)
+                if (sum < rowLength)
                 {
                     sb.Append(s);
 
-                    for (int i = 0; i < rowLenth - sum; i++)
+                    for (int i = 0; i < rowLength - sum; i++)
                     {
                         sb.Append(" ");
                     }
                 }
                 else
                 {
-                    int zSum = 0;
+                    int fitWidth = 0;
                     for (int i = 0; i < s.Length; i++)
                     {
-                        if ((s[i] >= 0x4E00 && s[i] <= 0x9fbb) || regExp.IsMatch(s[i].ToString()))
+                        if ((s[i] >= 0x4E00 && s[i] <= 0x9fbb) || wideSymbols.IsMatch(s[i].ToString()))
                         {
-                            zSum = zSum + 2;
-                            if (zSum > rowLenth)
+                            fitWidth = fitWidth + 2;
+                            if (fitWidth > rowLength)
                             {
-                                zSum = zSum - 2;
+                                fitWidth = fitWidth - 2;
                                 break;
                             }
                         }
                         else
                         {
-                            zSum = zSum + 1;
-                            if (zSum > rowLenth)
+                            fitWidth = fitWidth + 1;
+                            if (fitWidth > rowLength)
                             {
-                                zSum = zSum - 1;
+                                fitWidth = fitWidth - 1;
                                 break;
                             }
                         }
@@ -658,9 +651,9 @@ namespace Hardware.LED
                         sb.Append(s[i]);
                     }
 
-                    if (zSum < rowLenth)
+                    if (fitWidth < rowLength)
                     {
-                        for (int i = 0; i < rowLenth - zSum; i++)
+                        for (int i = 0; i < rowLength - fitWidth; i++)
                         {
                             sb.Append(" ");
                         }

@@ -14,10 +14,10 @@ namespace Hardware.LED
 
         private string msgInfo;
         private string oldMsgInfo;
-        private System.Threading.Timer ThreadTimer;
+        private System.Threading.Timer sendTimer;
 
         private bool isSend = true;
-        private int rowLenth = 16;
+        private int rowLength = 16;
 
         public void TopPutMsg(string SendMsg)
         {
@@ -36,65 +36,62 @@ namespace Hardware.LED
                 // per row.
                 if (Uid == 40)
                 {
-                    StringBuilder sta = new StringBuilder();
-                    sta.Clear();
-                    string[] SendContantString = Content.Split(',');
-                    foreach (string c in SendContantString)
+                    StringBuilder row = new StringBuilder();
+                    string[] fields = Content.Split(',');
+                    foreach (string c in fields)
                     {
-                        int sum = 0;
-                        sta.Clear();
+                        int width = 0;
+                        row.Clear();
 
-                        Regex rexNum = new Regex("^\\d+$");
-                        Regex rexEnglish = new Regex("^[a-zA-Z]");
                         // This set includes the space and the full-width comma, so here they count
                         // as width 2.
-                        Regex regExp = new Regex("[ ：，￥）（。》《！【】]");
+                        Regex wideSymbols = new Regex("[ ：，￥）（。》《！【】]");
 
 
-                        if (!string.IsNullOrEmpty(c)|| c != "")
+                        if (!string.IsNullOrEmpty(c))
                         {
                             foreach (char x in c)
                             {
-                                if ((x >= 0x4E00 && x <= 0x9fbb) || regExp.IsMatch(x.ToString()))
+                                if ((x >= 0x4E00 && x <= 0x9fbb) || wideSymbols.IsMatch(x.ToString()))
                                 {
-                                    sum += 2;
+                                    width += 2;
                                 }
-                                else { sum += 1; }
+                                else { width += 1; }
                             }
                         }
 
                         // A field wider than 16 units is cut at the last character that still
                         // fits, with no padding.
-                        if (sum > rowLenth)
+                        if (width > rowLength)
                         {
-                            int zSum = 0;
+                            int fitWidth = 0;
                             for (int i = 0; i < c.Length; i++)
                             {
-                                if ((c[i] >= 0x4E00 && c[i] <= 0x9fbb) || regExp.IsMatch(c[i].ToString()))
+                                if ((c[i] >= 0x4E00 && c[i] <= 0x9fbb) || wideSymbols.IsMatch(c[i].ToString()))
                                 {
-                                    zSum = zSum + 2;
-                                    if (zSum > rowLenth)
+                                    fitWidth = fitWidth + 2;
+                                    if (fitWidth > rowLength)
                                     {
-                                        zSum = zSum - 2;
+                                        fitWidth = fitWidth - 2;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    zSum = zSum + 1;
-                                    if (zSum > rowLenth)
+                                    fitWidth = fitWidth + 1;
+                                    if (fitWidth > rowLength)
                                     {
-                                        zSum = zSum - 1;
+                                        fitWidth = fitWidth - 1;
                                         break;
                                     }
                                 }
 
-                                sta.Append(c[i]);
+                                row.Append(c[i]);
                             }
                         }
-                        else sta.Append(c);
+                        else row.Append(c);
 
-                        QingYuanSendMessage(this.Ip, sta.ToString(), ++Uid, color, fontSize);
+                        QingYuanSendMessage(this.Ip, row.ToString(), ++Uid, color, fontSize);
                     }
                 }
             }
@@ -113,7 +110,7 @@ namespace Hardware.LED
             try
             {
                 // A nonzero return from the vendor library is ignored apart from an early return.
-                if (QYLED_DLL.SendCollectionData_Net(Sendcontent, ip, 1, UID, color, 1, (int)fontSize) != 0)
+                if (QYLED_DLL.SendCollectionData_Net(Sendcontent, ip, 1, UID, color, 1, fontSize) != 0)
                     return;
             }
             catch (Exception)
@@ -126,13 +123,13 @@ namespace Hardware.LED
         {
             ServiceState = true;
 
-            ThreadTimer = new System.Threading.Timer(SendMsg, null, -1, 1000);
-            ThreadTimer.Change(0, 1000);
+            sendTimer = new System.Threading.Timer(SendMsg, null, Timeout.Infinite, 1000);
+            sendTimer.Change(0, 1000);
         }
 
         public override void Stop()
         {
-            ThreadTimer.Change(-1, 500);
+            sendTimer.Change(Timeout.Infinite, 500);
             ServiceState = false;
         }
 
@@ -150,45 +147,45 @@ namespace Hardware.LED
 
                     strMsg = msgInfo;
 
-                    int sum = strMsg.Split(',').Length;
+                    int fieldCount = strMsg.Split(',').Length;
                     int colour = 0;
                     int fontSize = 0;
 
                     // Pads to at least five fields by inserting commas before the last character
                     // of the text, then drops the last two characters. What is sent depends on
                     // that exact layout.
-                    if (sum <= 5)
+                    if (fieldCount <= 5)
                     {
-                        for (int i = 0; i < (5 - sum); i++)
+                        for (int i = 0; i < (5 - fieldCount); i++)
                         {
                             strMsg = strMsg.Insert((strMsg.Length - 1), ",");
                         }
 
                         // Field 4 of the padded text must parse as an int, or the tick is
                         // abandoned.
-                        colour = int.Parse(strMsg.Split(',')[4].ToString());
+                        colour = int.Parse(strMsg.Split(',')[4]);
 
                         strMsg = strMsg.Remove(strMsg.Length - 2, 2);
 
                         QySendLed(strMsg, 40, colour, fontSize);
                         Message = "led下发：" + msgInfo;
                     }
-                    else if(sum > 5)
+                    else if(fieldCount > 5)
                     {
                         // With more than five fields, only the first four are sent as rows.
-                        string ss = "";
+                        string rows = "";
                         for (int i = 0; i < 4; i++)
                         {
-                            ss = ss + strMsg.Split(',')[i];
+                            rows = rows + strMsg.Split(',')[i];
                             if (i < 3)
                             {
-                                ss = ss + ",";
+                                rows = rows + ",";
                             }
                         }
 
-                        colour = int.Parse(strMsg.Split(',')[4].ToString());
+                        colour = int.Parse(strMsg.Split(',')[4]);
 
-                        QySendLed(ss, 40, colour, fontSize);
+                        QySendLed(rows, 40, colour, fontSize);
                         Message = "led下发：" + msgInfo;
                     }
 

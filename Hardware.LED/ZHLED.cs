@@ -66,125 +66,115 @@ namespace Hardware.LED
             }
         }
 
+        /// <summary>
+        /// An encoding or length failure reaches the caller, which logs it and sends nothing.
+        /// </summary>
         public static byte[] Ledbytes(string Sendstr, short Uid)
         {
-            try
+            //找到Sendstr对应的LED的ASCII码
+            Dictionary<int, byte[]> encoded = new Dictionary<int, byte[]>();
+            int textIndex = 0;
+
+            //头协议内容
+            byte[] head = new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0x00, 0x00, 0, 0, 0x78,0x34, 0x01, 0x00, 0x29, 0x00, 0x00, 0, 0, 0, 0, 0, 0 };
+
+            //屏号
+            byte[] screenNoBytes = BitConverter.GetBytes(Uid);
+            //固定
+            byte[] fixedBytes = new byte[]
+                                    { 0x01,0x02,0x06,0x01};
+
+            //解析Sendstr的实际内容
+            char[] chars = Sendstr.ToCharArray();
+            byte[] textBytes = new byte[chars.Length * 2];
+
+            for (int i = 0; i < Sendstr.Length; i++)
             {
-                //找到Sendstr对应的LED的ASCII码
-                Dictionary<int, byte[]> dictionary = new Dictionary<int, byte[]>();
-                byte[] ASCII12 = new byte[2];
-                int ASCII12num = 0;
 
-                //头协议内容
-                byte[] HeadByte = new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0x00, 0x00, 0, 0, 0x78,0x34, 0x01, 0x00, 0x29, 0x00, 0x00, 0, 0, 0, 0, 0, 0 };
-
-                //屏号
-                ASCII12 = BitConverter.GetBytes(Uid);
-                //固定
-                byte[] gudgingprotc = new byte[]
-                                        { 0x01,0x02,0x06,0x01};
-
-                //解析Sendstr的实际内容
-                char[] singlechar = Sendstr.ToCharArray();
-                byte[] ASCII123 = new byte[singlechar.Length * 2];
-                //数据实际内容
-                byte[] dataab = new byte[4];
-
-                for (int i = 0; i < Sendstr.Length; i++)
+                if ((chars[i] >= 'a' && chars[i] <= 'z') || (chars[i] >= 'A' && chars[i] <= 'Z') || chars[i] == ' ')
                 {
-
-                    if ((singlechar[i] >= 'a' && singlechar[i] <= 'z') || (singlechar[i] >= 'A' && singlechar[i] <= 'Z') || singlechar[i] == ' ')
+                    byte[] charBytes = Encoding.Unicode.GetBytes(chars[i].ToString());
+                    // Encoding.Unicode is little-endian, so reversing gives the big-endian
+                    // form; for 'A' the bytes 41 00 become 00 41.
+                    Array.Reverse(charBytes);
+                    encoded[i] = charBytes;
+                }
+                else if (chars[i] >= '0' && chars[i] <= '9')
+                {
+                    byte[] charBytes = Encoding.Unicode.GetBytes(chars[i].ToString());
+                    Array.Reverse(charBytes);
+                    encoded[i] = charBytes;
+                }
+                else
+                {
+                    // GB2312 bytes keep their natural order and are not reversed like the
+                    // Unicode branch above. A character that GB2312 gives one byte, such as
+                    // ASCII punctuation, takes the two-byte form of that branch.
+                    byte[] charBytes = Encoding.GetEncoding("gb2312").GetBytes(chars[i].ToString());
+                    if (charBytes.Length < 2)
                     {
-                        dataab = Encoding.Unicode.GetBytes(singlechar[i].ToString());
-                        // Encoding.Unicode is little-endian, so reversing gives the big-endian
-                        // form; for 'A' the bytes 41 00 become 00 41.
-                        Array.Reverse(dataab);
-                        dictionary[i] = dataab;
+                        charBytes = Encoding.Unicode.GetBytes(chars[i].ToString());
+                        Array.Reverse(charBytes);
                     }
-                    else if (singlechar[i] >= '0' && singlechar[i] <= '9')
-                    {
-                        dataab = Encoding.Unicode.GetBytes(singlechar[i].ToString());
-                        Array.Reverse(dataab);
-                        dictionary[i] = dataab;
-                    }
-                    else
-                    {
-                        // GB2312 bytes keep their natural order and are not reversed like the
-                        // Unicode branch above. A character that GB2312 gives one byte, such as
-                        // ASCII punctuation, takes the two-byte form of that branch.
-                        dataab = Encoding.GetEncoding("gb2312").GetBytes(singlechar[i].ToString());
-                        if (dataab.Length < 2)
-                        {
-                            dataab = Encoding.Unicode.GetBytes(singlechar[i].ToString());
-                            Array.Reverse(dataab);
-                        }
-                        dictionary[i] = dataab;
-                    }
-
+                    encoded[i] = charBytes;
                 }
 
-                // Each character contributes exactly two bytes.
-                for (int i = 0; i < dictionary.Count; i++)
-                {
-                    for (int j = 0; j < 2; j++)
-                    {
-                        // ElementAt walks the dictionary in insertion order, which matches
-                        // character order here because keys are added once each from 0 upward.
-                        ASCII123[ASCII12num] = dictionary.ElementAt(i).Value[j];
-                        ASCII12num++;
-                    }
-                }
-
-                // The text length is twice the character count; "AB12" gives 8.
-                short len1 = short.Parse(ASCII123.Length.ToString());
-                byte[] lenString = BitConverter.GetBytes(len1);
-
-                byte[] HeadByte11 = new byte[HeadByte.Length + ASCII12.Length + gudgingprotc.Length + lenString.Length + ASCII123.Length + 2];
-
-                //cmdlen
-                int cmdlen1 = ASCII12.Length + gudgingprotc.Length + lenString.Length + ASCII123.Length;
-                Array.Copy(HeadByte, HeadByte11, HeadByte.Length);
-                //长度实际的int 转短
-                byte[] w = BitConverter.GetBytes(short.Parse(cmdlen1.ToString()));
-
-                // Field order after the fixed header is: inner length, screen number, fixed bytes,
-                // text length, text, each written little-endian by BitConverter.
-                Array.Copy(w, 0, HeadByte11, HeadByte.Length, w.Length);
-                Array.Copy(ASCII12, 0, HeadByte11, HeadByte.Length + w.Length, ASCII12.Length);
-                Array.Copy(gudgingprotc, 0, HeadByte11, HeadByte.Length + ASCII12.Length + w.Length, gudgingprotc.Length);
-                Array.Copy(lenString, 0, HeadByte11, HeadByte.Length + ASCII12.Length + gudgingprotc.Length + w.Length, lenString.Length);
-                Array.Copy(ASCII123, 0, HeadByte11, HeadByte.Length + ASCII12.Length + gudgingprotc.Length + lenString.Length + w.Length, ASCII123.Length);
-
-                //数据的实际内容下标10开始
-                byte[] crcbytes = new byte[HeadByte11.Length - 10];
-                for (int i = 0; i < crcbytes.Length; i++)
-                {
-                    crcbytes[i] = HeadByte11[10 + i];
-                }
-                //截位的两个字节
-                byte[] crcbytestotail = CRC.CRC16(crcbytes);
-
-                //最后加上包尾表示一个数据包的结束
-                byte[] tail = new byte[] { 0xA5 };
-
-                byte[] resultstr = new byte[HeadByte11.Length + crcbytestotail.Length + tail.Length];
-                //数据包前半段
-                Array.Copy(HeadByte11, resultstr, HeadByte11.Length);
-                //crc
-                Array.Copy(crcbytestotail, 0, resultstr, HeadByte11.Length, crcbytestotail.Length);
-                //包尾
-                
-                Array.Copy(tail, 0, resultstr, HeadByte11.Length + crcbytestotail.Length, tail.Length);
-              
-                return resultstr;
-               
             }
-            catch (Exception)
+
+            // Each character contributes exactly two bytes.
+            for (int i = 0; i < encoded.Count; i++)
             {
-                // An encoding or length failure reaches the caller, which logs it and sends
-                // nothing.
-                throw;
+                for (int j = 0; j < 2; j++)
+                {
+                    // ElementAt walks the encoded in insertion order, which matches
+                    // character order here because keys are added once each from 0 upward.
+                    textBytes[textIndex] = encoded.ElementAt(i).Value[j];
+                    textIndex++;
+                }
             }
+
+            // The text length is twice the character count; "AB12" gives 8.
+            short textLength = (short)textBytes.Length;
+            byte[] textLengthBytes = BitConverter.GetBytes(textLength);
+
+            byte[] body = new byte[head.Length + screenNoBytes.Length + fixedBytes.Length + textLengthBytes.Length + textBytes.Length + 2];
+
+            //cmdlen
+            int cmdLength = screenNoBytes.Length + fixedBytes.Length + textLengthBytes.Length + textBytes.Length;
+            Array.Copy(head, body, head.Length);
+            //长度实际的int 转短
+            byte[] cmdLengthBytes = BitConverter.GetBytes((short)cmdLength);
+
+            // Field order after the fixed header is: inner length, screen number, fixed bytes,
+            // text length, text, each written little-endian by BitConverter.
+            Array.Copy(cmdLengthBytes, 0, body, head.Length, cmdLengthBytes.Length);
+            Array.Copy(screenNoBytes, 0, body, head.Length + cmdLengthBytes.Length, screenNoBytes.Length);
+            Array.Copy(fixedBytes, 0, body, head.Length + screenNoBytes.Length + cmdLengthBytes.Length, fixedBytes.Length);
+            Array.Copy(textLengthBytes, 0, body, head.Length + screenNoBytes.Length + fixedBytes.Length + cmdLengthBytes.Length, textLengthBytes.Length);
+            Array.Copy(textBytes, 0, body, head.Length + screenNoBytes.Length + fixedBytes.Length + textLengthBytes.Length + cmdLengthBytes.Length, textBytes.Length);
+
+            //数据的实际内容下标10开始
+            byte[] crcInput = new byte[body.Length - 10];
+            for (int i = 0; i < crcInput.Length; i++)
+            {
+                crcInput[i] = body[10 + i];
+            }
+            //截位的两个字节
+            byte[] crc = CRC.CRC16(crcInput);
+
+            //最后加上包尾表示一个数据包的结束
+            byte[] tail = new byte[] { 0xA5 };
+
+            byte[] packet = new byte[body.Length + crc.Length + tail.Length];
+            //数据包前半段
+            Array.Copy(body, packet, body.Length);
+            //crc
+            Array.Copy(crc, 0, packet, body.Length, crc.Length);
+            //包尾
+            
+            Array.Copy(tail, 0, packet, body.Length + crc.Length, tail.Length);
+          
+            return packet;
         }
 
         public override void CheckState()
