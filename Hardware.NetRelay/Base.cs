@@ -1,5 +1,4 @@
 using CheckComm;
-using Hardware;
 using Communicatn.TCP;
 using LogHelper;
 

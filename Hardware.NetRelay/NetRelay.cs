@@ -1,5 +1,4 @@
 using System;
-using Hardware;
 using CheckComm;
 using Communicatn;
 using Communicatn.TCP;
@@ -15,7 +14,7 @@ namespace Hardware.NetRelay
         PingIp ping;
         private byte[] data = { 0x48, 0x3a, 0x01, 0x52, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0xd5, 0x45, 0x44 };
         private TCPClientManager managerTCP;
-        private TCPClientManager managerTCPC;
+        private TCPClientManager stateClient;
 
         /// <summary>
         /// 继电器接收指令
@@ -27,42 +26,37 @@ namespace Hardware.NetRelay
             {
                 // A new manager is made only when no client with this Id exists; otherwise the
                 // field is used as it is.
-                if (TCPClientManager.ClientExist(Id))
-                {
-                }
-                else
+                if (!TCPClientManager.ClientExist(Id))
                 {
                     managerTCP = new TCPClientManager(Id);
                 }
-                byte[] buffe1 = null;
-                byte[] buffe2 = null;
                 string topValue = obj.ToString();
-                string x = topValue.Substring(1, 1);
-                byte b = byte.Parse(x);
-                buffe1 = new byte[] { 0x48, 0x3a, 0x01, 0x70, b, 0x01, 0x00, 0x00, 0x45, 0x44 };//继电器打开
-                buffe2 = new byte[] { 0x48, 0x3a, 0x01, 0x70, b, 0x00, 0x00, 0x00, 0x45, 0x44 };//继电器关闭
+                string channel = topValue.Substring(1, 1);
+                byte b = byte.Parse(channel);
+                byte[] openFrame = new byte[] { 0x48, 0x3a, 0x01, 0x70, b, 0x01, 0x00, 0x00, 0x45, 0x44 };//继电器打开
+                byte[] closeFrame = new byte[] { 0x48, 0x3a, 0x01, 0x70, b, 0x00, 0x00, 0x00, 0x45, 0x44 };//继电器关闭
                 // Each branch connects, sends, waits and disconnects, so no connection is held
                 // between commands. "y" pulses: on, 500 ms, off.
-                if (topValue == ("y" + x))
+                if (topValue == ("y" + channel))
                 {
                     managerTCP.Connect(Ip, Port);
-                    managerTCP.Send(Msg.djy, buffe1);
+                    managerTCP.Send(Msg.djy, openFrame);
                     System.Threading.Thread.Sleep(500);
-                    managerTCP.Send(Msg.djg, buffe2);
-                    System.Threading.Thread.Sleep(500);
-                    managerTCP.DisConnect();
-                }
-                else if (topValue == ("u" + x))
-                {
-                    managerTCP.Connect(Ip, Port);
-                    managerTCP.Send(Msg.djy, buffe1);
+                    managerTCP.Send(Msg.djg, closeFrame);
                     System.Threading.Thread.Sleep(500);
                     managerTCP.DisConnect();
                 }
-                else if (topValue == ("d" + x))
+                else if (topValue == ("u" + channel))
                 {
                     managerTCP.Connect(Ip, Port);
-                    managerTCP.Send(Msg.djg, buffe2);
+                    managerTCP.Send(Msg.djy, openFrame);
+                    System.Threading.Thread.Sleep(500);
+                    managerTCP.DisConnect();
+                }
+                else if (topValue == ("d" + channel))
+                {
+                    managerTCP.Connect(Ip, Port);
+                    managerTCP.Send(Msg.djg, closeFrame);
                     System.Threading.Thread.Sleep(500);
                     managerTCP.DisConnect();
                 }
@@ -71,12 +65,12 @@ namespace Hardware.NetRelay
                 {
                     // A fresh manager named "TCP" is made per query and subscribed to the state
                     // handler. The reply must arrive within the 800 ms before disconnect.
-                    managerTCPC = new TCPClientManager("TCP");
-                    managerTCPC.TCPMessageReceived += manager_TCPMessageReceived;
-                    managerTCPC.Connect(Ip, Port);
-                    managerTCPC.Send(Msg.djg, data);
+                    stateClient = new TCPClientManager("TCP");
+                    stateClient.TCPMessageReceived += manager_TCPMessageReceived;
+                    stateClient.Connect(Ip, Port);
+                    stateClient.Send(Msg.djg, data);
                     System.Threading.Thread.Sleep(800);
-                    managerTCPC.DisConnect(); 
+                    stateClient.DisConnect(); 
                 }
                 // Set for every command, including unrecognised ones that sent nothing.
                 Message = "继电器下发：" + topValue;
@@ -93,7 +87,7 @@ namespace Hardware.NetRelay
         {
             try
             {
-                bool[] flag = { false, false, false, false };
+                bool[] channels = { false, false, false, false };
                 // A frame is a state reply only if its fourth byte is 0x41. Bytes 4 to 7 give
                 // channels x1 to x4, where 1 means on. E.g. 1,1,0,0 gives
                 // "x1:True,x2:True,x3:False,x4:False".
@@ -105,28 +99,28 @@ namespace Hardware.NetRelay
                 {
                     if (i >= 4 && i <= 7)
                     {
-                        if (args.Data[i].ToString() == "1")
+                        if (args.Data[i] == 1)
                         {
-                            flag[i - 4] = true;
+                            channels[i - 4] = true;
                         }
                         else
                         {
-                            flag[i - 4] = false;
+                            channels[i - 4] = false;
                         }
                     }
                 }
-                string x = "x1:" + flag[0] + ",x2:" + flag[1] + ",x3:" + flag[2] + ",x4:" + flag[3];
+                string state = "x1:" + channels[0] + ",x2:" + channels[1] + ",x3:" + channels[2] + ",x4:" + channels[3];
                 System.Action<string> cmd = this.EventTable[@"UpCmd"+Id] as System.Action<string>;
                 // With no listener under "UpCmd"+Id, nothing is reported or logged.
                 if (cmd == null) return;
-                cmd(x);
-                Message = x??"";
-                Log.Write(Id, "继电器上传："+x,"");
+                cmd(state);
+                Message = state??"";
+                Log.Write(Id, "继电器上传："+state,"");
 
             }
             catch (System.Exception ex)
             {
-                Log.Write(Id, ex.Message.ToString(), "");
+                Log.Write(Id, ex.Message, "");
             }
         }
 
@@ -162,7 +156,7 @@ namespace Hardware.NetRelay
         {
             if (flag)
             {
-                if (IsOnLine == false && ServiceState == false)
+                if (!IsOnLine && !ServiceState)
                 {
                     IsOnLine = true;
                     ServiceState = true;

@@ -24,50 +24,44 @@ namespace Hardware.NetRelay
         {
             try
             {
-                if (TCPClientManager.ClientExist(Id))
-                {
-                }
-                else
+                if (!TCPClientManager.ClientExist(Id))
                 {
                     managerTCP = new TCPClientManager(Id);
                 }
-                byte[] buffeO = null;
-                byte[] buffeC = null;
-                byte[] buffe1 = null;
                 string topValue = obj.ToString();
                 // The second character selects the channel; if it is not numeric, the whole
                 // command is sent as text.
-                string x = topValue.Substring(1, 1);
+                string channel = topValue.Substring(1, 1);
 
                 // IsNumeric also accepts "+", "-" and "."; byte.Parse then throws, and the
                 // exception is only logged.
-                if (IsNumeric(x))   //强类型使用正则表达式。如果使用弱类型语言，使用数值转换函数是否成功判断 
+                if (IsNumeric(channel))   //强类型使用正则表达式。如果使用弱类型语言，使用数值转换函数是否成功判断 
                 {
-                    byte b = byte.Parse(x);
-                    buffe1 = new byte[] { 0x01, b, 0xff, 0xff };//继电器打开
-                    buffeC = new byte[] { 0x03, b, 0xff, 0xff };//继电器关闭 
-                    buffeO = new byte[] { 0x02, b, 0xff, 0xff };//继电器点动
+                    byte b = byte.Parse(channel);
+                    byte[] openFrame = new byte[] { 0x01, b, 0xff, 0xff };//继电器打开
+                    byte[] closeFrame = new byte[] { 0x03, b, 0xff, 0xff };//继电器关闭 
+                    byte[] pulseFrame = new byte[] { 0x02, b, 0xff, 0xff };//继电器点动
                     
                     // "y" sends the frame starting with the channel, "u" the one starting 0x03,
                     // and "d" the one starting 0x02.
-                    if (topValue == ("y" + x))
+                    if (topValue == ("y" + channel))
                     {
                         managerTCP.Connect(Ip, Port);
-                        managerTCP.Send(Msg.djy, buffe1);
+                        managerTCP.Send(Msg.djy, openFrame);
                         System.Threading.Thread.Sleep(500);
                         managerTCP.DisConnect();
                     }
-                    else if (topValue == ("u" + x))
+                    else if (topValue == ("u" + channel))
                     {
                         managerTCP.Connect(Ip, Port);
-                        managerTCP.Send(Msg.djg, buffeC);
+                        managerTCP.Send(Msg.djg, closeFrame);
                         System.Threading.Thread.Sleep(500);
                         managerTCP.DisConnect();
                     }
-                    else if (topValue == ("d" + x))
+                    else if (topValue == ("d" + channel))
                     {
                         managerTCP.Connect(Ip, Port);
-                        managerTCP.Send(Msg.djg, buffeO);
+                        managerTCP.Send(Msg.djg, pulseFrame);
                         System.Threading.Thread.Sleep(500);
                         managerTCP.DisConnect();
                     }  
@@ -80,7 +74,6 @@ namespace Hardware.NetRelay
                     managerTCP.Connect(Ip, Port);
                     managerTCP.Send(Msg.djg, msg);
                     managerTCP.DisConnect();
-                    msg = null;
                 }
                 //第二家电继电器无延时脉冲，故休眠500毫秒等二继电器脉冲完毕断开。
                 await System.Threading.Tasks.Task.Delay(500);   
@@ -88,11 +81,6 @@ namespace Hardware.NetRelay
                 // entry lands 500 ms later and may follow the next command.
                 Message = "继电器下发：" + topValue;
                 Log.Write(Id, "继电器下发:" + topValue,"");
-                buffeO = null;
-                buffeC = null;
-                buffe1 = null;
-                topValue = null;
-                x = null;
             }
             catch (System.Exception ex)
             {
@@ -140,7 +128,7 @@ namespace Hardware.NetRelay
             {
                 // Restarts once the board answers pings again. Stop only clears ServiceState, and
                 // Start sets it back.
-                if (IsOnLine == false && ServiceState == false)
+                if (!IsOnLine && !ServiceState)
                 {
                     Stop();
                     System.Threading.Thread.Sleep(2000);

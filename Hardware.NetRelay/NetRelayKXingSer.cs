@@ -28,41 +28,38 @@ namespace Hardware.NetRelay
         {
             try
             {
-                byte[] buffeO = null;
-                byte[] buffeC = null;
-                byte[] buffe1 = null;
                 string topValue = obj.ToString();
-                string x = topValue.Substring(1, 1);
+                string channel = topValue.Substring(1, 1);
 
-                if (IsNumeric(x))   //强类型使用正则表达式。如果使用弱类型语言，使用数值转换函数是否成功判断 
+                if (IsNumeric(channel))   //强类型使用正则表达式。如果使用弱类型语言，使用数值转换函数是否成功判断 
                 {
-                    byte b = byte.Parse(x);
-                    buffe1 = new byte[] { 0x01, b, 0xff, 0xff };//继电器打开
-                    buffeC = new byte[] { 0x03, b, 0xff, 0xff };//继电器关闭 
-                    buffeO = new byte[] { 0x02, b, 0xff, 0xff };//继电器点动   
-                    if (topValue == ("y" + x))
+                    byte b = byte.Parse(channel);
+                    byte[] openFrame = new byte[] { 0x01, b, 0xff, 0xff };//继电器打开
+                    byte[] closeFrame = new byte[] { 0x03, b, 0xff, 0xff };//继电器关闭 
+                    byte[] pulseFrame = new byte[] { 0x02, b, 0xff, 0xff };//继电器点动   
+                    if (topValue == ("y" + channel))
                     {
                         // While the socket is not connected, commands are dropped but still logged
                         // as sent.
-                        if ((managerTCP.SocketClient.Connected))
+                        if (managerTCP.SocketClient.Connected)
                         {
-                            managerTCP.Send(Msg.djy, buffe1);
+                            managerTCP.Send(Msg.djy, openFrame);
                             System.Threading.Thread.Sleep(500);
                         }
                     }
-                    else if (topValue == ("u" + x))
+                    else if (topValue == ("u" + channel))
                     {
-                        if ((managerTCP.SocketClient.Connected))
+                        if (managerTCP.SocketClient.Connected)
                         {
-                            managerTCP.Send(Msg.djg, buffeC);
+                            managerTCP.Send(Msg.djg, closeFrame);
                             System.Threading.Thread.Sleep(500);
                         }
                     }
-                    else if (topValue == ("d" + x))
+                    else if (topValue == ("d" + channel))
                     {
-                        if ((managerTCP.SocketClient.Connected))
+                        if (managerTCP.SocketClient.Connected)
                         {
-                            managerTCP.Send(Msg.djg, buffeO);
+                            managerTCP.Send(Msg.djg, pulseFrame);
                             System.Threading.Thread.Sleep(500);
                         }
                     }
@@ -72,21 +69,15 @@ namespace Hardware.NetRelay
                     // For a non-numeric channel, the whole command goes out as text in the system
                     // default code page.
                     byte[] msg = System.Text.Encoding.Default.GetBytes(topValue);    
-                    if ((managerTCP.SocketClient.Connected))
+                    if (managerTCP.SocketClient.Connected)
                     {
                         managerTCP.Send(Msg.djg, msg);
-                        msg = null;
                     }
                 }
                 //第二家电继电器无延时脉冲，故休眠500毫秒等二继电器脉冲完毕断开。
                 await System.Threading.Tasks.Task.Delay(500);
                 Message = "继电器下发：" + topValue;
                 Log.Write(Id, "继电器下发:" + topValue,"");
-                buffeO = null;
-                buffeC = null;
-                buffe1 = null;
-                topValue = null;
-                x = null;
 
             }
             catch (System.Exception ex)
@@ -133,42 +124,42 @@ namespace Hardware.NetRelay
         {
             try
             {
-                // flag[0] and flag[3] are never set; only indexes 1 and 2 are reported.
-                bool[] flag = { false, false, false, false };
+                // channels[0] and channels[3] are never set; only indexes 1 and 2 are reported.
+                bool[] channels = { false, false, false, false };
                 // Only frames starting with 0x04 are state replies. Byte 1 is x1 and byte 2 is x2,
                 // with 1 meaning on; e.g. 04 01 00 gives "x1:True,x2:False".
                 if (args.Data[0] != 0x04)
                 {
                     return;
                 }
-                if (args.Data[1].ToString() == "1")
+                if (args.Data[1] == 1)
                 {
-                    flag[1] = true;
+                    channels[1] = true;
                 }
                 else
                 {
-                    flag[1] = false;
+                    channels[1] = false;
                 }
-                if (args.Data[2].ToString() == "1")
+                if (args.Data[2] == 1)
                 {
-                    flag[2] = true;
+                    channels[2] = true;
                 }
                 else
                 {
-                    flag[2] = false;
+                    channels[2] = false;
                 }
-                string x = "x1:" + flag[1] + ",x2:" + flag[2];
+                string state = "x1:" + channels[1] + ",x2:" + channels[2];
                 System.Action<string> cmd = this.EventTable[@"UpCmd" + Id] as System.Action<string>;
                 // With no listener under "UpCmd"+Id, nothing is reported or logged.
                 if (cmd == null) return;
-                cmd(x);
-                Message = x??"";
-                Log.Write(Id, "继电器上传:" + x, "" );
+                cmd(state);
+                Message = state??"";
+                Log.Write(Id, "继电器上传:" + state, "" );
 
             }
             catch (System.Exception ex)
             {
-                Log.Write(Id, ex.Message.ToString(), "");
+                Log.Write(Id, ex.Message, "");
             }
         }
 
@@ -200,7 +191,7 @@ namespace Hardware.NetRelay
         {
             if (flag)
             {
-                if (IsOnLine == false && ServiceState == false)
+                if (!IsOnLine && !ServiceState)
                 {
                     // Reconnects after pings succeed again: drop the connection, wait 2 s, then
                     // Start. Start returns early if a client with this Id still exists.

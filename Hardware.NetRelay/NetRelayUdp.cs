@@ -1,5 +1,4 @@
 using System;
-using Hardware;
 using CheckComm;
 using Communicatn;
 using Communicatn.TCP;
@@ -29,32 +28,30 @@ namespace Hardware.NetRelay
         {
             try
             {
-                byte[] buffe1 = null;
-                byte[] buffe2 = null;
                 // Command format is a letter then the channel digit, e.g. "u2". A shorter string
                 // or a non-digit second character throws, and the exception is only logged.
                 string topValue = obj.ToString();
-                string x = topValue.Substring(1, 1);
-                byte b = byte.Parse(x);
-                buffe1 = new byte[] { 0x48, 0x3a, 0x01, 0x70, b, 0x01, 0x00, 0x00, 0x45, 0x44 };//继电器打开
-                buffe2 = new byte[] { 0x48, 0x3a, 0x01, 0x70, b, 0x00, 0x00, 0x00, 0x45, 0x44 };//继电器关闭
+                string channel = topValue.Substring(1, 1);
+                byte b = byte.Parse(channel);
+                byte[] openFrame = new byte[] { 0x48, 0x3a, 0x01, 0x70, b, 0x01, 0x00, 0x00, 0x45, 0x44 };//继电器打开
+                byte[] closeFrame = new byte[] { 0x48, 0x3a, 0x01, 0x70, b, 0x00, 0x00, 0x00, 0x45, 0x44 };//继电器关闭
                 // "y" pulses the channel: on, 500 ms, off. "u" only switches on and "d" only
                 // switches off.
-                if (topValue == ("y" + x))
+                if (topValue == ("y" + channel))
                 {
-                    managerUDP.SendTo(Msg.djy, buffe1, Ip, Port);
+                    managerUDP.SendTo(Msg.djy, openFrame, Ip, Port);
                     System.Threading.Thread.Sleep(500);
-                    managerUDP.SendTo(Msg.djg, buffe2, Ip, Port);
-                    System.Threading.Thread.Sleep(500);
-                }
-                else if (topValue == ("u" + x))
-                {
-                    managerUDP.SendTo(Msg.djy, buffe1, Ip, Port);
+                    managerUDP.SendTo(Msg.djg, closeFrame, Ip, Port);
                     System.Threading.Thread.Sleep(500);
                 }
-                else if (topValue == ("d" + x))
+                else if (topValue == ("u" + channel))
                 {
-                    managerUDP.SendTo(Msg.djg, buffe2, Ip, Port);
+                    managerUDP.SendTo(Msg.djy, openFrame, Ip, Port);
+                    System.Threading.Thread.Sleep(500);
+                }
+                else if (topValue == ("d" + channel))
+                {
+                    managerUDP.SendTo(Msg.djg, closeFrame, Ip, Port);
                     System.Threading.Thread.Sleep(500);
                 }
                 else if (topValue == ("x1"))
@@ -78,7 +75,7 @@ namespace Hardware.NetRelay
         {
             try
             {
-                bool[] flag = { false, false, false, false };
+                bool[] channels = { false, false, false, false };
                 // Only frames whose fourth byte is 0x41 are state replies; any other frame is
                 // ignored.
                 if (args.Data[3] != 0x41)
@@ -91,30 +88,30 @@ namespace Hardware.NetRelay
                 {
                     if (i >= 4 && i <=7)
                     {
-                        if (args.Data[i].ToString()== "1")
+                        if (args.Data[i] == 1)
                         {
-                            flag[i - 4] = true;
+                            channels[i - 4] = true;
                         }
                         else
                         {
-                            flag[i - 4] = false;
+                            channels[i - 4] = false;
                         }
                     }
                 }
                 // E.g. bytes 4 to 7 = 1,0,1,0 gives "x1:True,x2:False,x3:True,x4:False".
-                string x = "x1:" + flag[0] + ",x2:" + flag[1] + ",x3:" + flag[2] + ",x4:" + flag[3];
+                string state = "x1:" + channels[0] + ",x2:" + channels[1] + ",x3:" + channels[2] + ",x4:" + channels[3];
                 System.Action<string> cmd = this.EventTable[@"UpCmd" + Id] as System.Action<string>;
                 // Without a listener registered under "UpCmd"+Id, Message and the log are left
                 // unchanged.
                 if (cmd == null) return;
-                cmd(x);
-                Message = x??"";
-                Log.Write(Id, "继电器上传："+x , "");
+                cmd(state);
+                Message = state??"";
+                Log.Write(Id, "继电器上传："+state , "");
 
             }
             catch (System.Exception ex)
             {
-                Log.Write(Id, ex.Message.ToString(), "");
+                Log.Write(Id, ex.Message, "");
             }
         }
 
@@ -157,7 +154,7 @@ namespace Hardware.NetRelay
         {
             if (flag)
             {
-                if (IsOnLine == false && ServiceState == false)
+                if (!IsOnLine && !ServiceState)
                 {
                     IsOnLine = true;
                     ServiceState = true;

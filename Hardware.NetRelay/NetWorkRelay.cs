@@ -29,8 +29,6 @@ namespace Hardware.NetRelay
         {
             try
             {
-                byte[] upData = null;
-                byte[] downdata = null;
                
                 string msg = obj.ToString();
                 string number=msg.Substring(1, 1);
@@ -38,8 +36,8 @@ namespace Hardware.NetRelay
 
                 // Byte 4 is the channel and byte 5 the on(1)/off(0) state, framed by 0x48 0x3A ...
                 // 0x45 0x44.
-                upData = new byte[10] { 0x48, 0x3A, 0x01, 0x70, bytenumber, 0x01, 0x00, 0x00, 0x45, 0x44 };
-                downdata = new byte[10] { 0x48, 0x3A, 0x01, 0x70, bytenumber, 0x00, 0x00, 0x00, 0x45, 0x44 };
+                byte[] upData = new byte[10] { 0x48, 0x3A, 0x01, 0x70, bytenumber, 0x01, 0x00, 0x00, 0x45, 0x44 };
+                byte[] downData = new byte[10] { 0x48, 0x3A, 0x01, 0x70, bytenumber, 0x00, 0x00, 0x00, 0x45, 0x44 };
 
                 if (msg == "y" + number)
                 {
@@ -47,7 +45,7 @@ namespace Hardware.NetRelay
                     // thread blocks about 700 ms.
                     managerTCP.Send(Msg.MsgDefault, upData);
                     Thread.Sleep(500);
-                    managerTCP.Send(Msg.MsgDefault, downdata);
+                    managerTCP.Send(Msg.MsgDefault, downData);
                     Thread.Sleep(200);
                 }
                 if (msg == "u" + number)
@@ -56,7 +54,7 @@ namespace Hardware.NetRelay
                 }
                 if (msg == "d" + number)
                 {
-                    managerTCP.Send(Msg.MsgDefault, downdata);
+                    managerTCP.Send(Msg.MsgDefault, downData);
                 }
                 if (msg=="x1")
                 {
@@ -121,7 +119,7 @@ namespace Hardware.NetRelay
         {
             try
             {
-                bool[] data = new bool[4];
+                bool[] channels = new bool[4];
                 // Anything that is not a 0x41 state reply is ignored, including put and query
                 // acknowledgements.
                 if (args.Data[3] != 0x41) //功能码 A  读继电器状态返回值 其他应答查询函数码是 52  PUT函数码是 70
@@ -135,17 +133,17 @@ namespace Hardware.NetRelay
                     if (i >= 4 && i <= 7)
                     {
                         // Only the value 1 means on. Every other byte value is reported as off.
-                        if (args.Data[i].ToString() == "1")
+                        if (args.Data[i] == 1)
                         {
-                            data[i - 4] = true;
+                            channels[i - 4] = true;
                         }
                         else
                         {
-                            data[i - 4] = false;
+                            channels[i - 4] = false;
                         }
                     }
                 }
-                string message = "x1:" + data[0].ToString() + ",x2:" + data[1].ToString() + ",x3:" + data[2].ToString() + ",x4:" + data[3].ToString();
+                string message = "x1:" + channels[0] + ",x2:" + channels[1] + ",x3:" + channels[2] + ",x4:" + channels[3];
                 var cmdEvent = EventTable["UpCmd" + Id] as Action<string>;
                 if (cmdEvent != null) cmdEvent(message);
                 Message = message ?? "";
@@ -153,7 +151,7 @@ namespace Hardware.NetRelay
             }
             catch (Exception e)
             {
-                LogHelper.Log.Write(Id, e.Message.ToString(), "");
+                LogHelper.Log.Write(Id, e.Message, "");
             }
         }
         public override void CheckState()

@@ -1,5 +1,4 @@
 using System;
-using Hardware;
 using CheckComm;
 using Communicatn;
 using Communicatn.TCP;
@@ -31,30 +30,28 @@ namespace Hardware.NetRelay
         {
             try
             {
-                byte[] buffe1 = null;
-                byte[] buffe2 = null;
                 string topValue = obj.ToString();
                 // The second character is the channel. A short command or a non-digit throws
                 // before anything is sent, and the exception is only logged.
-                string x = topValue.Substring(1, 1);
-                byte b = byte.Parse(x);
-                buffe1 = new byte[] { 0x48, 0x3a, 0x01, 0x70, b, 0x01, 0x00, 0x00, 0x45, 0x44 };//继电器打开
-                buffe2 = new byte[] { 0x48, 0x3a, 0x01, 0x70, b, 0x00, 0x00, 0x00, 0x45, 0x44 };//继电器关闭
+                string channel = topValue.Substring(1, 1);
+                byte b = byte.Parse(channel);
+                byte[] openFrame = new byte[] { 0x48, 0x3a, 0x01, 0x70, b, 0x01, 0x00, 0x00, 0x45, 0x44 };//继电器打开
+                byte[] closeFrame = new byte[] { 0x48, 0x3a, 0x01, 0x70, b, 0x00, 0x00, 0x00, 0x45, 0x44 };//继电器关闭
                 // "y" pulses: on, 500 ms, off, 200 ms. "u" and "d" send one frame with no pause.
-                if (topValue == ("y" + x))
+                if (topValue == ("y" + channel))
                 {
-                    managerTCP.Send(Msg.djy, buffe1);
+                    managerTCP.Send(Msg.djy, openFrame);
                     System.Threading.Thread.Sleep(500);
-                    managerTCP.Send(Msg.djg, buffe2);
+                    managerTCP.Send(Msg.djg, closeFrame);
                     System.Threading.Thread.Sleep(200);
                 }
-                else if (topValue == ("u" + x))
+                else if (topValue == ("u" + channel))
                 {
-                    managerTCP.Send(Msg.djy, buffe1);
+                    managerTCP.Send(Msg.djy, openFrame);
                 }
-                else if (topValue == ("d" + x))
+                else if (topValue == ("d" + channel))
                 {
-                    managerTCP.Send(Msg.djg, buffe2);
+                    managerTCP.Send(Msg.djg, closeFrame);
                 }
                     //读取状态
                 else if (topValue == ("x1"))
@@ -106,7 +103,7 @@ namespace Hardware.NetRelay
         {
             try
             {
-                bool[] flag = { false, false, false, false };
+                bool[] channels = { false, false, false, false };
                 // A fourth byte of 0x41 marks a state reply. Bytes 4 to 7 are x1 to x4, 1 meaning
                 // on; e.g. 0,0,0,1 gives "x1:False,x2:False,x3:False,x4:True".
                 if (args.Data[3] != 0x41)
@@ -117,28 +114,28 @@ namespace Hardware.NetRelay
                 {
                     if (i >= 4 && i <= 7)
                     {
-                        if (args.Data[i].ToString() == "1")
+                        if (args.Data[i] == 1)
                         {
-                            flag[i - 4] = true;
+                            channels[i - 4] = true;
                         }
                         else
                         {
-                            flag[i - 4] = false;
+                            channels[i - 4] = false;
                         }
                     }
                 }
-                string x = "x1:" + flag[0] + ",x2:" + flag[1] + ",x3:" + flag[2] + ",x4:" + flag[3];
+                string state = "x1:" + channels[0] + ",x2:" + channels[1] + ",x3:" + channels[2] + ",x4:" + channels[3];
                 System.Action<string> cmd = this.EventTable[@"UpCmd"+Id] as System.Action<string>;
                 // With no listener under "UpCmd"+Id, nothing is reported or logged.
                 if (cmd == null) return;
-                cmd(x);
-                Message = x??"";
-                Log.Write(Id, "继电器下发：" + x, "");
+                cmd(state);
+                Message = state??"";
+                Log.Write(Id, "继电器下发：" + state, "");
 
             }
             catch (System.Exception ex)
             {
-                Log.Write(Id, ex.Message.ToString(), "");
+                Log.Write(Id, ex.Message, "");
             }
         }
 
@@ -152,7 +149,7 @@ namespace Hardware.NetRelay
         {
             if (flag)
             {
-                if (IsOnLine == false && ServiceState == false)
+                if (!IsOnLine && !ServiceState)
                 {
                     // Drops the old connection before Start. If ClientExist still reports this Id,
                     // Start returns without reconnecting, but the flags are set anyway.

@@ -23,12 +23,10 @@ namespace Hardware.NetRelay
         /// </summary>
         public void TopPutMsg(object obj)//命令下发事件
         {
-            byte[] upData = null;
-            byte[] downdata = null;
             try
             {
                 string msg = obj.ToString();
-                if (string.IsNullOrEmpty(msg)||msg=="")
+                if (string.IsNullOrEmpty(msg))
                 {
                     return;
                 }
@@ -37,13 +35,13 @@ namespace Hardware.NetRelay
                 byte bytenumber = byte.Parse(number);
                 // Fixed state-query frame, sent only for "x1". The reply arrives through
                 // manager_TCPMessageReceived with function code 0x41.
-                byte[] down0 = new byte[15] { 0x48, 0x3A, 0x01, 0x52, 0, 0, 0, 0, 0, 0, 0, 0, 0xD5, 0x45, 0x44 };
+                byte[] stateQuery = new byte[15] { 0x48, 0x3A, 0x01, 0x52, 0, 0, 0, 0, 0, 0, 0, 0, 0xD5, 0x45, 0x44 };
     
            
                 // Byte 3 is the put function code 0x70, byte 4 the channel, and byte 5 is 1 for on
                 // and 0 for off. Frames open with 0x48 0x3A and close with 0x45 0x44.
-                upData = new byte[10] { 0x48, 0x3A, 0x01, 0x70, bytenumber, 0x01, 0x00, 0x00, 0x45, 0x44 };
-                downdata = new byte[10] { 0x48, 0x3A, 0x01, 0x70, bytenumber, 0x00, 0x00, 0x00, 0x45, 0x44 };
+                byte[] upData = new byte[10] { 0x48, 0x3A, 0x01, 0x70, bytenumber, 0x01, 0x00, 0x00, 0x45, 0x44 };
+                byte[] downData = new byte[10] { 0x48, 0x3A, 0x01, 0x70, bytenumber, 0x00, 0x00, 0x00, 0x45, 0x44 };
 
                 if (msg == "y" + number)
                 {
@@ -51,7 +49,7 @@ namespace Hardware.NetRelay
                     // thread blocks for about 700 ms in total.
                     managerServer.Send(Msg.MsgDefault, upData,RemoteAddress);
                     Thread.Sleep(500);
-                    managerServer.Send(Msg.MsgDefault, downdata, RemoteAddress);
+                    managerServer.Send(Msg.MsgDefault, downData, RemoteAddress);
                     Thread.Sleep(200);
                 }
                 if (msg == "u" + number)
@@ -60,11 +58,11 @@ namespace Hardware.NetRelay
                 }
                 if (msg == "d" + number)
                 {
-                    managerServer.Send(Msg.MsgDefault, downdata,RemoteAddress);
+                    managerServer.Send(Msg.MsgDefault, downData,RemoteAddress);
                 }
                 if (msg=="x1")
                 {
-                    managerServer.Send(Msg.MsgDefault, down0, RemoteAddress);
+                    managerServer.Send(Msg.MsgDefault, stateQuery, RemoteAddress);
                 }          
                 // Message and the log are updated even when no branch matched and nothing was
                 // sent.
@@ -116,7 +114,7 @@ namespace Hardware.NetRelay
             try
             {
                 RemoteAddress = args.End;
-                bool[] data = new bool[4];
+                bool[] channels = new bool[4];
                 // Only state replies (0x41) are reported. Acknowledgements for puts (0x70) and
                 // queries (0x52) are dropped here.
                 if (args.Data[3] != 0x41) //功能码 A  读继电器状态返回值 其他应答查询函数码是 52  PUT函数码是 70
@@ -131,18 +129,18 @@ namespace Hardware.NetRelay
                     {
                         // A byte counts as on only when its value is exactly 1. Any other value,
                         // including 0xFF, reads as off.
-                        if (args.Data[i].ToString() == "1")
+                        if (args.Data[i] == 1)
                         {
-                            data[i - 4] = true;
+                            channels[i - 4] = true;
                         }
                         else
                         {
-                            data[i - 4] = false;
+                            channels[i - 4] = false;
                         }
                     }
                 }
                 // Example: bytes 4..7 = 1,0,0,1 give "x1:True,x2:False,x3:False,x4:True".
-                string message = "x1:" + data[0].ToString() + ",x2:" + data[1].ToString() + ",x3:" + data[2].ToString() + ",x4:" + data[3].ToString();
+                string message = "x1:" + channels[0] + ",x2:" + channels[1] + ",x3:" + channels[2] + ",x4:" + channels[3];
                 var cmdEvent = EventTable["UpCmd" + Id] as Action<string>;
                 if (cmdEvent != null) cmdEvent(message);
                 Message = message ?? "";
@@ -150,7 +148,7 @@ namespace Hardware.NetRelay
             }
             catch (Exception e)
             {
-                LogHelper.Log.Write(Id, e.Message.ToString(), "");
+                LogHelper.Log.Write(Id, e.Message, "");
             }
         }
       

@@ -76,7 +76,7 @@ namespace Hardware.NetRelay
         /// off, then the 2 bytes returned by CRC.CRC16. Example: channel 3 on gives 11 05 00 02 FF
         /// followed by the CRC. Byte 5 stays 0.
         /// </summary>
-        public void DownData(bool isNo,int i)
+        public void DownData(bool isOn,int i)
         {
             
             byte[] data = new byte[6];
@@ -84,25 +84,24 @@ namespace Hardware.NetRelay
             byte[] head = new byte[3] { 0x11, 0x05, 0x00 };
             // The channel goes from 1-based to 0-based: i = 1 becomes 0x00.
             byte[] num = new byte[1] { (byte)(i - 1) };
-            byte[] On = new byte[1];
-            byte[] Nu = new byte[1] { 0xff };
+            byte[] offByte = new byte[1];
+            byte[] onByte = new byte[1] { 0xff };
             head.CopyTo(data, 0);
             num.CopyTo(data, head.Length);
-            if (isNo)
+            if (isOn)
             {
-                Nu.CopyTo(data, head.Length + num.Length);
+                onByte.CopyTo(data, head.Length + num.Length);
             }
             else
             {
-                On.CopyTo(data, head.Length + num.Length);
+                offByte.CopyTo(data, head.Length + num.Length);
             }
             
-            byte[] CRCData = new byte[2];
             // CRC.CRC16 must return exactly 2 bytes, or the copy at data.Length no longer fits the
             // 8-byte result.
-            CRCData = CRC.CRC16(data);
+            byte[] crc = CRC.CRC16(data);
             data.CopyTo(result, 0);
-            CRCData.CopyTo(result, data.Length);
+            crc.CopyTo(result, data.Length);
             managerServer.Send(Msg.MsgDefault, result, RemoteAddress);
 
         }
@@ -159,7 +158,7 @@ namespace Hardware.NetRelay
                 char[] str = byteMessage.ToCharArray();
                 // After reversal, index 0 is the least significant bit, so bit 0 becomes x1.
                 // Example: 5 gives x1:True, x2:False, x3:True, x4..x8:False.
-                ArryResev(str);
+                ArrayReverse(str);
                 for (int i = 0; i < str.Length; i++ )
 	            {
                     switch (str[i])
@@ -194,11 +193,11 @@ namespace Hardware.NetRelay
             }
             catch (Exception e)
             {
-                LogHelper.Log.Write(Id, e.Message.ToString(), "");
+                LogHelper.Log.Write(Id, e.Message, "");
             }
         }
 
-        public void ArryResev(char[] str)
+        public void ArrayReverse(char[] str)
         {
             for (int i = 0; i < str.Length/2;i++ )
             {
