@@ -28,7 +28,7 @@ namespace Hardware.Scan
                     // registered.
                     string msg = System.Text.Encoding.ASCII.GetString(args.Data);
                     (EventTable["UpCmd" + base.Id] as Action<string>)?.Invoke(msg);
-                    base.Message = string.Format("二维码：{0:S}", msg);
+                    base.Message = "二维码：" + msg;
                     LogHelper.Log.Write(base.Id, "二维码：" + msg, "");
                 }
                 else
@@ -77,8 +77,5 @@ namespace Hardware.Scan
                 base.ServiceState = false;
             }
         }
-
-        private string _weight = string.Empty;
-
     }
 }
