@@ -14,7 +14,7 @@ namespace FileManage
 {
     public class FormMain : Form
     {
-        private DateTime FileCreatTime;
+        private DateTime fileDate;
         private int logSpan;
         private int imageSpan;
         private string strLogPath = "";
@@ -33,15 +33,15 @@ namespace FileManage
             LoadSetingInfor();
 
             strLogPath = GetLogFilePath();
-            RunLogDateInit();
+            RunLogClean();
 
             // The timer runs on a thread pool thread, not the UI thread, and is kept alive only
             // while it stays enabled; the local variable holds no other reference.
-            System.Timers.Timer _TimerImageClean = new System.Timers.Timer();
+            System.Timers.Timer imageCleanTimer = new System.Timers.Timer();
             // One hour in milliseconds: 60 * 60 * 1000 = 3,600,000.
-            _TimerImageClean.Interval = 60 * 60 * 1000;
-            _TimerImageClean.Enabled = true;
-            _TimerImageClean.Elapsed += new System.Timers.ElapsedEventHandler(RunImageDateInit);
+            imageCleanTimer.Interval = 60 * 60 * 1000;
+            imageCleanTimer.Enabled = true;
+            imageCleanTimer.Elapsed += new System.Timers.ElapsedEventHandler(RunImageClean);
         }
 
         /// <summary>
@@ -50,18 +50,18 @@ namespace FileManage
         private void LoadSetingInfor()
         {
             //根据当前启动路径，获取基本路径并返回值
-            string _strBasicPath = Application.StartupPath;
+            string startupPath = Application.StartupPath;
             // Takes the parent of the startup folder, so an exe in C:\App\bin reads
             // C:\App\Config\SetInfor.json.
-            int nIndex = _strBasicPath.LastIndexOf(Path.DirectorySeparatorChar);
-            string _strReGuri = _strBasicPath.Substring(0, nIndex) + @"\Config\SetInfor.json";
+            int nIndex = startupPath.LastIndexOf(Path.DirectorySeparatorChar);
+            string settingsPath = startupPath.Substring(0, nIndex) + @"\Config\SetInfor.json";
 
             // Without the file, every setting stays null and the later Int32.Parse calls throw.
-            if (!File.Exists(_strReGuri))
+            if (!File.Exists(settingsPath))
             {
                 return;
             }
-            string json = File.ReadAllText(_strReGuri);
+            string json = File.ReadAllText(settingsPath);
             if (!string.IsNullOrEmpty(json))
             {
                 JObject jo = (JObject)JsonConvert.DeserializeObject(json);
@@ -77,19 +77,18 @@ namespace FileManage
         /// <summary>
         /// Log日志清理
         /// </summary>
-        private void RunLogDateInit()
+        private void RunLogClean()
         {
             try
             {
-                DirectoryInfo _directoryInfo = new DirectoryInfo(strLogPath.ToString());
+                DirectoryInfo _directoryInfo = new DirectoryInfo(strLogPath);
                 if (!_directoryInfo.Exists)
                 {
                     return;
                 }
 
-                Dictionary<string, long> FileList = new Dictionary<string, long>();
-                FileList = GetAllFile(strLogPath, FileList);
-                foreach (KeyValuePair<string, long> item in FileList)
+                Dictionary<string, long> fileList = GetAllFile(strLogPath, new Dictionary<string, long>());
+                foreach (KeyValuePair<string, long> item in fileList)
                 {
                     try
                     {
@@ -97,8 +96,8 @@ namespace FileManage
                         // The first eight characters of the file name must be a yyyyMMdd date; a
                         // shorter name or a non-date prefix throws, and that file is skipped.
                         logFileName.Append(item.Key.Substring(item.Key.LastIndexOf(Path.DirectorySeparatorChar) + 1, 8));
-                        FileCreatTime = DateTime.ParseExact(logFileName.ToString(), "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
-                        logSpan = (DateTime.Now.Date - FileCreatTime.Date).Days;
+                        fileDate = DateTime.ParseExact(logFileName.ToString(), "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
+                        logSpan = (DateTime.Now.Date - fileDate.Date).Days;
 
                         // A file is deleted when its age in days reaches LogKeepDays, so with 7, a
                         // file dated 1 June goes on 8 June. A missing setting or non-number throws
@@ -116,9 +115,8 @@ namespace FileManage
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-
             }
         }
 
@@ -127,22 +125,21 @@ namespace FileManage
         /// </summary>
         /// <param name="source"></param>
         /// <param name="e"></param>
-        private void RunImageDateInit(object source, System.Timers.ElapsedEventArgs e)
+        private void RunImageClean(object source, System.Timers.ElapsedEventArgs e)
         {
-            DirectoryInfo _directoryInfo = new DirectoryInfo(imageFilePath.ToString());
+            DirectoryInfo _directoryInfo = new DirectoryInfo(imageFilePath);
             if (!_directoryInfo.Exists)
             {
                 return;
             }
 
 
-            Dictionary<string, long> FileList = new Dictionary<string, long>();
-            FileList = GetAllFile(imageFilePath, FileList);
+            Dictionary<string, long> fileList = GetAllFile(imageFilePath, new Dictionary<string, long>());
             // Only the run that lands in the 03:00-03:59 hour deletes; the hourly timer counts
             // from form load, so exactly one tick per day falls in this window.
-            if (System.Convert.ToInt32(DateTime.Now.Hour.ToString()) >= 3 && System.Convert.ToInt32(DateTime.Now.Hour.ToString()) < 4)
+            if (DateTime.Now.Hour >= 3 && DateTime.Now.Hour < 4)
             {
-                foreach (KeyValuePair<string, long> item in FileList)
+                foreach (KeyValuePair<string, long> item in fileList)
                 {
                     try
                     {
@@ -150,8 +147,8 @@ namespace FileManage
                         // Same yyyyMMdd name rule as log files: a file whose name has no date is
                         // skipped, and the pass goes on to the next one.
                         imageFileName.Append(item.Key.Substring(item.Key.LastIndexOf(Path.DirectorySeparatorChar) + 1, 8));
-                        FileCreatTime = DateTime.ParseExact(imageFileName.ToString(), "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
-                        imageSpan = (DateTime.Now.Date - FileCreatTime.Date).Days;
+                        fileDate = DateTime.ParseExact(imageFileName.ToString(), "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
+                        imageSpan = (DateTime.Now.Date - fileDate.Date).Days;
 
                         if (!(imageSpan < Int32.Parse(SetingInfor.Instance.ImageKeepDays)))
                         {
@@ -174,13 +171,11 @@ namespace FileManage
         /// <returns> string类型，Log基本路径  </returns>
         private string GetLogFilePath()
         {
-            string datalogDir = "";
             //根据当前启动路径，获取基本路径并返回值
-            string _strLogBasicPath = Application.StartupPath;
-            int nIndex = _strLogBasicPath.LastIndexOf(Path.DirectorySeparatorChar);
+            string startupPath = Application.StartupPath;
+            int nIndex = startupPath.LastIndexOf(Path.DirectorySeparatorChar);
             // The log root is a sibling of the startup folder, e.g. C:\App\Log for C:\App\bin.
-            datalogDir = _strLogBasicPath.Substring(0, nIndex) + @"\Log";
-            return datalogDir;
+            return startupPath.Substring(0, nIndex) + @"\Log";
         }
 
         /// <summary>
@@ -188,24 +183,23 @@ namespace FileManage
         /// 字典 key 是文件绝对路径，value 是文件大小
         /// </summary>
         /// <param name="path">文件夹路径</param>
-        public static Dictionary<string, long> GetAllFile(string path, Dictionary<string, long> FileList)
+        public static Dictionary<string, long> GetAllFile(string path, Dictionary<string, long> fileList)
         {
             DirectoryInfo dir = new DirectoryInfo(path);
-            FileInfo[] filelist = dir.GetFiles();//文件
-            DirectoryInfo[] dirlist = dir.GetDirectories();//文件夹
+            FileInfo[] files = dir.GetFiles();//文件
+            DirectoryInfo[] dirs = dir.GetDirectories();//文件夹
 
-            foreach (FileInfo file in filelist)
+            foreach (FileInfo file in files)
             {
-                long sizeTemp = file.Length;
-                FileList.Add(file.FullName, sizeTemp);
+                fileList.Add(file.FullName, file.Length);
             }
 
-            foreach (DirectoryInfo itemDir in dirlist)
+            foreach (DirectoryInfo itemDir in dirs)
             {
-                GetAllFile(itemDir.FullName, FileList);
-            };
+                GetAllFile(itemDir.FullName, fileList);
+            }
 
-            return FileList;
+            return fileList;
         }
         protected override void Dispose(bool disposing)
         {
