@@ -6,12 +6,9 @@ using System.Threading.Tasks;
 using HslCommunication.Profinet.Siemens;
 using HslCommunication;
 using System.Text.RegularExpressions;
-using Hardware;
 using System.Net.Sockets;
 using System.IO.Ports;
 using CheckComm;
-using System;
-using HslCommunication;
 namespace Hardware.SimPlc
 {
     /// <summary>
@@ -40,9 +37,9 @@ namespace Hardware.SimPlc
         public bool isConnect;
         public static bool isWrite;
         public static bool isRead;
-        public string ReceivData;
+        public string ReceivedData;
         private PingIp ping;
-        private int i = 0;
+        private int pollCount = 0;
         /// <summary>
         /// The addresses being polled, each with the read type its loop uses.
         /// </summary>
@@ -55,37 +52,37 @@ namespace Hardware.SimPlc
         /// </summary>
         public void TopPutMsg(string SendMsg)
         {
-            LogHelper.Log.Write("2022", "PLC数据put消息：" + SendMsg.ToString());
+            LogHelper.Log.Write("2022", "PLC数据put消息：" + SendMsg);
             try
             {
                 Message = "PLC下发：" + SendMsg;
-                string strMyType = SendMsg.Split(new char[] { ',' })[0];
-                string strMyData = SendMsg.Split(new char[] { ',' })[1];
+                string address = SendMsg.Split(new char[] { ',' })[0];
+                string value = SendMsg.Split(new char[] { ',' })[1];
                 // The pattern also matches an empty string and a bare "." or "+". Those go down
                 // the numeric path, where float.Parse or Int32.Parse throws inside the write
                 // wrapper and the error is swallowed.
-                bool boolNum = IsNumeric(strMyData);
-                string strMyDataspec = SendMsg.Split(new char[] { ',' })[2];
+                bool isNumber = IsNumeric(value);
+                string mode = SendMsg.Split(new char[] { ',' })[2];
 
                     // The value's type is chosen by shape: numeric text with a dot becomes a
                     // float, other numeric text becomes an Int32, and anything else is parsed as a
                     // bool. "1.5" writes a float, "15" an Int32 and "True" a bool.
-                    if (SendMsg.Split(new char[] { ',' })[2] == "Write")
+                    if (mode == "Write")
                     {
-                        if (boolNum)
+                        if (isNumber)
                         {
-                            if (strMyData.Contains('.'))
+                            if (value.Contains('.'))
                             {
-                                WriteDouble(strMyType, strMyData);
+                                WriteFloat(address, value);
                             }
                             else
                             {
-                                WriteInt(strMyType, strMyData);
+                                WriteInt(address, value);
                             }
                         }
                         else
                         {
-                            WriteBool(strMyType, strMyData);
+                            WriteBool(address, value);
                         }
                         Message = "PLC下发：" + SendMsg;
                         LogHelper.Log.Write(Id, "PLC数据put消息：" + SendMsg, "");
@@ -94,13 +91,13 @@ namespace Hardware.SimPlc
                     {
                         // One loop an address: a repeated read command only changes the type
                         // that the loop reads.
-                        if (polls.TryAdd(strMyType, strMyData))
+                        if (polls.TryAdd(address, value))
                         {
-                            Read(strMyType, strMyData);
+                            Read(address, value);
                         }
                         else
                         {
-                            polls[strMyType] = strMyData;
+                            polls[address] = value;
                         }
                     }
             }
@@ -123,37 +120,37 @@ namespace Hardware.SimPlc
         /// </summary>
         public async void Read(string address, string dataspec)
         {
-            Action<string> Receive = EventTable["UpCmd" + Id] as Action<string>;// 定时上传信息
+            Action<string> upload = EventTable["UpCmd" + Id] as Action<string>;// 定时上传信息
             if (ServiceState)
             {
-                // "1" reads a bool, "2" a float and "3" an Int32. Any other code leaves ReceivData
+                // "1" reads a bool, "2" a float and "3" an Int32. Any other code leaves ReceivedData
                 // holding the previous reading, which is then sent again.
                 switch (dataspec)//设置每次获取数据的类型//判断
                 {
                     case "1":
-                        ReceivData = ReadResultRender(siemensTcpNet.ReadBool(address), address);
+                        ReceivedData = ReadResultRender(siemensTcpNet.ReadBool(address), address);
 
                         break;
                     case "2":
-                        ReceivData = ReadResultRender(siemensTcpNet.ReadFloat(address), address);
+                        ReceivedData = ReadResultRender(siemensTcpNet.ReadFloat(address), address);
                         break;
                     case "3":
-                        ReceivData = ReadResultRender(siemensTcpNet.ReadInt32(address), address);
+                        ReceivedData = ReadResultRender(siemensTcpNet.ReadInt32(address), address);
                         break;
                 }
                 // Listeners registered under "UpCmd" plus Id get "address:value" on every poll. A
                 // failed read sends "address:" with an empty value.
-                Receive?.Invoke(address + ":" + ReceivData);
+                upload?.Invoke(address + ":" + ReceivedData);
                 // The counter i is shared by every running read loop on this object, so with
                 // several loops the tenth-poll cadence is spread across all of them.
-                i++;
+                pollCount++;
                 // Only every tenth poll is shown and logged, about every 5 seconds at the 500 ms
                 // delay, so the log is not flooded.
-                if (i % 10 == 0)
+                if (pollCount % 10 == 0)
                 {
-                    Message = string.Format("PLC数据：{0:S}", address + ":" + ReceivData);
-                    LogHelper.Log.Write(Id, "PLC数据上传：" +address + ":" + ReceivData, "");
-                    i = 0;
+                    Message = "PLC数据：" + address + ":" + ReceivedData;
+                    LogHelper.Log.Write(Id, "PLC数据上传：" +address + ":" + ReceivedData, "");
+                    pollCount = 0;
                 }
             }
             await Task.Delay(500);
@@ -181,7 +178,6 @@ namespace Hardware.SimPlc
                 siemensTcpNet.IpAddress = Ip;//路由器连接的ip地址
                 try
                 {
-                    OperateResult connectTcp;
                     // Rack and slot are set to 0 for every model except S200Smart. Here the
                     // selection is always S1500, so they are always set.
                     if (siemensPLCSelected != SiemensPLCS.S200Smart)//如果部位s200smart按f下面的执行
@@ -189,7 +185,7 @@ namespace Hardware.SimPlc
                         siemensTcpNet.Rack = 0;
                         siemensTcpNet.Slot = 0;
                     }
-                    connectTcp = siemensTcpNet.ConnectServer();
+                    OperateResult connectTcp = siemensTcpNet.ConnectServer();
                     if (connectTcp.IsSuccess)
                     {
                         isConnect = true;
@@ -231,19 +227,19 @@ namespace Hardware.SimPlc
           
             Console.WriteLine("设备 " + Id + " 停止成功");//log日志
         }
-        public async void WriteBool(string address, string bol)
+        public async void WriteBool(string address, string value)
         {
-            WriteResultRender(() => siemensTcpNet.Write(address, Boolean.Parse(bol)), address);
+            WriteResultRender(() => siemensTcpNet.Write(address, Boolean.Parse(value)), address);
             await Task.Delay(500);
 
         }
-        public void WriteDouble(string address, string doubyte)
+        public void WriteFloat(string address, string value)
         {
-            WriteResultRender(() => siemensTcpNet.Write(address, float.Parse(doubyte)), address);
+            WriteResultRender(() => siemensTcpNet.Write(address, float.Parse(value)), address);
         }
-        public void WriteInt(string address, string inttype)
+        public void WriteInt(string address, string value)
         {
-            WriteResultRender(() => siemensTcpNet.Write(address,Int32.Parse(inttype)), address);
+            WriteResultRender(() => siemensTcpNet.Write(address,Int32.Parse(value)), address);
         }
 
         /// <summary>
@@ -258,9 +254,6 @@ namespace Hardware.SimPlc
             {
                 str = Convert.ToString(result.Content);
             }
-            else
-            {
-            }
             return str;
         }
         /// <summary>
@@ -271,15 +264,7 @@ namespace Hardware.SimPlc
         {
             try
             {
-                OperateResult result = write();
-                if (result.IsSuccess)
-                {
-                    isWrite = true;
-                }
-                else
-                {
-                    isWrite = false;
-                }
+                isWrite = write().IsSuccess;
             }
             catch { isWrite = false; }
             return isWrite;
@@ -302,7 +287,7 @@ namespace Hardware.SimPlc
                     // Restarts only when the device is both marked offline and marked as not
                     // running. Start sets ServiceState; the device counts as online once it
                     // connected, so a failed start is tried again at the next ping.
-                    if (IsOnLine == false && ServiceState == false)
+                    if (!IsOnLine && !ServiceState)
                     {
                         Start();
                         IsOnLine = isConnect;

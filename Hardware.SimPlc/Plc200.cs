@@ -4,12 +4,9 @@ using System.Threading.Tasks;
 using HslCommunication.Profinet.Siemens;
 using HslCommunication;
 using System.Text.RegularExpressions;
-using Hardware;
 using System.Net.Sockets;
 using System.IO.Ports;
 using CheckComm;
-using System;
-using HslCommunication;
 namespace Hardware.SimPlc
 {
     class Plc200 : Base
@@ -20,10 +17,10 @@ namespace Hardware.SimPlc
         public bool isConnect;
         public static bool isWrite;
         public static bool isRead;
-        public string ReceivData;
+        public string ReceivedData;
         private PingIp ping;
         bool isSend = false;
-        private int i = 0;
+        private int pollCount = 0;
         /// <summary>
         /// Commands are dropped silently until a ping has succeeded, because isSend is only set by
         /// the ping handler. The bool check ignores case, so "True" and "TRUE" match it; a string
@@ -39,34 +36,34 @@ namespace Hardware.SimPlc
                 {
                     string SendMsg = obj.ToString();
 
-                    string strMyType = SendMsg.Split(new char[] { ',' })[0];
-                    string strMyData = SendMsg.Split(new char[] { ',' })[1];
-                    bool boolNum = IsNumeric(strMyData);
-                    string strMyDataspec = SendMsg.Split(new char[] { ',' })[2];
+                    string address = SendMsg.Split(new char[] { ',' })[0];
+                    string value = SendMsg.Split(new char[] { ',' })[1];
+                    bool isNumber = IsNumeric(value);
+                    string mode = SendMsg.Split(new char[] { ',' })[2];
 
                     // Any third field other than "Write" leads to a single read, because this Read
                     // does not loop.
-                    if (SendMsg.Split(new char[] { ',' })[2] == "Write")
+                    if (mode == "Write")
                     {
                         // The write type is decided in order: "true" or "false" writes a bool,
                         // other numeric text writes a float even without a dot, and anything else
                         // is written as a string. Int32 writes are never used from here. "15"
                         // writes a float and "abc" a string.
-                        if (strMyData.ToLower() == "true" || strMyData.ToLower() == "false")
+                        if (value.ToLower() == "true" || value.ToLower() == "false")
                         {
-                            Write(strMyType, strMyData);
-                            LogHelper.Log.Write(Id, "写入地址:" + Ip.ToString() + "," + "写入bool:" + strMyData.ToString(), "");
+                            Write(address, value);
+                            LogHelper.Log.Write(Id, "写入地址:" + Ip + "," + "写入bool:" + value, "");
                         }
                         else
                         {
-                            if (boolNum)
+                            if (isNumber)
                             {
-                                WriteDouble(strMyType, strMyData);
+                                WriteFloat(address, value);
                             }
                             else
                             {
-                                WriteString(strMyType, strMyData);
-                                LogHelper.Log.Write(Id, "写入地址:" + Ip.ToString() + "," + "写入字符串:" + strMyData.ToString(), "");
+                                WriteString(address, value);
+                                LogHelper.Log.Write(Id, "写入地址:" + Ip + "," + "写入字符串:" + value, "");
                             }
                         }
                         Message = "PLC下发：" + SendMsg;
@@ -74,12 +71,8 @@ namespace Hardware.SimPlc
                     else
                     {
                       
-                        Read(strMyType, strMyData);
+                        Read(address, value);
                     }
-                    SendMsg = "";
-                    strMyType = "";
-                    strMyData = "";
-                    strMyDataspec = "";
                 }
             }
             catch (Exception ex)
@@ -101,26 +94,26 @@ namespace Hardware.SimPlc
         {
             // Listeners registered under "UpCmd" plus Id get "address:value". A failed read sends
             // an empty value.
-            Action<string> Receive = EventTable["UpCmd" + Id] as Action<string>;// 定时上传信息
+            Action<string> upload = EventTable["UpCmd" + Id] as Action<string>;// 定时上传信息
             switch (dataspec)//设置每次获取数据的类型//判断
             {
                 case "1":
-                    ReceivData = ReadResultRender(siemensTcpNet.ReadBool(address), address);
+                    ReceivedData = ReadResultRender(siemensTcpNet.ReadBool(address), address);
                     break;
                 case "2":
-                    ReceivData = ReadResultRender(siemensTcpNet.ReadFloat(address), address);
+                    ReceivedData = ReadResultRender(siemensTcpNet.ReadFloat(address), address);
                     break;
                 case "3":
-                    ReceivData = ReadResultRender(siemensTcpNet.ReadInt32(address), address);
+                    ReceivedData = ReadResultRender(siemensTcpNet.ReadInt32(address), address);
                     break;
             }
-            Receive?.Invoke(address + ":" + ReceivData);
-            i++;
+            upload?.Invoke(address + ":" + ReceivedData);
+            pollCount++;
             // Only every hundredth reading updates Message, and nothing here is logged.
-            if (i%100==0)
+            if (pollCount%100==0)
             {
-                Message = string.Format("PLC数据：{0:S}", address + ":" + ReceivData);
-                i = 0;
+                Message = "PLC数据：" + address + ":" + ReceivedData;
+                pollCount = 0;
             }
             await Task.Delay(300);
         }
@@ -145,13 +138,12 @@ namespace Hardware.SimPlc
                 siemensTcpNet.IpAddress = Ip;//路由器连接的ip地址
                 try
                 {
-                    OperateResult connectTcp;
                     if (siemensPLCSelected != SiemensPLCS.S200Smart)//如果部位s200smart按f下面的执行
                     {
                         siemensTcpNet.Rack = 0;
                         siemensTcpNet.Slot = 0;
                     }
-                    connectTcp = siemensTcpNet.ConnectServer();
+                    OperateResult connectTcp = siemensTcpNet.ConnectServer();
                     if (connectTcp.IsSuccess)
                     {
                         isConnect = true;
@@ -198,25 +190,25 @@ namespace Hardware.SimPlc
         /// Delays of 100 ms after a write run only after the write has finished, and callers do not
         /// await them, so they do not space out writes.
         /// </summary>
-        public async void Write(string address, string bol)
+        public async void Write(string address, string value)
         {
-            WriteResultRender(() => siemensTcpNet.Write(address, Boolean.Parse(bol)), address);
+            WriteResultRender(() => siemensTcpNet.Write(address, Boolean.Parse(value)), address);
             await Task.Delay(100);
 
 
         }
-        public void WriteDouble(string address, string doubyte)
+        public void WriteFloat(string address, string value)
         {
-            WriteResultRender(() => siemensTcpNet.Write(address, float.Parse(doubyte)), address);
+            WriteResultRender(() => siemensTcpNet.Write(address, float.Parse(value)), address);
         }
         public async void WriteString(string address, string str)
         {
             WriteResultRender(() => siemensTcpNet.Write(address, str), address);
             await Task.Delay(100);
         }
-        public async void WriteInt(string address, string inttype)
+        public async void WriteInt(string address, string value)
         {
-            WriteResultRender(() => siemensTcpNet.Write(address, Int32.Parse(inttype)), address);
+            WriteResultRender(() => siemensTcpNet.Write(address, Int32.Parse(value)), address);
             await Task.Delay(100);
         }
 
@@ -228,9 +220,6 @@ namespace Hardware.SimPlc
             {
                 str = Convert.ToString(result.Content);
             }
-            else
-            {
-            }
             return str;
         }
         /// <summary>
@@ -241,15 +230,7 @@ namespace Hardware.SimPlc
         {
             try
             {
-                OperateResult result = write();
-                if (result.IsSuccess)
-                {
-                    isWrite = true;
-                }
-                else
-                {
-                    isWrite = false;
-                }
+                isWrite = write().IsSuccess;
             }
             catch { isWrite = false; }
             return isWrite;
@@ -274,7 +255,7 @@ namespace Hardware.SimPlc
             {
                 // Start sets ServiceState; the device counts as online once it connected, so a
                 // failed start is tried again at the next ping.
-                if (IsOnLine == false && ServiceState == false)
+                if (!IsOnLine && !ServiceState)
                 {
 
                     Start();
