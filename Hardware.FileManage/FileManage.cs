@@ -15,7 +15,7 @@ namespace Hardware.FileManage
     /// </summary>
     public class FileManage
     {
-        private DateTime FileCreatTime;
+        private DateTime fileDate;
         private int logSpan;
         private int imageSpan;
 
@@ -38,7 +38,7 @@ namespace Hardware.FileManage
         {
             try
             {
-                RunLogDateInit();
+                RunLogClean();
             }
             catch
             {
@@ -56,11 +56,11 @@ namespace Hardware.FileManage
                 // deletion pass throws, which makes that pass delete nothing.
                 if (!File.Exists(fileName)) { return; }
 
-                string strSetingInfor = File.ReadAllText(fileName);//读取json配置文件
+                string settingsText = File.ReadAllText(fileName);//读取json配置文件
                 //Json格式化字符串，变成可以读取的对象
-                if (!string.IsNullOrEmpty(strSetingInfor))
+                if (!string.IsNullOrEmpty(settingsText))
                 {
-                    JObject json = (JObject)JsonConvert.DeserializeObject(strSetingInfor);//反序列化
+                    JObject json = (JObject)JsonConvert.DeserializeObject(settingsText);//反序列化
                     // A missing key makes the indexer return null and ToString throws; the catch
                     // leaves the remaining settings at their previous values, which start as null.
                     SetingInfor.Instance.LogKeepDays = json["LogKeepDays"].ToString();//获得配置参数中的日志的文件保存时间
@@ -74,17 +74,16 @@ namespace Hardware.FileManage
             }
         }
 
-        private void RunLogDateInit()
+        private void RunLogClean()
         {
             //处理系统日志中保存文件时间超出配置的删除
             try
             {
-                DirectoryInfo direction = new DirectoryInfo(strLogPath.ToString());
+                DirectoryInfo directory = new DirectoryInfo(strLogPath);
                 //如果不存在也就返回
-                if (!direction.Exists) { return; }
+                if (!directory.Exists) { return; }
 
-                Dictionary<string, long> fileList = new Dictionary<string, long>();
-                fileList = GetAllFile(strLogPath, fileList);
+                Dictionary<string, long> fileList = GetAllFile(strLogPath, new Dictionary<string, long>());
                 
                 foreach (KeyValuePair<string, long> kvp in fileList)
                 {
@@ -97,9 +96,9 @@ namespace Hardware.FileManage
                         // Throws FormatException when the first 8 characters of the file name are not
                         // a valid yyyyMMdd date, and also when the name is shorter than 8 characters
                         // (from Substring). That file is then skipped and the pass goes on.
-                        FileCreatTime = DateTime.ParseExact(logFileName.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);//确切转换
+                        fileDate = DateTime.ParseExact(logFileName.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);//确切转换
                         //获取间隔天数
-                        logSpan = (DateTime.Now - FileCreatTime).Days;
+                        logSpan = (DateTime.Now - fileDate).Days;
                         // Deletes only when the age is strictly greater than LogKeepDays; with 7, a
                         // file dated 8 whole days ago goes and one dated 7 days ago stays. If
                         // LogKeepDays was never loaded it is null, int.Parse throws and nothing is
@@ -126,18 +125,17 @@ namespace Hardware.FileManage
             }
         }
 
-        private void RunImageDateInit()
+        private void RunImageClean()
         {
             //处理系统监控图像中保存的文件时间超出配置的删除
 
             try
             {
-                DirectoryInfo direction = new DirectoryInfo(imageFilePath.ToString());
+                DirectoryInfo directory = new DirectoryInfo(imageFilePath);
                 //不存在则返回
-                if (!direction.Exists) { return; }
+                if (!directory.Exists) { return; }
 
-                Dictionary<string, long> fileList = new Dictionary<string, long>();
-                fileList = GetAllFile(imageFilePath, fileList);
+                Dictionary<string, long> fileList = GetAllFile(imageFilePath, new Dictionary<string, long>());
 
                 foreach (KeyValuePair<string, long> kvp in fileList)
                 {
@@ -151,9 +149,9 @@ namespace Hardware.FileManage
                         int index = kvp.Key.LastIndexOf(Path.DirectorySeparatorChar) - 8;
 
                         imageFileName.Append(kvp.Key.Substring(index, 8));
-                        FileCreatTime = DateTime.ParseExact(imageFileName.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);
+                        fileDate = DateTime.ParseExact(imageFileName.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);
 
-                        imageSpan = (DateTime.Now - FileCreatTime).Days;
+                        imageSpan = (DateTime.Now - fileDate).Days;
                         if (imageSpan > int.Parse(SetingInfor.Instance.ImageKeepDays))
                         {
                             if (File.Exists(kvp.Key))
@@ -177,38 +175,35 @@ namespace Hardware.FileManage
 
         private string GetLogFilePath()
         {
-            string strLogPath = "";
             string appPath = Application.StartupPath;//获取可执行文件路径，当前路径下
-            strLogPath = appPath + "\\Log";//日志文件根目录
-            return strLogPath;
+            return appPath + "\\Log";//日志文件根目录
         }
 
 
         //遍历所有文件
-        public static Dictionary<string, long> GetAllFile(string path, Dictionary<string, long> FileList)
+        public static Dictionary<string, long> GetAllFile(string path, Dictionary<string, long> fileList)
         {
             //定义一个DirectoryInfo对象
             DirectoryInfo di = new DirectoryInfo(path);
 
             //通过GetFiles方法，获取di目录中的所有文件
-            FileInfo[] fileinfo = di.GetFiles();
+            FileInfo[] files = di.GetFiles();
 
-            DirectoryInfo[] Dir = di.GetDirectories();
+            DirectoryInfo[] dirs = di.GetDirectories();
 
-            foreach (FileInfo fi in fileinfo)
+            foreach (FileInfo fi in files)
             {
-                long lSize = fi.Length;
                 // Full paths are unique, so Add cannot meet a duplicate key within one scan; a
                 // dictionary passed in that already holds a path would throw here.
-                FileList.Add(fi.FullName, lSize);
+                fileList.Add(fi.FullName, fi.Length);
             }
 
             //如果该文件夹下还存在其他文件夹目录
-            foreach (DirectoryInfo d in Dir)
+            foreach (DirectoryInfo d in dirs)
             {
-                GetAllFile(d.FullName, FileList);
+                GetAllFile(d.FullName, fileList);
             }
-            return FileList;
+            return fileList;
 
         }
 
