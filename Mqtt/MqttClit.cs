@@ -191,18 +191,17 @@ namespace Mqtt
                 {
                     string msg = Encoding.UTF8.GetString(e.ApplicationMessage.Payload);
                     JObject jObject = (JObject)JsonConvert.DeserializeObject(msg);
-                    string camera = jObject["camera"].ToString();
-                    string meth = "TopPutMsg";
-                    var device = Hardware.DeviceInstance.GetInstance(camera);
+                    string deviceId = jObject["camera"].ToString();
+                    var device = Hardware.DeviceInstance.GetInstance(deviceId);
 
-                    MethodInfo prayerClass = Hardware.DeviceAbility.Abilities[device.Type].Methods[meth];
-                    prayerClass.Invoke(device, new Object[] { msg });
+                    MethodInfo method = Hardware.DeviceAbility.Abilities[device.Type].Methods["TopPutMsg"];
+                    method.Invoke(device, new Object[] { msg });
 
                 }
             }
             catch (Exception ex)
             {
-                LogHelper.Log.Write("客户端断开连接" + ex.Message.ToString());
+                LogHelper.Log.Write("客户端断开连接" + ex.Message);
             }
         }
 
@@ -230,7 +229,7 @@ namespace Mqtt
             }
             catch (Exception ex)
             {
-                LogHelper.Log.Write(ex.Message.ToString());
+                LogHelper.Log.Write(ex.Message);
             }
         }
     }

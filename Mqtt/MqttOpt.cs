@@ -34,42 +34,34 @@ namespace Mqtt
         {
             DbFile = dbFile;
 
-            try
+            // 确认文件存在
+            // A bare file name has no folder to create: it is read from the working folder.
+            if (System.IO.Path.GetDirectoryName(DbFile) != "" && !System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(DbFile)))
             {
-                // 确认文件存在
-                // A bare file name has no folder to create: it is read from the working folder.
-                if (System.IO.Path.GetDirectoryName(DbFile) != "" && !System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(DbFile)))
-                {
-                    if (System.IO.Path.GetDirectoryName(DbFile) == null)
-                        throw new Exception("设备列表配置文件路径不正确");
+                if (System.IO.Path.GetDirectoryName(DbFile) == null)
+                    throw new Exception("设备列表配置文件路径不正确");
 
-                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(DbFile));
-                }
-
-                string json = "";
-                if (System.IO.File.Exists(DbFile))
-                {
-                    json = System.IO.File.ReadAllText(DbFile);
-                }
-
-                Mqlist = JsonConvert.DeserializeObject<List<MqttOpt>>(json)
-                         ?? new List<MqttOpt>();
-
-                if (Mqlist.Count > 0)
-                {
-                    MqttClit.ServerIp = Mqlist[0].Ip;
-
-                    MqttClit.ServerPort = Mqlist[0].Port;
-
-                    MqttClit.ServerUser = Mqlist[0].User;
-
-                    MqttClit.ServerPasswd = Mqlist[0].Passwd;
-                }
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(DbFile));
             }
 
-            catch (Exception ex)
+            string json = "";
+            if (System.IO.File.Exists(DbFile))
             {
-                throw ex;
+                json = System.IO.File.ReadAllText(DbFile);
+            }
+
+            Mqlist = JsonConvert.DeserializeObject<List<MqttOpt>>(json)
+                     ?? new List<MqttOpt>();
+
+            if (Mqlist.Count > 0)
+            {
+                MqttClit.ServerIp = Mqlist[0].Ip;
+
+                MqttClit.ServerPort = Mqlist[0].Port;
+
+                MqttClit.ServerUser = Mqlist[0].User;
+
+                MqttClit.ServerPasswd = Mqlist[0].Passwd;
             }
 
             _isLoad = true;
