@@ -88,8 +88,6 @@ namespace Hardware
                     // Port 0 lets the system pick a free local port for TCP; UDP must bind
                     // BindPort so that devices can send to a known port.
                     var hostEndPoint = new IPEndPoint(IPAddress.Any, ProtocolType == ProtocolType.Tcp ? 0 : _device.BindPort);//为了省资源，TCP不监听固定端口
-                    var anyEndPoint = new IPEndPoint(IPAddress.Any, 0);
-                    EndPoint remotePoint = anyEndPoint;
                     // Binding happens before the socket is published, so other instances never
                     // receive an unbound socket from the store.
                     _socket.Bind(hostEndPoint);
@@ -110,7 +108,7 @@ namespace Hardware
             catch (Exception e)
             {
                 Console.WriteLine(e);
-                throw e;
+                throw;
             }
             // This is set only after the receive has started, so an exception above leaves the
             // instance disconnected and Connect can be retried.
@@ -137,7 +135,7 @@ namespace Hardware
             catch (Exception e)
             {
                 Console.WriteLine(e);
-                throw e;
+                throw;
             }
             _isConnected = false;
         }
@@ -224,14 +222,7 @@ namespace Hardware
                 try
                 {
                     var reply = ping.Send(_device.Ip);
-                    if (reply.Status == IPStatus.Success)
-                    {
-                        _device.IsOnLine = true;
-                    }
-                    else
-                    {
-                        _device.IsOnLine = false;
-                    }
+                    _device.IsOnLine = reply.Status == IPStatus.Success;
                 }
                 catch (Exception)
                 {

@@ -89,7 +89,7 @@ namespace Hardware
         /// <typeparam name="T">参数类型</typeparam>
         /// <param name="eventName">事件名</param>
         /// <param name="action">事件</param>
-        public void AddEventHandller<T>(string eventName, Action<T> action)
+        public void AddEventHandler<T>(string eventName, Action<T> action)
         {
             if (EventTable.ContainsKey(eventName))
             {

@@ -53,7 +53,7 @@ namespace Hardware
                         var type = assembly.GetType(device.Ns, true);
                         // Plugins must derive from Device so that DeviceInstance can cast them
                         // after creating them.
-                        if (!type.IsSubclassOf(typeof(Device))) throw new Exception((device.Ns + "程序集加载错误，不是派生于Hardware.Device。"));
+                        if (!type.IsSubclassOf(typeof(Device))) throw new Exception(device.Ns + "程序集加载错误，不是派生于Hardware.Device。");
                         Devices.Add(device);
                         var ability = new Ability
                         {

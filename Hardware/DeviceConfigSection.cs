@@ -15,9 +15,7 @@ namespace Hardware
         {
             get
             {
-                DeviceCollection deviceConfigCollection = (DeviceCollection)(base["devices"]);
-
-                return deviceConfigCollection;
+                return (DeviceCollection)base["devices"];
             }
             set
             {
@@ -31,8 +29,7 @@ namespace Hardware
         /// </summary>
         public DeviceSection()
         {
-            DeviceConfigElement devcfg = new DeviceConfigElement();
-            Devices.Add(devcfg);
+            Devices.Add(new DeviceConfigElement());
         }
     }
 

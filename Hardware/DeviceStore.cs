@@ -22,28 +22,21 @@ namespace Hardware
         public static void Load(string dbFile)
         {
             DbFile = dbFile;
-            try
+            // A bare file name has no folder to create: it is read from the working folder.
+            if (Path.GetDirectoryName(DbFile) != "" && !Directory.Exists(Path.GetDirectoryName(DbFile)))
             {
-                // A bare file name has no folder to create: it is read from the working folder.
-                if (Path.GetDirectoryName(DbFile) != "" && !Directory.Exists(Path.GetDirectoryName(DbFile)))
-                {
-                    // A null directory name means a root path or an invalid path.
-                    // Path.GetDirectoryName throws on an empty string before this check runs.
-                    if (Path.GetDirectoryName(DbFile) == null) throw new Exception("设备列表配置文件路径不正确");
-                    Directory.CreateDirectory(Path.GetDirectoryName(DbFile));
-                }
-                var str = "";
-                if (File.Exists(DbFile))
-                {
-                    str = File.ReadAllText(DbFile);
-                }
-                // A missing file or empty text deserializes to null, which becomes an empty list.
-                Devices = JsonConvert.DeserializeObject<List<DeviceMeta>>(str) ?? new List<DeviceMeta>();
+                // A null directory name means a root path or an invalid path.
+                // Path.GetDirectoryName throws on an empty string before this check runs.
+                if (Path.GetDirectoryName(DbFile) == null) throw new Exception("设备列表配置文件路径不正确");
+                Directory.CreateDirectory(Path.GetDirectoryName(DbFile));
             }
-            catch (Exception e)
+            var json = "";
+            if (File.Exists(DbFile))
             {
-                throw e;
+                json = File.ReadAllText(DbFile);
             }
+            // A missing file or empty text deserializes to null, which becomes an empty list.
+            Devices = JsonConvert.DeserializeObject<List<DeviceMeta>>(json) ?? new List<DeviceMeta>();
             _isLoad = true;
         }
 

@@ -601,7 +601,7 @@ namespace ServiceManager
                         Task.Run(() => device.Start());
                         Task.Run(() => device.CheckState());
                     }
-                    device.AddEventHandller<string>("UpCmd" + device.Id, (s) =>
+                    device.AddEventHandler<string>("UpCmd" + device.Id, (s) =>
                     {
                        
 

@@ -17,7 +17,7 @@ namespace Tests
             var methods = DeviceAbility.Abilities["NetRelay"].Methods;
             Assert.Contains("TopPutMsg", methods.Keys);
             Assert.Contains("manager_TCPMessageReceived", methods.Keys);
-            Assert.DoesNotContain("AddEventHandller", methods.Keys);
+            Assert.DoesNotContain("AddEventHandler", methods.Keys);
             Assert.Contains(DeviceAbility.Devices, d => d.Name == "EWM" && d.Assembly == "Hardware.Scan.dll");
         }
 

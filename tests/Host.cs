@@ -31,7 +31,7 @@ namespace Tests
         public static BlockingCollection<string> Up(Device device)
         {
             var up = new BlockingCollection<string>();
-            device.AddEventHandller<string>("UpCmd" + device.Id, s => up.Add(s));
+            device.AddEventHandler<string>("UpCmd" + device.Id, s => up.Add(s));
             return up;
         }
 
