@@ -7,7 +7,7 @@ namespace Hardware.Weighbridge
     {
         CheckComm.PingIp ping;
         private string _weight = string.Empty;
-        int i = 0;
+        int readingCount = 0;
         protected override void manager_UDPMessageReceived(string csID, Communicatn.UDP.UDPMessageReceivedEventArgs args)
         {
             // Frames from any endpoint other than the configured Ip and Port are ignored.
@@ -22,22 +22,22 @@ namespace Hardware.Weighbridge
             {
                 // Bytes 4..9 hold six ASCII digits in kilograms; dividing by 1000 gives tonnes,
                 // e.g. "012340" becomes 12.34.
-                byte[] com = args.Data.Skip(4).Take(6).ToArray();
-                string weight = ((double.Parse(System.Text.Encoding.ASCII.GetString(com))) / 1000).ToString();
+                byte[] digits = args.Data.Skip(4).Take(6).ToArray();
+                string weight = (double.Parse(System.Text.Encoding.ASCII.GetString(digits)) / 1000).ToString();
                 // The listener is looked up per device as "UpCmd" + Id; with none registered, the
                 // reading is dropped.
-                Action<string> rev_weight = this.EventTable[string.Concat("UpCmd", Id)] as Action<string>;
+                Action<string> upload = this.EventTable[string.Concat("UpCmd", Id)] as Action<string>;
                 _weight = weight == "" ? "0.00" : weight;
-                if (rev_weight == null)
+                if (upload == null)
                     return;
-                rev_weight(_weight);
-                i++;
+                upload(_weight);
+                readingCount++;
                 // The status message is refreshed only on every 100th delivered reading, and the
                 // counter is reset.
-                if (i % 100 == 0)
+                if (readingCount % 100 == 0)
                 {
-                    Message = string.Format("重量：{0:F}", _weight);
-                    i = 0;
+                    Message = "重量：" + _weight;
+                    readingCount = 0;
                 }
             }
             catch (Exception ex)

@@ -6,7 +6,7 @@ namespace Hardware.Weighbridge
     {
         CheckComm.PingIp ping;
         private string _weight = string.Empty;
-        int i = 0;
+        int readingCount = 0;
         protected override void manager_UDPMessageReceived(string csID, Communicatn.UDP.UDPMessageReceivedEventArgs args)
         {
             // Frames must be exactly 8 bytes; the check comes before the try, so short packets are
@@ -21,23 +21,23 @@ namespace Hardware.Weighbridge
                     // This reverses the received buffer in place, so the digits read in order;
                     // byte 0 of the reversed frame is skipped.
                     Array.Reverse(args.Data);
-                    string str = System.Text.Encoding.ASCII.GetString(args.Data, 1, 7);
+                    string digits = System.Text.Encoding.ASCII.GetString(args.Data, 1, 7);
                     // The seven reversed bytes are parsed as kilograms and divided by 1000 to give
                     // tonnes, e.g. "0025000" becomes 25.
-                    string weight = ((decimal.Parse(str)) / 1000).ToString();
+                    string weight = (decimal.Parse(digits) / 1000).ToString();
                     // The listener key is "UpCmd" + Id; if none is registered, the reading is not
                     // delivered.
-                    Action<string> rev_weight = this.EventTable[string.Concat("UpCmd", Id)] as Action<string>;
+                    Action<string> upload = this.EventTable[string.Concat("UpCmd", Id)] as Action<string>;
                     _weight = weight == "" ? "0.00" : weight;
-                    if (rev_weight == null)
+                    if (upload == null)
                         return;
-                    rev_weight(_weight);
-                    i++;
+                    upload(_weight);
+                    readingCount++;
                     // Status is updated only once per 100 delivered readings.
-                    if (i % 100 == 0)
+                    if (readingCount % 100 == 0)
                     {
-                        Message = string.Format("恒远重量：{0:F}", _weight);
-                        i = 0;
+                        Message = "恒远重量：" + _weight;
+                        readingCount = 0;
                     }
                 }
             }

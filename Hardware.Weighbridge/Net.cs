@@ -7,7 +7,7 @@ namespace Hardware.Weighbridge
     {
         CheckComm.PingIp ping;
         private string _weight = string.Empty;
-        int i = 0;
+        int readingCount = 0;
 
         public Net():base()
         {
@@ -24,32 +24,32 @@ namespace Hardware.Weighbridge
                 // length and first byte, then dropped.
                 if (args.Data.Length != 12 || args.Data.First() != 0x02 || args.Data.Last() != 0x03)
                 {
-                    LogHelper.Log.Write(Id, "数据块不完整，错误数据,长度："+args.Data.Length.ToString()+",首项："+args.Data.First().ToString(), "");
+                    LogHelper.Log.Write(Id, "数据块不完整，错误数据,长度："+args.Data.Length+",首项："+args.Data.First(), "");
                     return;
                 }
 
                 // The 8-byte payload after STX holds a one-byte sign or lead character and six
                 // weight digits in kilograms.
-                byte[] com = args.Data.Skip(1).Take(8).ToArray();
-                string kg = System.Text.Encoding.ASCII.GetString(com, 0, 1);
-                string weights = System.Text.Encoding.ASCII.GetString(com, 1, 6);
-                LogHelper.Log.Write(Id, "weight：" + weights, "");
+                byte[] payload = args.Data.Skip(1).Take(8).ToArray();
+                string sign = System.Text.Encoding.ASCII.GetString(payload, 0, 1);
+                string digits = System.Text.Encoding.ASCII.GetString(payload, 1, 6);
+                LogHelper.Log.Write(Id, "weight：" + digits, "");
                 // Joining the sign and digits allows negative readings, e.g. "-" + "001500" gives
                 // -1.5 tonnes.
-                string weight = ((decimal.Parse(kg + weights)) / 1000).ToString();
+                string weight = (decimal.Parse(sign + digits) / 1000).ToString();
                 // Listener key is "UpCmd" + Id; readings are discarded when none is registered.
-                Action<string> rev_weight = this.EventTable[string.Concat("UpCmd", Id)] as Action<string>;
+                Action<string> upload = this.EventTable[string.Concat("UpCmd", Id)] as Action<string>;
                 _weight = weight == "" ? "0.00" : weight;
-                if (rev_weight == null)
+                if (upload == null)
                     return;
-                rev_weight(_weight);
-                i++;
+                upload(_weight);
+                readingCount++;
                 // Every 100th delivered reading updates the message and logs it, which limits how
                 // often the log is written.
-                if (i % 100 == 0) 
+                if (readingCount % 100 == 0) 
                 {
-                    Message = string.Format("{0:F}", _weight);
-                    i = 0;
+                    Message = _weight;
+                    readingCount = 0;
                     LogHelper.Log.Write(Id, "地磅读数：" + _weight, "");
                 }
             }
