@@ -12,10 +12,10 @@ namespace ProgressbarEx
     {
 
 
-        FrmProgress myProcessBar;
+        FrmProgress progressWindow;
 
         /// <summary>
-        /// Set once the window thread has created myProcessBar, so that closing never misses it.
+        /// Set once the window thread has created progressWindow, so that closing never misses it.
         /// </summary>
         ManualResetEvent created = new ManualResetEvent(false);
 
@@ -23,18 +23,18 @@ namespace ProgressbarEx
         /// <summary>
         /// 显示处理窗口
         /// </summary>
-        private void ShowProcessBar()
+        private void ShowProgressWindow()
         {
-            myProcessBar = new FrmProgress();
+            progressWindow = new FrmProgress();
             created.Set();
-            myProcessBar.TopLevel = true;
-            myProcessBar.TopMost = true;
-            myProcessBar.BringToFront();
+            progressWindow.TopLevel = true;
+            progressWindow.TopMost = true;
+            progressWindow.BringToFront();
             try
             {
-                myProcessBar.ShowDialog(); //显示窗口
+                progressWindow.ShowDialog(); //显示窗口
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -43,15 +43,15 @@ namespace ProgressbarEx
         /// <summary>
         /// 执行处理操作
         /// </summary>
-        public static void StartProgessBar(ShowProgess _progess)
+        public static void StartProgressBar(ShowProgress task)
         {
-            Progress pg = new Progress();
+            Progress progress = new Progress();
             try
             {
                 // The window needs its own thread because ShowDialog blocks until it closes, and
                 // the task must run here at the same time.
-                new Thread(pg.ShowProcessBar).Start();
-                _progess.Invoke();
+                new Thread(progress.ShowProgressWindow).Start();
+                task.Invoke();
             }
             catch (Exception ex)
             {
@@ -59,12 +59,12 @@ namespace ProgressbarEx
             }
             finally
             {
-                // The task may finish before the other thread has assigned myProcessBar, so this
+                // The task may finish before the other thread has assigned progressWindow, so this
                 // waits until the window exists before closing it.
-                pg.created.WaitOne();
-                if (pg.myProcessBar != null)
+                progress.created.WaitOne();
+                if (progress.progressWindow != null)
                 {
-                    pg.myProcessBar.InvokeClose();
+                    progress.progressWindow.InvokeClose();
                 }
             }
         }
@@ -73,16 +73,16 @@ namespace ProgressbarEx
         /// <summary>
         /// 执行处理操作
         /// </summary>
-        public static bool StartProgessBar(ShowProgessAndRet _progess)
+        public static bool StartProgressBar(ShowProgressAndRet task)
         {
             try
             {
-                Progress pg = new Progress();
-                new Thread(pg.ShowProcessBar).Start();
-                bool r = false;
+                Progress progress = new Progress();
+                new Thread(progress.ShowProgressWindow).Start();
+                bool result = false;
                 try
                 {
-                    r = _progess.Invoke();
+                    result = task.Invoke();
                 }
                 catch (Exception ex)
                 {
@@ -92,14 +92,14 @@ namespace ProgressbarEx
                 {
                     // As in the other overload, this waits until the window exists before closing
                     // it, so that a task that returns fast still closes it.
-                    pg.created.WaitOne();
-                    if (pg.myProcessBar != null)
+                    progress.created.WaitOne();
+                    if (progress.progressWindow != null)
                     {
-                        pg.myProcessBar.InvokeClose();
+                        progress.progressWindow.InvokeClose();
                     }
                 }
                 // Stays false when the task threw.
-                return r;
+                return result;
             }
             catch (Exception ex)
             {
@@ -109,6 +109,6 @@ namespace ProgressbarEx
         }
     }
 
-    public delegate void ShowProgess();
-    public delegate bool ShowProgessAndRet();
+    public delegate void ShowProgress();
+    public delegate bool ShowProgressAndRet();
 }

@@ -80,11 +80,11 @@ namespace Tests
         {
             bool Open() => Application.OpenForms.OfType<FrmProgress>().Any();
             var seen = false;
-            Progress.StartProgessBar(() => { Host.WaitFor(Open, 15000); seen = true; });
+            Progress.StartProgressBar(() => { Host.WaitFor(Open, 15000); seen = true; });
             Assert.True(seen);
             Host.WaitFor(() => !Open());
-            Assert.True(Progress.StartProgessBar(() => { Host.WaitFor(Open); return true; }));
-            Assert.False(Progress.StartProgessBar(() => false));
+            Assert.True(Progress.StartProgressBar(() => { Host.WaitFor(Open); return true; }));
+            Assert.False(Progress.StartProgressBar(() => false));
             Host.WaitFor(() => !Open());
         }
     }
