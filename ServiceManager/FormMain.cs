@@ -107,22 +107,22 @@ namespace ServiceManager
         /// <param name="e"></param>
         private void tick_deleteLogFile(Object o, EventArgs e)
         {
-            Process pro = null;
+            Process process = null;
             try
             {
 
-                pro = new Process();
+                process = new Process();
                 // The batch file is resolved against the startup folder, which the constructor
                 // stores in batFilePath.
-                pro.StartInfo.WorkingDirectory = batFilePath;
-                pro.StartInfo.FileName = "DeleteFile.bat";
-                pro.StartInfo.Arguments = string.Format("10");
-                pro.StartInfo.CreateNoWindow = true;
-                pro.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                pro.Start();
+                process.StartInfo.WorkingDirectory = batFilePath;
+                process.StartInfo.FileName = "DeleteFile.bat";
+                process.StartInfo.Arguments = "10";
+                process.StartInfo.CreateNoWindow = true;
+                process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                process.Start();
                 // A Forms timer ticks on the UI thread, so the window does not respond until the
                 // batch file exits. Any failure to start the batch file is ignored.
-                pro.WaitForExit();
+                process.WaitForExit();
 
             }
             catch (Exception)
@@ -135,22 +135,22 @@ namespace ServiceManager
         private void ShowInfo()
         {
             var k = 0;
-            var tb = new Panel();
-            tb.Name = "pl_image";
-            tb.AutoScroll = true;
-            tb.Width = tabPage4.Width;
-            tb.Height = tabPage4.Height;
-            tb.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            var panel = new Panel();
+            panel.Name = "pl_image";
+            panel.AutoScroll = true;
+            panel.Width = tabPage4.Width;
+            panel.Height = tabPage4.Height;
+            panel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             // The panel starts 20 pixels down, below the search controls on the tab page.
-            tb.Location = new Point(0, 20);
+            panel.Location = new Point(0, 20);
             foreach (var item in DeviceInstance.GetInstances())
             {
-                GroupBox gp = new GroupBox();
-                gp.ForeColor = Color.White;
-                gp.Text = item.Type;
-                gp.Name = "gb_" + item.Id;
-                gp.Width = 300;
-                gp.Height = 170;
+                GroupBox tile = new GroupBox();
+                tile.ForeColor = Color.White;
+                tile.Text = item.Type;
+                tile.Name = "gb_" + item.Id;
+                tile.Width = 300;
+                tile.Height = 170;
 
                 Label lb = new Label();
                 lb.Name = "lb_name" + k.ToString();
@@ -189,27 +189,27 @@ namespace ServiceManager
                 lb_cont.Size = new Size(180, 50);
                 lb_cont.Location = new Point(110, 80);
 
-                gp.Controls.Add(lb);
-                gp.Controls.Add(lb_title);
-                gp.Controls.Add(lb2);
-                gp.Controls.Add(lb_IpCont);
-                gp.Controls.Add(lb3);
-                gp.Controls.Add(lb_cont);
+                tile.Controls.Add(lb);
+                tile.Controls.Add(lb_title);
+                tile.Controls.Add(lb2);
+                tile.Controls.Add(lb_IpCont);
+                tile.Controls.Add(lb3);
+                tile.Controls.Add(lb_cont);
                 if (k == 0)
                 {
-                    gp.Location = new Point(20, 20);
+                    tile.Location = new Point(20, 20);
                 }
                 else
                 {
                     // Six tiles per row, each 300 by 170. For k = 7: x = 300 * (7 % 6) + 20 = 320
                     // and y = 20 + 170 * (7 / 6) = 190. The k == 0 branch gives the same (20, 20)
                     // that the formula would.
-                    gp.Location = new Point(gp.Width * (k % 6) + 20, 20 + gp.Height * (k / 6));
+                    tile.Location = new Point(tile.Width * (k % 6) + 20, 20 + tile.Height * (k / 6));
                 }
                 k++;
-                tb.Controls.Add(gp);
+                panel.Controls.Add(tile);
             }
-            tabPage4.Controls.Add(tb);
+            tabPage4.Controls.Add(panel);
         }
         #endregion
         #region 检查是否已有程序运行
@@ -297,7 +297,7 @@ namespace ServiceManager
             }
             catch (Exception exception)
             {
-                Log.Write(exception.Message.ToString());
+                Log.Write(exception.Message);
             }
             #endregion
         }
@@ -329,7 +329,7 @@ namespace ServiceManager
                 //插入数据
                 var items = new string[]
                 {
-                device.Id, device.Type, device.Ip.ToString(),
+                device.Id, device.Type, device.Ip,
                 device.Port.ToString(), device.BindPort.ToString(), device.plateNumTop, device.SendTop, device.ReciveTop,
                     device.ServiceState ?"已连接":"已断开"
                 };
@@ -398,9 +398,9 @@ namespace ServiceManager
                     device.OnMessage -= onMessage;
                 });
             }
-            catch (Exception EX)
+            catch (Exception ex)
             {
-                Log.Write(EX.Message.ToString());
+                Log.Write(ex.Message);
             }
             
         }
@@ -463,12 +463,12 @@ namespace ServiceManager
             DataTable dt = GetData();
             if (dt != null)
             {
-                EXCLChannel eXCLChannel = new EXCLChannel(dt);
+                ExcelChannel excelChannel = new ExcelChannel(dt);
                 // Dispose already releases the dialog, so the following Close has nothing more to
                 // do.
-                eXCLChannel.ShowDialog();
-                eXCLChannel.Dispose();
-                eXCLChannel.Close();
+                excelChannel.ShowDialog();
+                excelChannel.Dispose();
+                excelChannel.Close();
             }
         }
         /// <summary>
@@ -477,91 +477,84 @@ namespace ServiceManager
         /// <param name="deviceList"></param>
         private void ExportExcel(params List<Device>[] deviceList)
         {
-            try
+            DataTable dtExcel = new DataTable();
+            dtExcel.Columns.Add("设备编号");
+            dtExcel.Columns.Add("设备类型");
+            dtExcel.Columns.Add("设备IP");
+            dtExcel.Columns.Add("设备端口号");
+            dtExcel.Columns.Add("绑定端口号");
+            dtExcel.Columns.Add("车牌主题");
+            dtExcel.Columns.Add("设备类型(导入时需删除)");
+            if (deviceList.Length > 0)
             {
-                DataTable dtExcel = new DataTable();
-                dtExcel.Columns.Add("设备编号");
-                dtExcel.Columns.Add("设备类型");
-                dtExcel.Columns.Add("设备IP");
-                dtExcel.Columns.Add("设备端口号");
-                dtExcel.Columns.Add("绑定端口号");
-                dtExcel.Columns.Add("车牌主题");
-                dtExcel.Columns.Add("设备类型(导入时需删除)");
-                if (deviceList.Length > 0 && true)
+                // Only the first list passed in is exported. With no argument the file holds
+                // the header and the ability names only.
+                for (int i = 0; i < deviceList[0].Count; i++)
                 {
-                    // Only the first list passed in is exported. With no argument the file holds
-                    // the header and the ability names only.
-                    for (int i = 0; i < deviceList[0].Count; i++)
+                    DataRow row = dtExcel.NewRow();
+                    row["设备编号"] = deviceList[0][i].Id;
+                    row["设备类型"] = deviceList[0][i].Type;
+                    row["设备IP"] = deviceList[0][i].Ip;
+                    row["设备端口号"] = deviceList[0][i].Port.ToString();
+                    row["绑定端口号"] = deviceList[0][i].BindPort.ToString();
+                    if (!String.IsNullOrEmpty(deviceList[0][i].plateNumTop))
                     {
-                        DataRow row = dtExcel.NewRow();
-                        row["设备编号"] = deviceList[0][i].Id.ToString();
-                        row["设备类型"] = deviceList[0][i].Type.ToString();
-                        row["设备IP"] = deviceList[0][i].Ip.ToString();
-                        row["设备端口号"] = deviceList[0][i].Port.ToString();
-                        row["绑定端口号"] = deviceList[0][i].BindPort.ToString();
-                        if (!String.IsNullOrEmpty(deviceList[0][i].plateNumTop))
-                        {
-                            row["车牌主题"] = deviceList[0][i].plateNumTop.ToString();
-                        }
-                        else
-                        {
-                            row["车牌主题"] = "";
-                        }
-                        dtExcel.Rows.Add(row);
-                    }
-
-                }
-                // Column 6 is filled by position from DeviceAbility.Devices, independent of the
-                // device rows. With 2 devices and 3 abilities, rows 0 and 1 get an ability name
-                // beside the device data, and a third row holds only the ability name.
-                for (int i = 0; i < DeviceAbility.Devices.Count; i++)
-                {
-                    if (i < dtExcel.Rows.Count)
-                    {
-                        dtExcel.Rows[i][6] = DeviceAbility.Devices[i].Name;
+                        row["车牌主题"] = deviceList[0][i].plateNumTop;
                     }
                     else
                     {
-                        DataRow row = dtExcel.NewRow();
-                        row[6] = DeviceAbility.Devices[i].Name;
-                        dtExcel.Rows.Add(row);
+                        row["车牌主题"] = "";
                     }
-                }
-                SaveFileDialog sfd = new SaveFileDialog();
-                // Excel opens tab-separated text under .xls; it refuses it as .xlsx.
-                sfd.Filter = "Excel(*.xls)|*.xls";
-                if (sfd.ShowDialog() == DialogResult.OK)
-                {
-                    var path = sfd.FileName;
-                    FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
-                    // The file is tab-separated text in GB2312. Each row, including the header,
-                    // ends with a trailing tab.
-                    StreamWriter sw = new StreamWriter(fs, Encoding.GetEncoding("gb2312"));
-                    var strLine = new StringBuilder();
-                    for (int i = 0; i < dtExcel.Columns.Count; i++)
-                    {
-                        strLine.Append(dtExcel.Columns[i].ColumnName + "\t");
-                    }
-                    strLine.Append(Environment.NewLine);
-                    for (int i = 0; i < dtExcel.Rows.Count; i++)
-                    {
-                        for (int k = 0; k < dtExcel.Columns.Count; k++)
-                        {
-                            strLine.Append(dtExcel.Rows[i][k] + "\t");
-                        }
-                        strLine.Append(Environment.NewLine);
-                    }
-                    sw.Write(strLine);
-                    sw.Flush();
-                    sw.Close();
-                    MessageBox.Show("导出完成，文件存于：" + path);
+                    dtExcel.Rows.Add(row);
                 }
 
             }
-            catch (Exception)
+            // Column 6 is filled by position from DeviceAbility.Devices, independent of the
+            // device rows. With 2 devices and 3 abilities, rows 0 and 1 get an ability name
+            // beside the device data, and a third row holds only the ability name.
+            for (int i = 0; i < DeviceAbility.Devices.Count; i++)
             {
-                throw;
+                if (i < dtExcel.Rows.Count)
+                {
+                    dtExcel.Rows[i][6] = DeviceAbility.Devices[i].Name;
+                }
+                else
+                {
+                    DataRow row = dtExcel.NewRow();
+                    row[6] = DeviceAbility.Devices[i].Name;
+                    dtExcel.Rows.Add(row);
+                }
             }
+            SaveFileDialog sfd = new SaveFileDialog();
+            // Excel opens tab-separated text under .xls; it refuses it as .xlsx.
+            sfd.Filter = "Excel(*.xls)|*.xls";
+            if (sfd.ShowDialog() == DialogResult.OK)
+            {
+                var path = sfd.FileName;
+                FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
+                // The file is tab-separated text in GB2312. Each row, including the header,
+                // ends with a trailing tab.
+                StreamWriter sw = new StreamWriter(fs, Encoding.GetEncoding("gb2312"));
+                var strLine = new StringBuilder();
+                for (int i = 0; i < dtExcel.Columns.Count; i++)
+                {
+                    strLine.Append(dtExcel.Columns[i].ColumnName + "\t");
+                }
+                strLine.Append(Environment.NewLine);
+                for (int i = 0; i < dtExcel.Rows.Count; i++)
+                {
+                    for (int k = 0; k < dtExcel.Columns.Count; k++)
+                    {
+                        strLine.Append(dtExcel.Rows[i][k] + "\t");
+                    }
+                    strLine.Append(Environment.NewLine);
+                }
+                sw.Write(strLine);
+                sw.Flush();
+                sw.Close();
+                MessageBox.Show("导出完成，文件存于：" + path);
+            }
+
         }
         [DllImport("User32.dll", CharSet = CharSet.Auto)]
         private static extern int GetWindowThreadProcessId(IntPtr hwnd, out int ID);
@@ -571,14 +564,11 @@ namespace ServiceManager
         /// <param name="excel"></param>
         private static void Kill(Microsoft.Office.Interop.Excel.Application excel)
         {
-            // GetWindowThreadProcessId writes the owning process id into k, and that process is
+            // GetWindowThreadProcessId writes the owning process id into processId, and that process is
             // then killed.
-            IntPtr t = new IntPtr(excel.Hwnd);
-            int k = 0;
-
-            GetWindowThreadProcessId(t, out k);
-            System.Diagnostics.Process p = System.Diagnostics.Process.GetProcessById(k);
-            p.Kill();
+            IntPtr hwnd = new IntPtr(excel.Hwnd);
+            GetWindowThreadProcessId(hwnd, out int processId);
+            Process.GetProcessById(processId).Kill();
         }
         /// <summary>
         /// 开启服务
@@ -671,8 +661,8 @@ namespace ServiceManager
                 // Index 7 is the receive-topic column. The topic is subscribed even when
                 // StartDevice reports that the device is already connected or has failed, because
                 // StartDevice handles its own errors.
-                var recTop = lv_devices.SelectedItems[0].SubItems[7].Text;
-                client.ClientSubscribeTopic(recTop);
+                var receiveTopic = lv_devices.SelectedItems[0].SubItems[7].Text;
+                client.ClientSubscribeTopic(receiveTopic);
             }
             catch (Exception ex)
             {
@@ -703,8 +693,8 @@ namespace ServiceManager
                 string ip = item.Ip;
                 // Quotes are stripped and the address is wrapped in quotes, so it reaches ping.exe
                 // as a single argument. A null address becomes "".
-                string ping = "\"" + (ip ?? "").Replace("\"", "") + "\"";
-                Process.Start("ping.exe", ping);
+                string argument = "\"" + (ip ?? "").Replace("\"", "") + "\"";
+                Process.Start("ping.exe", argument);
             }
             catch (Exception ex)
             {
@@ -818,9 +808,9 @@ namespace ServiceManager
                     BeginInvoke(new Action(() => WriteDeviceMessage(device, message)));
                     return;
                 }
-                var oj = "a locker";
+                var listLock = "a locker";
 
-                lock (oj)
+                lock (listLock)
                 {
                     // The check runs before the add, so the list can reach 43 lines. The 44th
                     // message clears it and then becomes the only line.
@@ -839,9 +829,9 @@ namespace ServiceManager
                     ls_message_device.SelectedIndex = -1;
                 }
             }
-            catch (Exception EX)
+            catch (Exception ex)
             {
-                Log.Write(EX.Message);
+                Log.Write(ex.Message);
             }
         }
 
@@ -857,12 +847,11 @@ namespace ServiceManager
                 BeginInvoke(new Action(() => WriteServiceMessage(message, messageLevel)));
                 return;
             }
-            var oj = "a locker";
-            lock (oj)
+            var listLock = "a locker";
+            lock (listLock)
             {
-                ListViewItem lvItem;
                 string[] items = { DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss "), message };
-                lvItem = new ListViewItem(items);
+                ListViewItem lvItem = new ListViewItem(items);
                 switch (messageLevel)
                 {
                     case MessageLevel.Error:
@@ -991,7 +980,7 @@ namespace ServiceManager
                                 // lookup.
                                 if (lb.Name == "lb_ConCon" + deviceID)
                                 {
-                                    lb.Text = message.ToString();
+                                    lb.Text = message;
                                 }
                             }
                         }
@@ -1018,25 +1007,25 @@ namespace ServiceManager
                 }
             }
 
-            var tb = new Panel();
-            tb.Name = "pl_image";
-            tb.AutoScroll = true;
-            tb.Width = tabPage4.Width;
-            tb.Height = tabPage4.Height;
-            tb.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            tb.Location = new Point(0, 20);
+            var panel = new Panel();
+            panel.Name = "pl_image";
+            panel.AutoScroll = true;
+            panel.Width = tabPage4.Width;
+            panel.Height = tabPage4.Height;
+            panel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            panel.Location = new Point(0, 20);
             foreach (var item in DeviceInstance.GetInstances())
             {
                 // With empty text every device is shown. Text of only spaces trims to "", and
                 // Contains("") is true, so it also shows every device.
                 if (tb_Search.Text == "" || item.Id.Contains(tb_Search.Text.Trim()))
                 {
-                    GroupBox gp = new GroupBox();
-                    gp.ForeColor = Color.White;
-                    gp.Text = item.Type;
-                    gp.Name = "gb_" + item.Id;
-                    gp.Width = 300;
-                    gp.Height = 170;
+                    GroupBox tile = new GroupBox();
+                    tile.ForeColor = Color.White;
+                    tile.Text = item.Type;
+                    tile.Name = "gb_" + item.Id;
+                    tile.Width = 300;
+                    tile.Height = 170;
                     Label lb = new Label();
                     lb.Name = "lb_name" + k.ToString();
                     lb.Text = "设备名称";
@@ -1069,27 +1058,27 @@ namespace ServiceManager
                     lb_cont.Text = "";
                     lb_cont.Size = new Size(180, 50);
                     lb_cont.Location = new Point(110, 80);
-                    gp.Controls.Add(lb);
-                    gp.Controls.Add(lb_title);
-                    gp.Controls.Add(lb2);
-                    gp.Controls.Add(lb_IpCont);
-                    gp.Controls.Add(lb3);
-                    gp.Controls.Add(lb_cont);
+                    tile.Controls.Add(lb);
+                    tile.Controls.Add(lb_title);
+                    tile.Controls.Add(lb2);
+                    tile.Controls.Add(lb_IpCont);
+                    tile.Controls.Add(lb3);
+                    tile.Controls.Add(lb_cont);
                     if (k == 0)
                     {
-                        gp.Location = new Point(20, 20);
+                        tile.Location = new Point(20, 20);
                     }
                     else
                     {
                         // Here k counts only the matching devices, so filtered tiles are packed
                         // from the first slot with no gaps.
-                        gp.Location = new Point(gp.Width * (k % 6) + 20, 20 + gp.Height * (k / 6));
+                        tile.Location = new Point(tile.Width * (k % 6) + 20, 20 + tile.Height * (k / 6));
                     }
                     k++;
-                    tb.Controls.Add(gp);
+                    panel.Controls.Add(tile);
                 }
             }
-            tabPage4.Controls.Add(tb);
+            tabPage4.Controls.Add(panel);
         }
         private void FormMain_FormClosed(object sender, FormClosedEventArgs e)
         {
@@ -1099,10 +1088,8 @@ namespace ServiceManager
                 timer_deleteLogFile.Stop();
                 Application.Exit();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-
-
             }
 
 

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using LogHelper;
 namespace ServiceManager
 {
     public delegate void DataReceived(string data);

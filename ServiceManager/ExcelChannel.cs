@@ -12,11 +12,11 @@ namespace ServiceManager
     /// <summary>
     /// 导入设备：显示从导出模板读入的行，确定后逐行添加为设备
     /// </summary>
-    public class EXCLChannel : Form
+    public class ExcelChannel : Form
     {
         private readonly DataTable table;
 
-        public EXCLChannel(DataTable table)
+        public ExcelChannel(DataTable table)
         {
             this.table = table;
             Text = "导入设备";
