@@ -126,7 +126,7 @@ namespace Hardware.LED
             {
                 for (int j = 0; j < 2; j++)
                 {
-                    // ElementAt walks the encoded in insertion order, which matches
+                    // ElementAt walks the dictionary in insertion order, which matches
                     // character order here because keys are added once each from 0 upward.
                     textBytes[textIndex] = encoded.ElementAt(i).Value[j];
                     textIndex++;
